@@ -1,0 +1,11 @@
+using System.Globalization;
+
+namespace ZalteLin.Interfaces
+{
+    public interface ILocalize
+    {
+        CultureInfo GetCurrentCultureInfo();
+
+        void SetLocale(CultureInfo ci);
+    }
+}

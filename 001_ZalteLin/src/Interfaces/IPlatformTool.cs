@@ -1,0 +1,7 @@
+namespace ZalteLin.Interfaces
+{
+    public interface IPlatformTool
+    {
+        string HtmlEncoding(string message);
+    }
+}

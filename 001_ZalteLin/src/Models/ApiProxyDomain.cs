@@ -1,0 +1,7 @@
+namespace ZalteLin.Models
+{
+    public class ApiProxyDomain
+    {
+        public string Domain { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZalteLin.Models
+{
+    public class FastLoginConfig
+    {
+        public GraphicsSetting GraphicsSetting { get; set; }
+    }
+}

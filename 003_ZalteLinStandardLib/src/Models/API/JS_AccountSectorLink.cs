@@ -1,0 +1,33 @@
+using Newtonsoft.Json;
+using ZalteLin.StandardLib.Interfaces;
+
+namespace ZalteLin.StandardLib.Models.API
+{
+    /// <summary>
+    /// Links an account to a sector.
+    /// </summary>
+    public class JS_AccountSectorLink : IPostable
+    {
+        /// <summary>
+        /// Zero ids are omitted so new links get server ids.
+        /// </summary>
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public int id { get; set; }
+        /// <summary>
+        /// A zero account id is omitted too.
+        /// </summary>
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public int accountId { get; set; }
+        public int sectorId { get; set; }
+
+        [JsonIgnore]
+        public string PostApiRefrence => "api/AccountSectorLink";
+        [JsonIgnore]
+        public static string GetApiRefrence => "api/AccountSectorLink";
+
+        public string ToPost()
+        {
+            return JsonConvert.SerializeObject(this);
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using ZalteLin.StandardLib.Controllers;
+using ZalteLin.StandardLib.Interfaces;
+
+namespace ZalteLin.StandardLib.Models
+{
+    public enum CalenderState
+    {
+        /// <summary>
+        /// Members take integer values in declaration order, starting at zero.
+        /// </summary>
+        UserSetup,
+        EveryDay,
+        EveryOtherDay,
+        WeekdaysOnly,
+        WeekEndsOnly
+    }
+}
