@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
+using Plugin.Fingerprint.Abstractions;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using ZalteLin.Helpers;
+using ZalteLin.Interfaces;
+using ZalteLin.Models;
+using ZalteLin.Pages;
+using Site = ZalteLin.SiteServer.SiteServer;
+
+namespace ZalteLin.Tests.Forms
+{
+	/// <summary>
+	/// The Forms app run without a device: Forms' platform services, the platform's IPlatformTool and
+	/// ICookieHelper, a fresh secure storage file, and the site stand-in on localhost:49205.
+	/// </summary>
+	internal static class FormsHost
+	{
+		private static readonly object AlertSubscriber = new object();
+
+		public static Site Site { get; private set; }
+
+		/// <summary>The answer the user gives to the next alert with two buttons.</summary>
+		public static bool AlertAnswer { get; set; }
+
+		public static List<string> Alerts { get; } = new List<string>();
+
+		public static App Start()
+		{
+			HeadlessPlatformServices.Init();
+			DependencyService.Register<IPlatformTool, PlatformTool>();
+			DependencyService.Register<ICookieHelper, CookieJar>();
+			if (Site == null)
+			{
+				Site = new Site();
+				Site.Start();
+				MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.AlertArguments>(AlertSubscriber, Page.AlertSignalName, (page, alert) =>
+				{
+					Alerts.Add(alert.Message);
+					alert.SetResult(AlertAnswer);
+				});
+			}
+			foreach (var name in new[] { "www1", "www2", "api", "api-b" })
+				Site.SetUp(name, true);
+			Site.Version = ConfigHelper.Version;
+			SecureStorage.FilePath = Path.Combine(Path.GetTempPath(), "ZalteLin.Tests.Forms.SecureStorage.json");
+			File.Delete(SecureStorage.FilePath);
+			SmartDomainHelper.AvailableDomain = null;
+			Launcher.Opened.Clear();
+			Alerts.Clear();
+			AlertAnswer = true;
+			return new App();
+		}
+
+		/// <summary>Finds the domains as Login does and keeps the first that works.</summary>
+		public static async Task<DomainInfo> OpenDomain()
+		{
+			var helper = new SmartDomainHelper();
+			await helper.CheckAndSetAvailableDomain(await helper.GetDomainsFromApi());
+			return SmartDomainHelper.AvailableDomain;
+		}
+
+		public static async Task Until(Func<bool> condition)
+		{
+			for (var i = 0; i < 200 && !condition(); i++)
+				await Task.Delay(50);
+		}
+
+		private class PlatformTool : IPlatformTool
+		{
+			public string HtmlEncoding(string message) => WebUtility.HtmlEncode(message);
+		}
+
+		private class CookieJar : ICookieHelper
+		{
+			public Task SetFastLoginTypeToCookieAsync(string domain, AuthenticationType authenticationType) => Task.CompletedTask;
+
+			public Task SetAppTypeToCookieAsync(string domain) => Task.CompletedTask;
+
+			public Task<string> GetCookieAsync(string domain, string name) => Task.FromResult<string>(null);
+		}
+	}
+
+	/// <summary>
+	/// A SmartSite page with its web view played by the test: scripts are answered from Answers,
+	/// and Navigate raises the web view's Navigating and, unless the page cancels, Navigated.
+	/// </summary>
+	internal class SitePage
+	{
+		public SitePage(SmartSite page)
+		{
+			Page = page;
+			Page.IsPlatformEnabled = true;
+			WebView = page.FindByName<WebView>("MainWebView");
+			((IWebViewController)WebView).EvaluateJavaScriptRequested += script => Task.FromResult(Answers.TryGetValue(script, out var answer) ? answer : null);
+		}
+
+		public SmartSite Page { get; }
+
+		public WebView WebView { get; }
+
+		public Dictionary<string, string> Answers { get; } = new Dictionary<string, string>();
+
+		public bool Navigate(string url)
+		{
+			var source = new UrlWebViewSource { Url = url };
+			var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, source, url);
+			((IWebViewController)WebView).SendNavigating(navigating);
+			if (!navigating.Cancel)
+				((IWebViewController)WebView).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, WebNavigationResult.Success));
+			return !navigating.Cancel;
+		}
+	}
+}
