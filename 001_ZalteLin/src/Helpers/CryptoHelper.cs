@@ -10,7 +10,7 @@ namespace ZalteLin.Helpers
         {
             var i = 30;
             var countnum = i - codeStr.Length;
-            if (countnum > 1)
+            if (countnum > 0)
             {
                 for (int x = 1; x <= countnum; x++)
                 {
@@ -81,7 +81,7 @@ namespace ZalteLin.Helpers
             {
                 str
             };
-            var bytes = new byte[1];
+            var bytes = new byte[2];
             return encoding1.GetBytes(chars, 0, 1, bytes, 0) == 1 ? bytes[0] : bytes[0] << 8 | bytes[1];
         }
 

@@ -8,13 +8,13 @@ namespace ZalteLin.Models
         public DomainInfo[] DomainList
         {
             get => GetValue<DomainInfo[]>(nameof(DomainList), new DomainInfo[0]);
-            set => SetValue(nameof(DomainList), JsonConvert.SerializeObject(value));
+            set => SetValue(nameof(DomainList), value);
         }
 
         public ApiProxyDomain ApiProxyDomainList
         {
             get => GetValue<ApiProxyDomain>(nameof(ApiProxyDomainList), new ApiProxyDomain());
-            set => SetValue(nameof(ApiProxyDomainList), JsonConvert.SerializeObject(value));
+            set => SetValue(nameof(ApiProxyDomainList), value);
         }
 
         public void RemoveDomainList()
@@ -30,7 +30,7 @@ namespace ZalteLin.Models
                 return;
             }
 
-            SecureStorage.SetAsync(name, value.ToString());
+            SecureStorage.SetAsync(name, JsonConvert.SerializeObject(value));
         }
 
         private T GetValue<T>(string name, T nullReturn)

@@ -120,6 +120,7 @@ namespace ZalteLin.Pages
                 {
                     // A correct pattern resets the wrong-try count.
                     fastLoginUser.GraphicsLoginErrorCount = 0;
+                    _localLoginSetting.FastLoginList = getFastLoginList;
 
                     // The site page is pushed before this popup is removed.
                     await Navigation.PushAsync(new SmartSite(SmartDomainHelper.AvailableDomain.LoginPage, _userName, true));

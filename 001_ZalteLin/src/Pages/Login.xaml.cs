@@ -67,7 +67,7 @@ namespace ZalteLin.Pages
             const string trim = "v";
 
             // TrimStart removes every leading "v", not just one.
-            if (double.TryParse(version.TrimStart(trim.ToCharArray()), out double versionNumber))
+            if (double.TryParse(version.TrimStart(trim.ToCharArray()), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double versionNumber))
                 return versionNumber;
 
             return 0;

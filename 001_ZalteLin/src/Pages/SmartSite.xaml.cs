@@ -405,7 +405,7 @@ namespace ZalteLin.Pages
         /// <returns></returns>
         private static Uri CleanUpUrlForExternalBrowserLink(string url)
         {
-            return new Uri(Regex.Replace(url, ExternalBrowserPattern, string.Empty, RegexOptions.IgnoreCase));
+            return new Uri(Regex.Replace(url, ExternalBrowserPattern + "(&?)", match => match.Groups[1].Value == "&" ? match.Value.Substring(0, 1) : string.Empty, RegexOptions.IgnoreCase));
         }
 
         /// <summary>
@@ -695,7 +695,7 @@ namespace ZalteLin.Pages
             // 移除
             fastLoginList.RemoveAll(fastLogin => fastLogin.UserName.ExtEqualsIgnoreCare(username));
 
-            currentObject.FastLoginType = currentObject.FastLoginType ^ fastLoginType;
+            currentObject.FastLoginType = currentObject.FastLoginType & ~fastLoginType;
 
             if (currentObject.FastLoginType != FastLoginType.None)
             {
