@@ -40,6 +40,8 @@ namespace ZalteLin.Tests.Forms
 			{
 				Site = new Site();
 				Site.Start();
+				SecureStorage.FilePath = Path.Combine(Path.GetTempPath(), "ZalteLin.Tests.Forms." + Environment.ProcessId + ".json");
+				AppDomain.CurrentDomain.ProcessExit += (sender, e) => File.Delete(SecureStorage.FilePath);
 				MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.AlertArguments>(AlertSubscriber, Page.AlertSignalName, (page, alert) =>
 				{
 					Alerts.Add(alert.Message);
@@ -49,7 +51,6 @@ namespace ZalteLin.Tests.Forms
 			foreach (var name in new[] { "www1", "www2", "api", "api-b" })
 				Site.SetUp(name, true);
 			Site.Version = ConfigHelper.Version;
-			SecureStorage.FilePath = Path.Combine(Path.GetTempPath(), "ZalteLin.Tests.Forms.SecureStorage.json");
 			File.Delete(SecureStorage.FilePath);
 			SmartDomainHelper.AvailableDomain = null;
 			Launcher.Opened.Clear();
