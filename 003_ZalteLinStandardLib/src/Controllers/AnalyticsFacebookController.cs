@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using ZalteLin.StandardLib.Interfaces;
-using ZalteLin.StandardLib.Models.FacebookDataModels;
+using static ZalteLin.StandardLib.Models.FacebookDataModels;
 using System.Collections.Generic;
 
 namespace ZalteLin.StandardLib.Controllers
