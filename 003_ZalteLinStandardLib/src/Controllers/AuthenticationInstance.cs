@@ -29,6 +29,10 @@ namespace ZalteLin.StandardLib.Controllers
             Google = 4,
             Twitter = 8,
             All = 15,
+            // The screens' names for every login: only the four bits above are ever read.
+            Synolio = All,
+            UserType = All,
+            AccessTokenAndApi = All,
         }
 
         private JS_FacebookCredential facebookCredential;

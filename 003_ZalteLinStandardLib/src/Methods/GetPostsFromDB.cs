@@ -8,7 +8,7 @@ namespace ZalteLin.StandardLib.Methods
     /// <summary>
     /// Works out the times a repeating post goes out from its year, month, week and day rules.
     /// </summary>
-    public class GetPostsFromDB
+    public static class GetPostsFromDB
     {
         /// <summary>
         /// Lists send times from the post start up to timeLimit past the first send time.
@@ -134,7 +134,7 @@ namespace ZalteLin.StandardLib.Methods
         /// Lists send times in a window starting at the day of checkStartTime and never ending past
         /// endTime.
         /// </summary>
-        public static DateTime[] GetDateTimes(PostScheduling post, TimeSpan timeLimit, DateTime checkStartTime)
+        public static DateTime[] GetDateTimes(this PostScheduling post, TimeSpan timeLimit, DateTime checkStartTime)
         {
             var dates = new List<DateTime>();
             int[] months = GetMonthArray(post.jS_PostYears);

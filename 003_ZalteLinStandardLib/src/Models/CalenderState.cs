@@ -12,6 +12,10 @@ namespace ZalteLin.StandardLib.Models
         EveryDay,
         EveryOtherDay,
         WeekdaysOnly,
-        WeekEndsOnly
+        WeekEndsOnly,
+        // The screens' names; the numbers are stored on the server.
+        Custom = UserSetup,
+        Weekdays = WeekdaysOnly,
+        Weekends = WeekEndsOnly
     }
 }
