@@ -197,7 +197,7 @@ namespace ZalteLin.StandardLib.Methods
         {
             int month = checkDate.Month;
             int week = GetWeekOfMonth(checkDate);
-            int day = checkDate.Day;
+            int day = (int)checkDate.DayOfWeek;
 
             // Example: 22:00 plus 3 hours gives 01:00, which is within a 3 hour limit.
             var time = checkDate.Add(timeLimit).TimeOfDay;

@@ -1,0 +1,73 @@
+using System;
+using System.Linq;
+using Xunit;
+using ZalteLin.StandardLib.Methods;
+using ZalteLin.StandardLib.Models.API;
+
+namespace ZalteLin.Tests.Library
+{
+	public class ScheduleTests
+	{
+		static PostScheduling Post(DateTime start, DateTime end, int[] days, int[] weeks, int[] months, params string[] times) => new PostScheduling
+		{
+			jS_Post = new JS_Post { startTime = start, endTime = end },
+			jS_PostDays = times.Select(t => new JS_PostDay { postTime = TimeSpan.Parse(t) }).ToArray(),
+			jS_PostWeeks = days.Select(d => new JS_PostWeek { postDay = d }).ToArray(),
+			jS_PostMonths = weeks.Select(w => new JS_PostMonth { postWeek = w }).ToArray(),
+			jS_PostYears = months.Select(m => new JS_PostYear { postMonth = m }).ToArray(),
+		};
+
+		static string Days(DateTime[] dates) => string.Join(" ", dates.Select(d => d.ToString("MM-dd HH:mm")));
+
+		[Fact]
+		public void GetDateTimes_ListsEachSendTimeOfTheWeekdaysInTheWindow()
+		{
+			var post = Post(new DateTime(2025, 1, 1), new DateTime(2026, 1, 1), new[] { 1, 3 }, new int[0], new int[0], "09:00", "17:00");
+
+			var dates = post.GetDateTimes(TimeSpan.FromDays(7), new DateTime(2025, 1, 6, 8, 0, 0));
+
+			Assert.Equal("01-06 09:00 01-06 17:00 01-08 09:00 01-08 17:00", Days(dates));
+		}
+
+		// Window: Mon 25 Nov 2024 for 14 days, one send at 09:00. Stored months and weeks start
+		// at 0 (003's convention: 11 is December), weekdays at 0 = Sunday.
+		[Theory]
+		[InlineData("months", "12-01 12-02 12-03 12-04 12-05 12-06 12-07 12-08")]
+		[InlineData("weeks", "12-01 12-02 12-03 12-04 12-05 12-06 12-07")]
+		[InlineData("weekends", "11-30 12-01 12-07 12-08")]
+		[InlineData("end", "11-25 11-26 11-27")]
+		[InlineData("late start", "12-05 12-06 12-07 12-08")]
+		[InlineData("no times", "")]
+		public void GetDateTimes_Rules(string rule, string expected)
+		{
+			DateTime start = new DateTime(2024, 1, 1), end = new DateTime(2026, 1, 1);
+			int[] none = new int[0], days = none, weeks = none, months = none;
+			var times = new[] { "09:00" };
+			switch (rule)
+			{
+				case "months": months = new[] { 11 }; break;
+				case "weeks": weeks = new[] { 0 }; break;
+				case "weekends": days = new[] { 0, 6 }; break;
+				case "end": end = new DateTime(2024, 11, 27, 12, 0, 0); break;
+				case "late start": start = new DateTime(2024, 12, 5); break;
+				case "no times": times = new string[0]; break;
+			}
+
+			var dates = GetPostsFromDB.GetDateTimes(Post(start, end, days, weeks, months, times), TimeSpan.FromDays(14), new DateTime(2024, 11, 25));
+
+			Assert.Equal(expected, string.Join(" ", dates.Select(d => d.ToString("MM-dd"))));
+			Assert.All(dates, d => Assert.Equal(9, d.Hour));
+		}
+
+		// Slip: the weekday rules were matched against the day of the month.
+		[Theory]
+		[InlineData(15, true)]  // Wednesday 15 January 2025
+		[InlineData(3, false)]  // Friday 3 January 2025
+		public void GetPostGoingOut_MatchesTheWeekdayRule(int dayOfMonth, bool expected)
+		{
+			var post = Post(new DateTime(2025, 1, 1), new DateTime(2026, 1, 1), new[] { (int)DayOfWeek.Wednesday }, new int[0], new int[0], "00:30");
+
+			Assert.Equal(expected, GetPostsFromDB.GetPostGoingOut(post, new DateTime(2025, 1, dayOfMonth), TimeSpan.FromHours(1)));
+		}
+	}
+}
