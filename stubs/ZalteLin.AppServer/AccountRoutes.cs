@@ -46,6 +46,8 @@ namespace ZalteLin.AppServer
 			{
 				case "POST account/changepassword":
 					return ChangePassword(account, Json(body));
+				case "POST twitterauth/createcontext":
+					return TwitterContext(Json(body));
 				case "GET account/phonenumber":
 					return Ok(new JsonObject { ["Number"] = account.PhoneNumber ?? "" });
 				case "POST account/phonenumber":

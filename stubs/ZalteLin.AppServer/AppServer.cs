@@ -24,6 +24,9 @@ namespace ZalteLin.AppServer
 		public Dictionary<string, Grant> Tokens = new Dictionary<string, Grant>();
 		// Mail the server would have sent (password resets).
 		public List<JsonObject> Outbox = new List<JsonObject>();
+		// The app's Twitter consumer keys, made on first use.
+		public string ConsumerKey;
+		public string ConsumerSecret;
 	}
 
 	public class Grant
@@ -223,6 +226,8 @@ namespace ZalteLin.AppServer
 				return GraphMe(query["access_token"]);
 			if (method == "GET" && route == "signin/google/oauth2/v2/userinfo")
 				return GoogleUserInfo(query["access_token"] ?? authorization?.Replace("Bearer ", ""));
+			if (method == "GET" && route == "signin/twitter/authorize" && Uri.IsWellFormedUriString(query["oauth_callback"], UriKind.Absolute))
+				return new Reply { Status = 302, Location = query["oauth_callback"] + "?oauth_token=" + query["oauth_token"] + "&oauth_verifier=" + NewToken() };
 			if (!route.StartsWith("api/"))
 				return NotFound();
 
@@ -434,6 +439,33 @@ namespace ZalteLin.AppServer
 			if (account == null)
 				return new Reply { Status = 401, Body = "{\"error\":{\"code\":401,\"message\":\"Invalid Credentials\"}}" };
 			return Ok(new JsonObject { ["id"] = account.Id.ToString(), ["given_name"] = account.FirstName, ["family_name"] = account.LastName, ["email"] = account.Email });
+		}
+
+		/// <summary>
+		/// The Twitter sign-in context: the app's consumer keys and a request token, with the address of the
+		/// Twitter sign-in stand-in that sends the user back to redirectUrl.
+		/// </summary>
+		Reply TwitterContext(JsonNode model)
+		{
+			if (State.ConsumerKey == null)
+			{
+				State.ConsumerKey = NewToken();
+				State.ConsumerSecret = NewToken();
+				dirty = true;
+			}
+			var key = NewToken();
+			return Ok(new JsonObject
+			{
+				["AuthorizationURL"] = BaseUrl + "signin/twitter/authorize?oauth_token=" + key + "&oauth_callback=" + Uri.EscapeDataString((string)Get(model, "redirectUrl") ?? ""),
+				["Token"] = new JsonObject
+				{
+					["ConsumerCredentials"] = new JsonObject { ["ConsumerKey"] = State.ConsumerKey, ["ConsumerSecret"] = State.ConsumerSecret, ["ApplicationOnlyBearerToken"] = null },
+					["AuthorizationKey"] = key,
+					["AuthorizationSecret"] = NewToken(),
+					["VerifierCode"] = null,
+					["AuthorizationUniqueIdentifier"] = NewToken(),
+				},
+			});
 		}
 
 		#endregion
