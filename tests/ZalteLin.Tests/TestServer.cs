@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using ZalteLin.AppServer;
 using ZalteLin.StandardLib;
 using ZalteLin.StandardLib.Controllers;
@@ -25,7 +27,18 @@ namespace ZalteLin.Tests
 				if (Server == null)
 				{
 					var stateDir = Path.Combine(Path.GetTempPath(), "ZalteLin.Tests." + Guid.NewGuid().ToString("N"));
-					Server = global::ZalteLin.AppServer.AppServer.Start(stateDir);
+					// The port is fixed; another test run on this machine may hold it for a while.
+					for (int attempt = 0; Server == null; attempt++)
+					{
+						try
+						{
+							Server = global::ZalteLin.AppServer.AppServer.Start(stateDir);
+						}
+						catch (HttpListenerException) when (attempt < 120)
+						{
+							Thread.Sleep(1000);
+						}
+					}
 					AppDomain.CurrentDomain.ProcessExit += (s, e) =>
 					{
 						Server.Stop();
