@@ -147,11 +147,11 @@ namespace ZalteLin.StandardLib.Controllers
         public PostsData GetPosts(string pagingURL)
         {
             string postsResponce = Utils.CreateWebRequest(pagingURL);
-            InsitePostsData insitePostsData = JsonConvert.DeserializeObject<InsitePostsData>(postsResponce);
-            if (insitePostsData.posts == null)
+            PostsData postsData = JsonConvert.DeserializeObject<PostsData>(postsResponce);
+            if (postsData.data == null)
                 return null;
 
-            return insitePostsData.posts;
+            return postsData;
         }
     }
 }

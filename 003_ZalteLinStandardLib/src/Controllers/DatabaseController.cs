@@ -220,7 +220,7 @@ namespace ZalteLin.StandardLib.Controllers
                                 // Auth failures return null here without any console log.
                                 return null;
                             }
-                            Crashes.TrackError(new Exception("PostEntry: Error: " + response.StatusCode + " User :" + instance?.SynolioTokenResponce.userName + " Api Ref: " + entry.PostApiRefrence + " Object Data: " + entry.ToPost() + " Return: " + content));
+                            Crashes.TrackError(new Exception("PostEntry: Error: " + response.StatusCode + " User :" + instance?.SynolioTokenResponce.userName + " Api Ref: " + (postApiOveride ?? entry.PostApiRefrence) + " Object Data: " + entry.ToPost() + " Return: " + content));
                             return null;
                         }
                         else
