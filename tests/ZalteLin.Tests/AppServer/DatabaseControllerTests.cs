@@ -66,7 +66,7 @@ namespace ZalteLin.Tests.AppServer
 
 			Assert.Null(await DatabaseController.PostEntry(new JS_AccountTagLink { tagId = 99 }, me));
 			var stranger = new AuthenticationInstance { SynolioTokenResponce = new SynolioTokenResponce { access_token = "unknown", userName = "x" } };
-			Assert.Null(await DatabaseController.FetchUserEntry<JS_AccountInfo>(JS_AccountInfo.GetApiRefrence, stranger));
+			Assert.Null(await DatabaseController.FetchNonTypedData("api/AccountSubscriptions/Get", null, stranger));
 		}
 
 		[Theory]
