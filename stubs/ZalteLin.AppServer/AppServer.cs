@@ -159,7 +159,7 @@ namespace ZalteLin.AppServer
 					{
 						reply = Route(context.Request.HttpMethod.ToUpperInvariant(), context.Request.Url.AbsolutePath.Trim('/'), context.Request.QueryString, body, context.Request.Headers["Authorization"]);
 					}
-					catch (Exception e) when (e is JsonException || e is FormatException || e is InvalidOperationException || e is NullReferenceException)
+					catch (Exception e) when (e is JsonException || e is FormatException || e is InvalidOperationException || e is NullReferenceException || e is ArgumentException)
 					{
 						reply = Invalid("The request is invalid.");
 					}
