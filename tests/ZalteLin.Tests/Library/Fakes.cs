@@ -49,14 +49,20 @@ namespace ZalteLin.Tests.Library
 	/// </summary>
 	class TinyServer : IDisposable
 	{
-		readonly HttpListener listener = new HttpListener();
+		HttpListener listener = new HttpListener();
 		public int Requests;
 		public string LastAuthorization;
 
 		public TinyServer(int status, string body)
 		{
-			listener.Prefixes.Add("http://localhost:49204/libtest/");
-			listener.Start();
+			// The port is fixed; another test run on this machine may hold it for a while.
+			for (int attempt = 0; !listener.IsListening; attempt++)
+			{
+				listener = new HttpListener();
+				listener.Prefixes.Add("http://localhost:49204/libtest/");
+				try { listener.Start(); }
+				catch (HttpListenerException) when (attempt < 120) { Thread.Sleep(1000); }
+			}
 			Task.Run(() =>
 			{
 				while (listener.IsListening)
