@@ -13,6 +13,14 @@ namespace ZalteLin.Tests.Library
 
 		public DatabaseControllerTests() => Utils.localDebug = true;
 
+		[Fact]
+		public async Task CheckDatabaseConnection_FindsTheServer()
+		{
+			TestServer.Start();
+
+			Assert.True(await DatabaseController.CheckDatabaseConnection());
+		}
+
 		// Only a thrown exception (here: a reply that is not an array) is tried again; an error
 		// status is final.
 		[Theory]
