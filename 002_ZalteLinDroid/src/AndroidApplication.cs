@@ -21,9 +21,7 @@ using Newtonsoft.Json;
 using Plugin.CurrentActivity;
 using AndroidNative = Android;
 using Acr.UserDialogs;
-using ZalteLin.Droid.BackgroundWorker;
 using Xamarin.Forms.GoogleMaps.Android;
-using MovinMap = ZalteLin.Map.MovinMap;
 using ZalteLin;
 
 namespace ZalteLin.Droid
@@ -71,22 +69,12 @@ namespace ZalteLin.Droid
 				builder.RegisterInstance(ApplicationContext).As<Context>();
 
                 builder.RegisterType<LocalNotificationService>().AsSelf().AsImplementedInterfaces().SingleInstance();
-				builder.RegisterType<LocalLocationService>().AsImplementedInterfaces();
 				builder.RegisterType<LocalMotionActivityService>().AsImplementedInterfaces();
-				builder.RegisterType<LocalVoip>().AsImplementedInterfaces();
-				builder.RegisterType<LocalSound>().AsImplementedInterfaces();
-				builder.RegisterType<LocalAudioRecording>().AsImplementedInterfaces();
-				builder.RegisterType<LocalFlic>().AsImplementedInterfaces();
-				builder.RegisterType<LocalFlic2>().AsImplementedInterfaces();
-				builder.RegisterType<LocalMovin>().AsImplementedInterfaces();
 				builder.RegisterType<LocalLockScreen>().AsImplementedInterfaces();
 				builder.RegisterType<LocalSMSSender>().AsSelf().AsImplementedInterfaces().SingleInstance();
-				builder.RegisterType<LocalTimer>().AsSelf().AsImplementedInterfaces().SingleInstance();
 				builder.RegisterType<LocalUpdateInterval>().AsImplementedInterfaces();
-				builder.RegisterType<LocalPermissionService>().AsImplementedInterfaces();
 				builder.RegisterType<LocalHWKey>().AsImplementedInterfaces().SingleInstance();
 				builder.RegisterType<LocalServiceHandler>().AsImplementedInterfaces().SingleInstance();
-                builder.RegisterType<BackgroundAppRefresh>().AsSelf().AsImplementedInterfaces().SingleInstance();
 				builder.RegisterInstance(ApplicationContext);
 
             });

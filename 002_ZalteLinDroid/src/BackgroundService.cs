@@ -46,7 +46,7 @@ namespace ZalteLin.Droid
 		{
 			base.OnStartCommand(intent, flags, startId);
 
-			var intentMainActivity = new Intent(this, typeof(SplashActivity));
+			var intentMainActivity = new Intent(this, typeof(Code.Activitys.SplashScreenActivivty));
 
 			// Flags 0 means the intent has no mutability flag; targets that require one will
 			// reject it.

@@ -26,7 +26,7 @@ namespace ZalteLin.Droid
             {
                 return Task.Run<List<SignificantActivity>>(() => {
                     // Callers get null, not an empty list, and must check for it.
-                    return null;
+                    return (List<SignificantActivity>)null;
                 });
             }
         }

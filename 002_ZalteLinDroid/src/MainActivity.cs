@@ -93,7 +93,7 @@ namespace ZalteLin.Droid
                 }
                 return true;
             }                
-            return false;
+            return base.OnKeyDown(keyCode, e);
         }
 
         public override bool OnKeyUp([GeneratedEnum] Keycode keyCode, KeyEvent e)
@@ -106,7 +106,7 @@ namespace ZalteLin.Droid
                 hwKeyProcessed = false;
                 return true;
             }
-            return false;
+            return base.OnKeyUp(keyCode, e);
         }
 
         public override bool OnKeyLongPress([GeneratedEnum] Keycode keyCode, KeyEvent e)
@@ -119,7 +119,18 @@ namespace ZalteLin.Droid
                 // OnKeyDown.
                 return true;
             }
-            return false;
+            return base.OnKeyLongPress(keyCode, e);
+        }
+
+        public override void OnBackPressed()
+        {
+            // The back key goes back in the site's history while the site is shown.
+            if ((_app.MainPage as Xamarin.Forms.NavigationPage)?.CurrentPage is Pages.SmartSite smartSite)
+            {
+                smartSite.GoBack();
+                return;
+            }
+            base.OnBackPressed();
         }
 
         protected override void OnNewIntent(Intent intent)
