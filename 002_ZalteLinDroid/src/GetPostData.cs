@@ -1111,14 +1111,14 @@ namespace ZalteLin.Droid
 
 			// Blocks on the network to find and delete the account's link to this system post. The
 			// cached system post list is then updated under its lock.
-			List<JS_AccountSystemPostLink> systemPostLinks = new List<JS_AccountSystemPostLink>( DatabaseController.FetchUserEntry<JS_AccountSystemPostLink>(JS_AccountSystemPostLink.GetAccountApiRefrence,AuthenticationStore.instance,(int)AccountPages.Home).GetAwaiter().GetResult());
+			List<JS_AccountSystemPostLink> systemPostLinks = new List<JS_AccountSystemPostLink>( DatabaseController.FetchUserEntry<JS_AccountSystemPostLink>(JS_AccountSystemPostLink.GetAccountApiRefrence,AuthenticationStore.instance).GetAwaiter().GetResult());
 			if(systemPostLinks == null)
 			{
 				return;
 			}
 
 			JS_AccountSystemPostLink link = systemPostLinks.Find(e => e.systemPostId == systemPostLink.id);
-			DatabaseController.DeleteEntry(link,link.id, AuthenticationStore.instance, (int)AccountPages.Home).GetAwaiter().GetResult();
+			DatabaseController.DeleteEntry(link,link.id, AuthenticationStore.instance).GetAwaiter().GetResult();
 
 			lock (DataStore.SystemPostListLock)
 			{
@@ -1654,7 +1654,7 @@ namespace ZalteLin.Droid
 						leasedUrl = "",
 					};
 
-					var x = await DatabaseController.PutEntry(postImage, postImage.id, AuthenticationStore.instance, (int)AccountPages.Home);
+					var x = await DatabaseController.PutEntry(postImage, postImage.id, AuthenticationStore.instance);
 					if (x != null)
 					{
 						//copy picture to local memory
@@ -1683,7 +1683,7 @@ namespace ZalteLin.Droid
 						leasedUrl = "",
 					};
 
-					var x = await DatabaseController.PostEntry(postImage, AuthenticationStore.instance, (int)AccountPages.Home);
+					var x = await DatabaseController.PostEntry(postImage, AuthenticationStore.instance);
 					if (x != null)
 					{
 						PostResponce<CustomPostImage> postReturn = JsonConvert.DeserializeObject<PostResponce<CustomPostImage>>(x);
@@ -1723,7 +1723,7 @@ namespace ZalteLin.Droid
 				{
 					leasedUrl = systemImageLink,
 					postID = post.jS_Post.id
-				}, AuthenticationStore.instance, (int)AccountPages.Home);
+				}, AuthenticationStore.instance);
 
 				if (response != null)
 				{
@@ -1748,7 +1748,7 @@ namespace ZalteLin.Droid
 			// the user has cleared the image
 			if (LoadedPost != null && LoadedPost.jS_CustomImageIds != null && LoadedPost.jS_CustomImageIds.Length > 0)
 			{
-				var response = await DatabaseController.DeleteEntry(new JS_CustomPostImage { id = LoadedPost.jS_CustomImageIds[0] }, LoadedPost.jS_CustomImageIds[0], AuthenticationStore.instance, (int)AccountPages.Home);
+				var response = await DatabaseController.DeleteEntry(new JS_CustomPostImage { id = LoadedPost.jS_CustomImageIds[0] }, LoadedPost.jS_CustomImageIds[0], AuthenticationStore.instance);
 				return;
 			}
 
@@ -1768,7 +1768,7 @@ namespace ZalteLin.Droid
 				postScheduling.jS_Post.startTime = LoadedPost.jS_Post.startTime;
 			}
 
-			var postReturn = DatabaseController.PostEntry(postScheduling, AuthenticationStore.instance, (int)AccountPages.Home);
+			var postReturn = DatabaseController.PostEntry(postScheduling, AuthenticationStore.instance);
 			postReturn.Wait();
 			if (postReturn.Result != null)
 			{
@@ -1932,7 +1932,7 @@ namespace ZalteLin.Droid
 		{
 			int imageId = systemImages[0];
 
-			JS_SystemImage info = await DatabaseController.FetchEntry<JS_SystemImage>(JS_SystemImage.GetApiRefrence, imageId, AuthenticationStore.instance, (int)AccountPages.Home);
+			JS_SystemImage info = await DatabaseController.FetchEntry<JS_SystemImage>(JS_SystemImage.GetApiRefrence, imageId, AuthenticationStore.instance);
 
 			// Everything from the last '?' onward is dropped, so the stored link carries no query
 			// string. A path without '?' would make LastIndexOf return -1, and Remove would throw.
@@ -1976,7 +1976,7 @@ namespace ZalteLin.Droid
 		/// </summary>
 		private async Task DownloadSystemImageToLocal(int imageId)
 		{
-			JS_SystemImage dataFetch = await DatabaseController.FetchEntry<JS_SystemImage>(JS_SystemImage.GetApiRefrence, imageId, AuthenticationStore.instance, (int)AccountPages.Home);
+			JS_SystemImage dataFetch = await DatabaseController.FetchEntry<JS_SystemImage>(JS_SystemImage.GetApiRefrence, imageId, AuthenticationStore.instance);
 
 			if (dataFetch == null)
 			{

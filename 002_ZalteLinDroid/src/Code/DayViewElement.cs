@@ -55,8 +55,8 @@ namespace ZalteLin.Droid.Code
 
         public enum DayViewTypes
         {
-            system,
-            custom
+            SystemPost,
+            BasePost
         }
 
         public delegate void PostSwitched(bool state);
