@@ -1,0 +1,258 @@
+// Stands in for the Android platform: the phone behind the API stand-in. One UI thread (the main looper), the app's
+// resources (Resource class ids, layout and values XML), the activity stack, and a registry of what the phone shows
+// (toasts, dialogs, notifications, started services, URLs handed to a browser) that the device and tests read.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Xml.Linq;
+using Android.App;
+using Android.Content;
+
+namespace Android.StandIn
+{
+	/// <summary>An activity (e.g. the Forms head) that shows and acts on its own screen instead of a view tree.</summary>
+	public interface IDeviceScreen
+	{
+		string Describe();
+		/// <summary>Runs a device command (tap, type, dialog, ...) on this screen; false when it does not know the target.</summary>
+		bool Command(string verb, string target, string text);
+	}
+
+	public class UiLoop : SynchronizationContext
+	{
+		readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+		readonly Thread thread;
+		int busy;
+		internal DateTime LastWork = DateTime.UtcNow;
+
+		public UiLoop()
+		{
+			thread = new Thread(Run) { IsBackground = true, Name = "main" };
+			thread.Start();
+		}
+
+		void Run()
+		{
+			SetSynchronizationContext(this);
+			foreach (var work in queue.GetConsumingEnumerable())
+			{
+				Interlocked.Increment(ref busy);
+				try { work(); }
+				catch (Exception e) { Phone.Crash(e); }
+				finally { Interlocked.Decrement(ref busy); LastWork = DateTime.UtcNow; }
+			}
+		}
+
+		public bool IsCurrent => Thread.CurrentThread == thread;
+		public bool Idle => queue.Count == 0 && busy == 0;
+		public void Enqueue(Action a) { LastWork = DateTime.UtcNow; queue.Add(a); }
+		public override void Post(SendOrPostCallback d, object state) => Enqueue(() => d(state));
+		public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
+		public override SynchronizationContext CreateCopy() => this;
+
+		/// <summary>Runs the action on the UI thread and waits for it; its exception is thrown here.</summary>
+		public void Invoke(Action a)
+		{
+			if (IsCurrent) { a(); return; }
+			Exception error = null;
+			using (var done = new ManualResetEventSlim())
+			{
+				Enqueue(() => { try { a(); } catch (Exception e) { error = e; } finally { done.Set(); } });
+				done.Wait();
+			}
+			if (error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
+		}
+	}
+
+	public class ShownNotification
+	{
+		public int Id; public string Title, Text; public Notification Notification;
+		public override string ToString() => $"#{Id} {Title}: {Text}";
+	}
+
+	public static class Phone
+	{
+		public static readonly UiLoop Ui = new UiLoop();
+		static Assembly app;
+		static Dictionary<string, int> ids;
+		static Dictionary<int, string> idNames;
+
+		public static readonly List<string> Toasts = new List<string>();
+		public static readonly List<Dialog> Dialogs = new List<Dialog>();
+		public static readonly List<ShownNotification> Notifications = new List<ShownNotification>();
+		public static readonly List<Service> Services = new List<Service>();
+		public static readonly List<string> BrowserUrls = new List<string>();
+		public static readonly List<Intent> OtherIntents = new List<Intent>();
+		public static readonly List<Exception> Crashes = new List<Exception>();
+		internal static readonly List<Activity> Stack = new List<Activity>();
+		public static Application Application { get; internal set; }
+
+		/// <summary>The app assembly (the one holding the generated Resource class and the activities).</summary>
+		public static Assembly App
+		{
+			get => app;
+			set { app = value; ids = null; idNames = null; }
+		}
+
+		/// <summary>The app's Resources folder (layout/, values/); found next to the app assembly or above it when not set.</summary>
+		public static string ResourceDir { get; set; }
+
+		public static Activity CurrentActivity { get { lock (Stack) return Stack.LastOrDefault(a => !a.IsFinishing); } }
+		public static IReadOnlyList<Activity> Activities { get { lock (Stack) return Stack.ToList(); } }
+
+		public static void Crash(Exception e)
+		{
+			lock (Crashes) Crashes.Add(e);
+			Console.Error.WriteLine("CRASH: " + e);
+		}
+
+		internal static void Record<T>(List<T> list, T item) { lock (list) list.Add(item); }
+
+		/// <summary>Waits until the UI thread has had no work for quietMs (or maxMs passed).</summary>
+		public static void Settle(int quietMs = 300, int maxMs = 15000)
+		{
+			var end = DateTime.UtcNow.AddMilliseconds(maxMs);
+			while (DateTime.UtcNow < end)
+			{
+				if (Ui.Idle && (DateTime.UtcNow - Ui.LastWork).TotalMilliseconds >= quietMs) return;
+				Thread.Sleep(20);
+			}
+		}
+
+		/// <summary>Forgets everything shown and every activity (for a fresh start).</summary>
+		public static void Reset()
+		{
+			Ui.Invoke(() =>
+			{
+				lock (Stack) Stack.Clear();
+				foreach (var l in new System.Collections.IList[] { Toasts, Dialogs, Notifications, Services, BrowserUrls, OtherIntents, Crashes })
+					lock (l) l.Clear();
+				Application = null;
+			});
+		}
+
+		// ---- resources ----
+
+		internal static Type ResourceClass(string nested)
+		{
+			var res = App?.GetTypes().FirstOrDefault(t => t.Name == "Resource" && t.DeclaringType == null && t.GetNestedType("Layout") != null);
+			return res?.GetNestedType(nested);
+		}
+
+		static IEnumerable<KeyValuePair<string, int>> Constants(string nested)
+		{
+			var t = ResourceClass(nested);
+			if (t == null) yield break;
+			foreach (var f in t.GetFields(BindingFlags.Public | BindingFlags.Static))
+				if (f.FieldType == typeof(int)) yield return new KeyValuePair<string, int>(f.Name, (int)f.GetValue(null));
+		}
+
+		public static int Id(string name)
+		{
+			if (ids == null)
+			{
+				ids = new Dictionary<string, int>();
+				foreach (var kv in Constants("Id")) ids[kv.Key] = kv.Value;
+			}
+			lock (ids)
+			{
+				if (!ids.TryGetValue(name, out int id))
+					ids[name] = id = 0x7f7f0000 + ids.Count; // an id the Resource class lacks still gets one of its own
+				return id;
+			}
+		}
+
+		public static string IdName(int id)
+		{
+			if (idNames == null)
+			{
+				Id("");
+				lock (ids) idNames = ids.GroupBy(kv => kv.Value).ToDictionary(g => g.Key, g => g.First().Key);
+			}
+			lock (ids)
+				if (!idNames.TryGetValue(id, out var n))
+				{
+					n = ids.FirstOrDefault(kv => kv.Value == id).Key;
+					if (n != null) idNames[id] = n;
+				}
+			return idNames.TryGetValue(id, out var name) ? name : null;
+		}
+
+		public static string ResourceName(string nested, int id) => Constants(nested).FirstOrDefault(kv => kv.Value == id).Key;
+
+		public static string ResourcesFolder()
+		{
+			if (ResourceDir != null) return ResourceDir;
+			var dir = Path.GetDirectoryName(App?.Location ?? AppContext.BaseDirectory);
+			if (Directory.Exists(Path.Combine(dir, "Resources", "layout"))) return ResourceDir = Path.Combine(dir, "Resources");
+			for (var d = new DirectoryInfo(dir); d != null; d = d.Parent)
+				foreach (var sub in new[] { "", "002_ZalteLinDroid", "002_ZalteLinDroid/src" })
+					if (Directory.Exists(Path.Combine(d.FullName, sub, "Resources", "layout")))
+						return ResourceDir = Path.Combine(d.FullName, sub, "Resources");
+			throw new DirectoryNotFoundException("the app's Resources folder (set Phone.ResourceDir)");
+		}
+
+		static XElement values;
+		internal static IEnumerable<XElement> Values()
+		{
+			if (values == null)
+			{
+				values = new XElement("all");
+				var dir = Path.Combine(ResourcesFolder(), "values");
+				if (Directory.Exists(dir))
+					foreach (var f in Directory.GetFiles(dir, "*.xml")) values.Add(XDocument.Load(f).Root.Elements());
+			}
+			return values.Elements();
+		}
+
+		/// <summary>Resolves "@string/x" and plain text.</summary>
+		internal static string Text(string value)
+		{
+			if (value == null || !value.StartsWith("@string/")) return value;
+			var name = value.Substring(8);
+			return Values().FirstOrDefault(e => e.Name.LocalName == "string" && (string)e.Attribute("name") == name)?.Value ?? value;
+		}
+
+		internal static string[] StringArray(int id)
+		{
+			var name = ResourceName("Array", id) ?? throw new Content.Res.Resources.NotFoundException("array 0x" + id.ToString("x"));
+			var e = Values().FirstOrDefault(x => x.Name.LocalName.EndsWith("array") && (string)x.Attribute("name") == name)
+				?? throw new Content.Res.Resources.NotFoundException("array " + name);
+			return e.Elements("item").Select(i => Text(i.Value)).ToArray();
+		}
+
+		internal static XElement Layout(int id)
+		{
+			var name = ResourceName("Layout", id) ?? throw new Views.InflateException("no layout 0x" + id.ToString("x"));
+			var dir = Path.Combine(ResourcesFolder(), "layout");
+			var file = Directory.GetFiles(dir, "*.xml").FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase))
+				?? throw new Views.InflateException("no layout file " + name);
+			return XDocument.Load(file).Root;
+		}
+
+		/// <summary>Finds a view class named in a layout: a .NET full name, a Java-style lowercase name, or a bare Android widget name.</summary>
+		internal static Type ViewType(string name)
+		{
+			var names = name.Contains(".") ? new[] { name } : new[] { "Android.Widget." + name, "Android.Views." + name, "Android.Webkit." + name };
+			var assemblies = AppDomain.CurrentDomain.GetAssemblies();
+			foreach (var n in names)
+				foreach (var a in assemblies)
+				{
+					var t = a.GetType(n, false, false);
+					if (t != null) return t;
+				}
+			foreach (var a in new[] { App, typeof(Phone).Assembly }.Concat(assemblies).Where(a => a != null && !a.IsDynamic).Distinct())
+			{
+				Type[] types;
+				try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+				var t = types.FirstOrDefault(x => string.Equals(x.FullName, name, StringComparison.OrdinalIgnoreCase) && typeof(Views.View).IsAssignableFrom(x));
+				if (t != null) return t;
+			}
+			throw new Views.InflateException("Binary XML: Error inflating class " + name);
+		}
+	}
+}
