@@ -71,7 +71,6 @@ namespace ZalteLin.Droid
                 builder.RegisterType<LocalNotificationService>().AsSelf().AsImplementedInterfaces().SingleInstance();
 				builder.RegisterType<LocalMotionActivityService>().AsImplementedInterfaces();
 				builder.RegisterType<LocalLockScreen>().AsImplementedInterfaces();
-				builder.RegisterType<LocalSMSSender>().AsSelf().AsImplementedInterfaces().SingleInstance();
 				builder.RegisterType<LocalUpdateInterval>().AsImplementedInterfaces();
 				builder.RegisterType<LocalHWKey>().AsImplementedInterfaces().SingleInstance();
 				builder.RegisterType<LocalServiceHandler>().AsImplementedInterfaces().SingleInstance();

@@ -151,7 +151,7 @@ namespace Xamarin.Forms
 
 			protected override void EnableTimer()
 			{
-				timer = new Timer(_ => Device.BeginInvokeOnMainThread(SendSignals), null, 16, 16);
+				timer = new Timer(_ => Device.BeginInvokeOnMainThread(() => SendSignals()), null, 16, 16);
 			}
 
 			protected override void DisableTimer()

@@ -7,7 +7,7 @@ using Android.OS;
 
 namespace Xamarin.Forms.Platform.Android
 {
-	public class FormsAppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
+	public partial class FormsAppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
 	{
 		public static int TabLayoutResource { get; set; }
 
@@ -16,9 +16,9 @@ namespace Xamarin.Forms.Platform.Android
 		Page shownPage;
 
 		/// <summary>The Forms application this activity shows.</summary>
-		public Application FormsApplication { get; private set; }
+		public Xamarin.Forms.Application FormsApplication { get; private set; }
 
-		protected void LoadApplication(Application application)
+		protected void LoadApplication(Xamarin.Forms.Application application)
 		{
 			FormsApplication = application;
 			application.DescendantAdded += (sender, e) => Enable(e.Element);
@@ -50,7 +50,7 @@ namespace Xamarin.Forms.Platform.Android
 
 		void OnApplicationPropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
-			if (e.PropertyName == nameof(Application.MainPage))
+			if (e.PropertyName == nameof(Xamarin.Forms.Application.MainPage))
 			{
 				Show(FormsApplication.MainPage);
 			}
