@@ -359,13 +359,12 @@ namespace ZalteLin.Droid
 				satFlag = false;
 				sunFlag = false;
 				// ToggleSystemPost removes the item from tempAppointments, so the index steps back
-				// to revisit the slot that shifted down. The date is read from appointments, which
-				// stays unshrunk, so the indexes drift apart after the first removal.
+				// to revisit the slot that shifted down.
 				for (int i = 0; i < tempAppointments.Count; i++)
 				{
 					if (tempAppointments[i].Subject == "System Post")
 					{
-						ToggleSystemPost(appointments[i].StartTime, tempAppointments);
+						ToggleSystemPost(tempAppointments[i].StartTime, tempAppointments);
 						i--;
 					}
 				}
@@ -1434,10 +1433,8 @@ namespace ZalteLin.Droid
 					{
 						RecurenceType = (int)state
 					};
-					// This reads the field appointments, which still holds the previous
-					// collection, not appointmentsFromDB, and throws if that collection is empty.
 					if (state == CalenderState.EveryOtherDay)
-						dbModel.StartTime = appointments[0].StartTime.ToDateTime();
+						dbModel.StartTime = appointmentsFromDB[0].StartTime.ToDateTime();
 					var json = DatabaseController.PostEntry(dbModel, AuthenticationStore.instance).GetAwaiter().GetResult();
 					if (json != null)
 						dbModel = JsonConvert.DeserializeObject<AccountRecurrenceModel>(json);

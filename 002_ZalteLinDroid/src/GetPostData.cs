@@ -280,9 +280,9 @@ namespace ZalteLin.Droid
 			int day = Intent.GetIntExtra("day", 0);
 
 			postCalendar = Java.Util.Calendar.Instance;
-			postCalendar.Set(year, month, day);
+			postCalendar.Set(year, month - 1, day);
 			postDateTime = new DateTime(year, month, day);
-			dateText.Text += postCalendar.Get(Java.Util.CalendarField.DayOfMonth) + "/" + postCalendar.Get(Java.Util.CalendarField.Month) + "/" + postCalendar.Get(Java.Util.CalendarField.Year);
+			dateText.Text += postCalendar.Get(Java.Util.CalendarField.DayOfMonth) + "/" + (postCalendar.Get(Java.Util.CalendarField.Month) + 1) + "/" + postCalendar.Get(Java.Util.CalendarField.Year);
 
 			//returns a 0 indexed week number for any week in a month. the first week of the month will always be 0 depending
 			// on whether the week has more than 3 consecutive days in the current month. if it does it counts as week 0, else its a week 1.
@@ -1117,7 +1117,7 @@ namespace ZalteLin.Droid
 				return;
 			}
 
-			JS_AccountSystemPostLink link = systemPostLinks.Find(e => e.systemPostId == systemPostLink.id);
+			JS_AccountSystemPostLink link = systemPostLinks.Find(e => e.systemPostId == systemPostLink.postId);
 			DatabaseController.DeleteEntry(link,link.id, AuthenticationStore.instance).GetAwaiter().GetResult();
 
 			lock (DataStore.SystemPostListLock)
@@ -1163,7 +1163,7 @@ namespace ZalteLin.Droid
 			// If the current month alone already has enough post times, the answer is taken from
 			// it directly. With a year filter, this only applies when the current month is one of
 			// the chosen months.
-			if (Dates.Length - 1 >= occurneces)
+			if (Dates.Length >= occurneces)
 			{
 				if (year.Length == 0 || year.Any(e => e.postMonth == startOfMonth.Month))
 				{
@@ -1177,16 +1177,16 @@ namespace ZalteLin.Droid
 			if (year.Length == 0 || year.Length == 12)
 			{
 				// totalOccurneces is the running count of post times through the month held in
-				// Dates. The loop stops once that count, less one, reaches the target. The index
-				// is then worked out inside the last fetched month.
+				// Dates. The loop stops once that count reaches the target. The index is then
+				// worked out inside the last fetched month.
 				while (occurneces > totalOccurneces - 1)
 				{
 					totalOccurneces = totalOccurneces + Dates.Length;
 					startOfMonth = startOfMonth.AddMonths(1);
 
-					if (totalOccurneces - 1 >= occurneces)
+					if (totalOccurneces >= occurneces)
 					{
-						int index = occurneces - (totalOccurneces - Dates.Length);
+						int index = occurneces - 1 - (totalOccurneces - Dates.Length);
 						return Dates[index].AddMinutes(10);
 					}
 
@@ -1220,9 +1220,9 @@ namespace ZalteLin.Droid
 
 						totalOccurneces = totalOccurneces + Dates.Length;
 
-						if (totalOccurneces - 1 >= occurneces)
+						if (totalOccurneces >= occurneces)
 						{
-							int index = occurneces - (totalOccurneces- Dates.Length);
+							int index = occurneces - 1 - (totalOccurneces- Dates.Length);
 							return Dates[index].AddMinutes(10);
 						}
 					}
@@ -1482,7 +1482,7 @@ namespace ZalteLin.Droid
 			for (int i = 0; i < 12; i++)
 			{
 				//asserts month is not already listed
-				if (!MonthArray.Contains((int)time.DayOfWeek) && time.Month >= startDate.Month)
+				if (time.Month >= startDate.Month)
 				{
 					int month = time.Month;
 					if (!MonthArray.Contains(month))
@@ -1500,7 +1500,7 @@ namespace ZalteLin.Droid
 			//loop to add months smaller than start date to calander
 			for (int i = 0; i < 12; i++)
 			{
-				if (!MonthArray.Contains((int)time.DayOfWeek) && time.Month <= startDate.Month)
+				if (time.Month <= startDate.Month)
 				{
 					int month = time.Month;
 					if (!MonthArray.Contains(month))
@@ -1891,14 +1891,15 @@ namespace ZalteLin.Droid
 			}
 			
 
-			// Stored times are time-of-day values in UTC, as SaveOnClick writes them.
-			timeFirst.Text = postScheduling.jS_PostDays[0].postTime.ToString(@"hh\:mm");
-			firstTime = DateTime.Now.Date.Add(postScheduling.jS_PostDays[0].postTime);
+			// Stored times are time-of-day values in UTC, as SaveOnClick writes them, so they are
+			// shown and kept as local times.
+			firstTime = new DateTime(DateTime.UtcNow.Date.Add(postScheduling.jS_PostDays[0].postTime).Ticks, DateTimeKind.Utc).ToLocalTime();
+			timeFirst.Text = firstTime.ToString(@"HH\:mm");
 
 			if (postScheduling.jS_PostDays.Length > 1)
 			{
-  				timeSecond.Text = postScheduling.jS_PostDays[1].postTime.ToString(@"hh\:mm");
-				secondTime = DateTime.Now.Date.Add(postScheduling.jS_PostDays[1].postTime);
+				secondTime = new DateTime(DateTime.UtcNow.Date.Add(postScheduling.jS_PostDays[1].postTime).Ticks, DateTimeKind.Utc).ToLocalTime();
+  				timeSecond.Text = secondTime.ToString(@"HH\:mm");
 				secondTimeFlag = true;
 			}
 
@@ -2077,8 +2078,8 @@ namespace ZalteLin.Droid
 		/// <param name="jS_PostMonths">weeks that need to be on</param>
 		private void SetWeeks(JS_PostMonth[] jS_PostMonths)
 		{
-			// A stored set of exactly four weeks is shown as "all weeks".
-			if(jS_PostMonths.Length == 4)//actually its a week 0 no matter what
+			// A stored set of all the weeks (UseWeekArray saves 0 to 6) is shown as "all weeks".
+			if(jS_PostMonths.Length == weeksArray.Length)
 			{
 				allWeeks.CallOnClick();
 			}

@@ -124,16 +124,11 @@ namespace ZalteLin.Droid.Code
         public void SetSwitch(bool value)
         {
             Switch selectionSwitch = FindViewById<Switch>(Resource.Id.selectedSwitch);
-            if (value)
-            {
-                selectionSwitch.Checked = true;
-            }else if (selectionSwitch.Checked)
-            {
-                // PerformClick toggles the switch through its change handler, which raises
-                // PostSwitchedEvent(false) so subscribers hear about the change. If the switch is
-                // already off, nothing is raised.
-                selectionSwitch.PerformClick();
-            }
+            // The switch is set without its change handler, so PostSwitchedEvent is not raised:
+            // the caller has already done what the new state stands for.
+            selectionSwitch.CheckedChange -= SelectedSwitchClick;
+            selectionSwitch.Checked = value;
+            selectionSwitch.CheckedChange += SelectedSwitchClick;
             SetBackgroudColour((value) ? BackgroundColor : Color.LightGray);
         }
 

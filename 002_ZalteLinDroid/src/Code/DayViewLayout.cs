@@ -476,8 +476,8 @@ namespace ZalteLin.Droid.Code
             }
 
 
-            // Initialize must run after ImageBitmap is set. The download callbacks call it again
-            // once the bitmap arrives.
+            // Initialize must run after ImageBitmap is set. The download callbacks show the bitmap
+            // themselves once it arrives.
             baseDayView.Initialize();
             baseDayView.SetSwitch(dayViewDataModel.postScheduling.jS_Post.isActive);
             // The index is captured before Add, so it equals this element's position in both
@@ -607,7 +607,9 @@ namespace ZalteLin.Droid.Code
                 {
 
                     baseDayView.ImageBitmap = (cachedImages[imageId] = BitmapHelper.LoadAndResizeBitmap(imagePath, 300, 300));
-                    baseDayView.Initialize();
+                    ImageView image = baseDayView.FindViewById<ImageView>(Resource.Id.imageImageView);
+                    image.SetImageBitmap(baseDayView.ImageBitmap);
+                    image.Visibility = ViewStates.Visible;
                 });
             }
         }
@@ -669,7 +671,9 @@ namespace ZalteLin.Droid.Code
                 handler.Post(() =>
                 {
                     baseDayView.ImageBitmap = (cachedImages[imageId] = BitmapHelper.LoadAndResizeBitmap(imagePath, 300, 300));
-                    baseDayView.Initialize();
+                    ImageView image = baseDayView.FindViewById<ImageView>(Resource.Id.imageImageView);
+                    image.SetImageBitmap(baseDayView.ImageBitmap);
+                    image.Visibility = ViewStates.Visible;
                 });
             }
         }

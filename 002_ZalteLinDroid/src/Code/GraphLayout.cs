@@ -115,7 +115,7 @@ namespace ZalteLin.Droid.Code
                 DateTime currentTimeNow = DateTime.Now;
                 foreach (JS_PostHistory monthPost in monthPostHistory)
                 {
-                    if (monthPost.postTime.Month == currentTimeNow.Month || monthPost.postTime.Year == currentTimeNow.Year)
+                    if (monthPost.postTime.Month == currentTimeNow.Month && monthPost.postTime.Year == currentTimeNow.Year)
                     {
                         if (monthPost.postToFacebook != null && monthPost.postToFacebook.Length > 0)
                         {

@@ -107,10 +107,8 @@ namespace ZalteLin.Droid.Code
                 case MotionEventActions.Up:
                     {
                         TimeSpan period = DateTime.Now - lastDown;
-                        // Seconds is only the seconds part of the span, not its total. A hold of 3
-                        // to 59 seconds opens the page, while one of a full minute or more can
-                        // fail.
-                        if (period.Seconds > 2)
+                        // A hold of more than 2 seconds opens the page.
+                        if (period.TotalSeconds > 2)
                         {
                             Context.StartActivity(typeof(SubscriptionActivity));
                         }

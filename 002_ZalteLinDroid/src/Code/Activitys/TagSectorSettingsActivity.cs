@@ -414,7 +414,7 @@ namespace ZalteLin.Droid.Code.Activitys
 
             // The local caches are patched from the diff lists, not fetched again, so they only
             // match the server if every request above went through.
-            lock (DataStore.UserSectorsListLock)
+            lock (DataStore.UserTagsListLock)
             {
                 var storedTags = DataStore.UserTags;
                 // A fresh list made here is never stored back into DataStore, so when the cache
@@ -526,8 +526,7 @@ namespace ZalteLin.Droid.Code.Activitys
                 JS_Sector[] sectorIds;
                 JS_Tag[] tagIds;
                 // This branch takes UserSectorsListLock, and the tag branch below takes
-                // UserTagsListLock, while UploadUserSelection updated the tag cache under
-                // UserSectorsListLock, so the two tag sections do not guard each other.
+                // UserTagsListLock, as UploadUserSelection does.
                 lock (DataStore.UserSectorsListLock)
                 {
                     if (DataStore.UserSectors == null)
