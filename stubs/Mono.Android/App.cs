@@ -275,6 +275,7 @@ namespace Android.App
 			if (wasTop && next != null && !next.IsFinishing) { next.DoStart(true); next.DoResume(); }
 			activity.DoStop();
 			activity.DoDestroy();
+			foreach (var d in Phone.Dialogs.ToList().Where(d => d.Context == activity)) d.Dismiss();
 		}
 
 		/// <summary>The back key: the top activity's OnBackPressed.</summary>

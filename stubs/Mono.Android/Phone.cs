@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using DiagnosticListener = System.Diagnostics.DiagnosticListener;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -77,6 +78,21 @@ namespace Android.StandIn
 	public static class Phone
 	{
 		public static readonly UiLoop Ui = new UiLoop();
+		static int requests;
+		static Phone() { DiagnosticListener.AllListeners.Subscribe(new HttpWatch()); }
+
+		/// <summary>Counts the app's HTTP requests in flight, so Settle can wait for their answers too.</summary>
+		sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+		{
+			public void OnNext(DiagnosticListener l) { if (l.Name == "HttpHandlerDiagnosticListener") l.Subscribe(this); }
+			public void OnNext(KeyValuePair<string, object> e)
+			{
+				if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref requests);
+				else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") { Interlocked.Decrement(ref requests); Ui.LastWork = DateTime.UtcNow; }
+			}
+			public void OnError(Exception e) { }
+			public void OnCompleted() { }
+		}
 		static Assembly app;
 		static Dictionary<string, int> ids;
 		static Dictionary<int, string> idNames;
@@ -110,15 +126,15 @@ namespace Android.StandIn
 			Console.Error.WriteLine("CRASH: " + e);
 		}
 
-		internal static void Record<T>(List<T> list, T item) { lock (list) list.Add(item); }
+		public static void Record<T>(List<T> list, T item) { lock (list) list.Add(item); }
 
-		/// <summary>Waits until the UI thread has had no work for quietMs (or maxMs passed).</summary>
+		/// <summary>Waits until the UI thread has had no work and no HTTP request was open for quietMs (or maxMs passed).</summary>
 		public static void Settle(int quietMs = 300, int maxMs = 15000)
 		{
 			var end = DateTime.UtcNow.AddMilliseconds(maxMs);
 			while (DateTime.UtcNow < end)
 			{
-				if (Ui.Idle && (DateTime.UtcNow - Ui.LastWork).TotalMilliseconds >= quietMs) return;
+				if (Ui.Idle && Volatile.Read(ref requests) <= 0 && (DateTime.UtcNow - Ui.LastWork).TotalMilliseconds >= quietMs) return;
 				Thread.Sleep(20);
 			}
 		}

@@ -102,3 +102,11 @@ namespace Android.Gms.Tasks
 		public Exception Exception { get; }
 	}
 }
+
+namespace AndroidX.ViewPager.Widget
+{
+	public class ViewPager : Android.Views.ViewGroup
+	{
+		public ViewPager(Android.Content.Context context) : base(context) { }
+	}
+}
