@@ -23,17 +23,30 @@ namespace Android.StandIn
 		bool Command(string verb, string target, string text);
 	}
 
+	/// <summary>The main looper: one UI thread running posted work in order, and the SynchronizationContext of that thread, so an
+	/// await in UI code comes back to it. A UI thread blocked on a task (GetAwaiter().GetResult(), which the screens do while a
+	/// request answers) does not deadlock: await continuations posted while it waits run on the thread pool instead.</summary>
 	public class UiLoop : SynchronizationContext
 	{
 		readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+		readonly ConcurrentQueue<Continuation> waiting = new ConcurrentQueue<Continuation>();
 		readonly Thread thread;
 		int busy;
+		DateTime busySince;
 		internal DateTime LastWork = DateTime.UtcNow;
+
+		sealed class Continuation
+		{
+			public Action Work; int claimed;
+			public bool Claim() => Interlocked.Exchange(ref claimed, 1) == 0;
+			public bool Claimed => Volatile.Read(ref claimed) == 1;
+		}
 
 		public UiLoop()
 		{
 			thread = new Thread(Run) { IsBackground = true, Name = "main" };
 			thread.Start();
+			new Thread(Watch) { IsBackground = true, Name = "main-watch" }.Start();
 		}
 
 		void Run()
@@ -41,6 +54,7 @@ namespace Android.StandIn
 			SetSynchronizationContext(this);
 			foreach (var work in queue.GetConsumingEnumerable())
 			{
+				busySince = DateTime.UtcNow;
 				Interlocked.Increment(ref busy);
 				try { work(); }
 				catch (Exception e) { Phone.Crash(e); }
@@ -48,10 +62,29 @@ namespace Android.StandIn
 			}
 		}
 
+		void Watch()
+		{
+			while (true)
+			{
+				Thread.Sleep(50);
+				while (waiting.TryPeek(out var done) && done.Claimed) waiting.TryDequeue(out _);
+				if (waiting.IsEmpty || busy == 0 || (DateTime.UtcNow - busySince).TotalMilliseconds < 100 || (thread.ThreadState & ThreadState.WaitSleepJoin) == 0) continue;
+				while (waiting.TryDequeue(out var c))
+					if (c.Claim()) ThreadPool.QueueUserWorkItem(_ => { try { c.Work(); } catch (Exception e) { Phone.Crash(e); } });
+			}
+		}
+
 		public bool IsCurrent => Thread.CurrentThread == thread;
 		public bool Idle => queue.Count == 0 && busy == 0;
 		public void Enqueue(Action a) { LastWork = DateTime.UtcNow; queue.Add(a); }
-		public override void Post(SendOrPostCallback d, object state) => Enqueue(() => d(state));
+
+		public override void Post(SendOrPostCallback d, object state)
+		{
+			var c = new Continuation { Work = () => d(state) };
+			waiting.Enqueue(c);
+			Enqueue(() => { if (c.Claim()) c.Work(); });
+		}
+
 		public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
 		public override SynchronizationContext CreateCopy() => this;
 
