@@ -216,6 +216,11 @@ namespace Android.App
 					Phone.Record(Phone.BrowserUrls, data.ToString());
 				else
 					Phone.Record(Phone.OtherIntents, intent);
+				if (requestCode >= 0 && from is Activity caller)
+				{
+					Phone.WaitingForResult = (caller, requestCode, intent);
+					Phone.Ui.Enqueue(caller.DoPause);
+				}
 				return;
 			}
 			Phone.Ui.Enqueue(() => Launch(from as Activity, type, intent, requestCode));

@@ -175,10 +175,27 @@ namespace Android.Content
 		public abstract void OnReceive(Context context, Intent intent);
 	}
 
+	/// <summary>The media provider holds the images the device's user picked (Phone.AddImage): a picked document
+	/// (content://…documents/document/image:N) gives its document id, the media table gives its _data path.</summary>
 	public class ContentResolver : Java.Lang.Object
 	{
-		/// <summary>No content provider holds anything here: every query finds nothing.</summary>
-		public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder) => null;
+		public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
+		{
+			var id = Phone.ImageId(uri) ?? (uri.Equals(Android.Provider.MediaStore.Images.Media.ExternalContentUri) && selectionArgs?.Length == 1 ? selectionArgs[0] : null);
+			if (id == null || !Phone.Images.TryGetValue(id, out var path)) return null;
+			return uri.Path.Contains("/document/") ? new Cursor(("document_id", "image:" + id)) : new Cursor(("_id", id), ("_data", path));
+		}
+
+		sealed class Cursor : Java.Lang.Object, Android.Database.ICursor
+		{
+			readonly (string Name, string Value)[] row;
+			public Cursor(params (string, string)[] row) { this.row = row; }
+			public bool MoveToFirst() => true;
+			public string GetString(int columnIndex) => row[columnIndex].Value;
+			public int GetColumnIndex(string columnName) => Array.FindIndex(row, c => c.Name == columnName);
+			public int GetColumnIndexOrThrow(string columnName) => GetColumnIndex(columnName) is int i && i >= 0 ? i : throw new ArgumentException(columnName);
+			public void Close() { }
+		}
 	}
 }
 

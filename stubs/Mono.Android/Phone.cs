@@ -139,6 +139,31 @@ namespace Android.StandIn
 		public static readonly List<Exception> Crashes = new List<Exception>();
 		internal static readonly List<Activity> Stack = new List<Activity>();
 		public static Application Application { get; internal set; }
+		/// <summary>The activity waiting for an answer from outside the app (e.g. an image picker), with its request code.</summary>
+		public static (Activity Caller, int RequestCode, Intent Intent)? WaitingForResult { get; internal set; }
+		internal static readonly ConcurrentDictionary<string, string> Images = new ConcurrentDictionary<string, string>();
+
+		/// <summary>Puts an image file in the media provider; returns the content URI a document picker gives for it.</summary>
+		public static Android.Net.Uri AddImage(string path)
+		{
+			var id = (Images.Count + 1000).ToString();
+			Images[id] = Path.GetFullPath(path);
+			return Android.Net.Uri.Parse("content://com.android.providers.media.documents/document/image%3A" + id);
+		}
+
+		internal static string ImageId(Android.Net.Uri uri)
+		{
+			var last = uri.PathSegments.LastOrDefault();
+			return last == null ? null : uri.Path.Contains("/document/") ? last.Substring(last.IndexOf(':') + 1) : uri.Path.StartsWith("/external/images/media/") ? last : null;
+		}
+
+		/// <summary>The outside activity answers the waiting one (OnActivityResult, on the UI thread).</summary>
+		public static void AnswerResult(Result result, Intent data)
+		{
+			var w = WaitingForResult ?? throw new InvalidOperationException("no activity is waiting for a result");
+			WaitingForResult = null;
+			Ui.Invoke(() => { w.Caller.DoResult(w.RequestCode, result, data); w.Caller.DoResume(); });
+		}
 
 		/// <summary>The app assembly (the one holding the generated Resource class and the activities).</summary>
 		public static Assembly App
@@ -181,6 +206,7 @@ namespace Android.StandIn
 				foreach (var l in new System.Collections.IList[] { Toasts, Dialogs, Notifications, Services, BrowserUrls, OtherIntents, Crashes })
 					lock (l) l.Clear();
 				Application = null;
+				WaitingForResult = null;
 			});
 		}
 
@@ -287,6 +313,9 @@ namespace Android.StandIn
 		internal static Type ViewType(string name)
 		{
 			var names = name.Contains(".") ? new[] { name } : new[] { "Android.Widget." + name, "Android.Views." + name, "Android.Webkit." + name };
+			if (App != null)
+				foreach (var r in App.GetReferencedAssemblies())
+					try { Assembly.Load(r); } catch (IOException) { }
 			var assemblies = AppDomain.CurrentDomain.GetAssemblies();
 			foreach (var n in names)
 				foreach (var a in assemblies)

@@ -281,7 +281,7 @@ namespace Android.Provider
 			{
 				public static Android.Net.Uri ExternalContentUri => Android.Net.Uri.Parse("content://media/external/images/media");
 				public static Android.Graphics.Bitmap GetBitmap(Android.Content.ContentResolver cr, Android.Net.Uri url) =>
-					Android.Graphics.BitmapFactory.DecodeFile(url.Path) ?? throw new Java.IO.FileNotFoundException(url.ToString());
+					Android.Graphics.BitmapFactory.DecodeFile(Phone.Images.TryGetValue(Phone.ImageId(url) ?? "", out var path) ? path : url.Path) ?? throw new Java.IO.FileNotFoundException(url.ToString());
 			}
 		}
 	}

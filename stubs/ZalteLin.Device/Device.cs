@@ -17,7 +17,7 @@ namespace ZalteLin.Device
 {
 	public class Device
 	{
-		int toastsSeen;
+		int toastsSeen, intentsSeen;
 
 		/// <summary>A phone with this app installed; resourceDir is the app's Resources folder (found by itself when null).</summary>
 		public Device(Assembly app, string resourceDir = null)
@@ -138,10 +138,18 @@ namespace ZalteLin.Device
 			});
 		}
 
+		/// <summary>The back key; while an outside activity (a picker) is open for the app, it closes that one (RESULT_CANCELED).</summary>
 		public void Back()
 		{
-			if (Screen("back", null, null)) return;
-			Launcher.Back();
+			if (Phone.WaitingForResult != null) Phone.AnswerResult(Result.Canceled, null);
+			else if (!Screen("back", null, null)) Launcher.Back();
+			Settle();
+		}
+
+		/// <summary>In the picker the app opened (ACTION_GET_CONTENT), picks this image file.</summary>
+		public void Pick(string file)
+		{
+			Phone.AnswerResult(Result.Ok, new Intent().SetData(Phone.AddImage(file)));
 			Settle();
 		}
 
@@ -154,6 +162,15 @@ namespace ZalteLin.Device
 			if (d != null) Phone.Ui.Invoke(() => done = d.Answer(button, input));
 			Settle();
 			return done;
+		}
+
+		/// <summary>Taps a shown notification: its content intent is sent (and an auto-cancel notification goes away).</summary>
+		public void TapNotification(int id)
+		{
+			var n = Notifications.LastOrDefault(x => x.Id == id) ?? throw new ArgumentException("no notification #" + id);
+			if (n.Notification.AutoCancel) lock (Phone.Notifications) Phone.Notifications.Remove(n);
+			n.Notification.ContentIntent?.Send();
+			Settle();
 		}
 
 		/// <summary>A link tapped outside the app (e.g. a deep link): ACTION_VIEW for the uri.</summary>
@@ -210,6 +227,11 @@ namespace ZalteLin.Device
 			var toasts = Toasts;
 			foreach (var t in toasts.Skip(toastsSeen)) sb.AppendLine("toast: " + t);
 			toastsSeen = toasts.Count;
+			List<Intent> intents;
+			lock (Phone.OtherIntents) intents = Phone.OtherIntents.Skip(intentsSeen).ToList();
+			intentsSeen += intents.Count;
+			foreach (var i in intents) sb.AppendLine("intent: " + i + (i.Action == Intent.ActionChooser ? " " + i.GetParcelableExtra(Intent.ExtraIntent) : ""));
+			if (Phone.WaitingForResult is var (caller, code, _)) sb.AppendLine($"waiting: {caller.GetType().Name} for request {code} (pick <file> | back)");
 			foreach (var d in Dialogs.Where(d => d.Context == CurrentActivity || d.Context is not Activity)) sb.AppendLine("dialog: " + d);
 			foreach (var n in Notifications) sb.AppendLine("notification: " + n);
 			foreach (var s in Services) sb.AppendLine("service: " + s);

@@ -11,7 +11,7 @@ namespace ZalteLin.Device
 {
 	public static class Program
 	{
-		const string Help = "commands: tap <id|text> | type <id> <text> | hold <id> <ms> | back | open <uri> | browser | dialog <button>[=<input>] | wait [ms] | screen | quit";
+		const string Help = "commands: tap <id|text> | type <id> <text> | hold <id> <ms> | back | open <uri> | browser | dialog <button>[=<input>] | notification <id> | pick <file> | wait [ms] | screen | quit";
 
 		public static int Main(string[] args)
 		{
@@ -46,6 +46,8 @@ namespace ZalteLin.Device
 							var answer = line.Trim().Substring(6).Trim().Split('=', 2);
 							if (!device.Dialog(answer[0], answer.Length > 1 ? answer[1] : null)) Console.WriteLine("no dialog button " + answer[0]);
 							break;
+						case "pick": device.Pick(line.Trim().Substring(4).Trim()); break;
+						case "notification": device.TapNotification(int.Parse(Arg(1))); break;
 						case "wait": device.Wait(int.Parse(Arg(1) ?? "1000")); break;
 						case "screen": device.Settle(); break;
 						default: Console.WriteLine(Help); continue;
