@@ -216,6 +216,11 @@ namespace Android.App
 					Phone.Record(Phone.BrowserUrls, data.ToString());
 				else
 					Phone.Record(Phone.OtherIntents, intent);
+				if (requestCode >= 0 && from is Activity caller)
+				{
+					Phone.WaitingForResult = (caller, requestCode, intent);
+					Phone.Ui.Enqueue(caller.DoPause);
+				}
 				return;
 			}
 			Phone.Ui.Enqueue(() => Launch(from as Activity, type, intent, requestCode));
@@ -275,6 +280,7 @@ namespace Android.App
 			if (wasTop && next != null && !next.IsFinishing) { next.DoStart(true); next.DoResume(); }
 			activity.DoStop();
 			activity.DoDestroy();
+			foreach (var d in Phone.Dialogs.ToList().Where(d => d.Context == activity)) d.Dismiss();
 		}
 
 		/// <summary>The back key: the top activity's OnBackPressed.</summary>

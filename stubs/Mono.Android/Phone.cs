@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using DiagnosticListener = System.Diagnostics.DiagnosticListener;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -22,17 +23,30 @@ namespace Android.StandIn
 		bool Command(string verb, string target, string text);
 	}
 
+	/// <summary>The main looper: one UI thread running posted work in order, and the SynchronizationContext of that thread, so an
+	/// await in UI code comes back to it. A UI thread blocked on a task (GetAwaiter().GetResult(), which the screens do while a
+	/// request answers) does not deadlock: await continuations posted while it waits run on the thread pool instead.</summary>
 	public class UiLoop : SynchronizationContext
 	{
 		readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+		readonly ConcurrentQueue<Continuation> waiting = new ConcurrentQueue<Continuation>();
 		readonly Thread thread;
 		int busy;
+		DateTime busySince;
 		internal DateTime LastWork = DateTime.UtcNow;
+
+		sealed class Continuation
+		{
+			public Action Work; int claimed;
+			public bool Claim() => Interlocked.Exchange(ref claimed, 1) == 0;
+			public bool Claimed => Volatile.Read(ref claimed) == 1;
+		}
 
 		public UiLoop()
 		{
 			thread = new Thread(Run) { IsBackground = true, Name = "main" };
 			thread.Start();
+			new Thread(Watch) { IsBackground = true, Name = "main-watch" }.Start();
 		}
 
 		void Run()
@@ -40,6 +54,7 @@ namespace Android.StandIn
 			SetSynchronizationContext(this);
 			foreach (var work in queue.GetConsumingEnumerable())
 			{
+				busySince = DateTime.UtcNow;
 				Interlocked.Increment(ref busy);
 				try { work(); }
 				catch (Exception e) { Phone.Crash(e); }
@@ -47,10 +62,29 @@ namespace Android.StandIn
 			}
 		}
 
+		void Watch()
+		{
+			while (true)
+			{
+				Thread.Sleep(50);
+				while (waiting.TryPeek(out var done) && done.Claimed) waiting.TryDequeue(out _);
+				if (waiting.IsEmpty || busy == 0 || (DateTime.UtcNow - busySince).TotalMilliseconds < 100 || (thread.ThreadState & ThreadState.WaitSleepJoin) == 0) continue;
+				while (waiting.TryDequeue(out var c))
+					if (c.Claim()) ThreadPool.QueueUserWorkItem(_ => { try { c.Work(); } catch (Exception e) { Phone.Crash(e); } });
+			}
+		}
+
 		public bool IsCurrent => Thread.CurrentThread == thread;
 		public bool Idle => queue.Count == 0 && busy == 0;
 		public void Enqueue(Action a) { LastWork = DateTime.UtcNow; queue.Add(a); }
-		public override void Post(SendOrPostCallback d, object state) => Enqueue(() => d(state));
+
+		public override void Post(SendOrPostCallback d, object state)
+		{
+			var c = new Continuation { Work = () => d(state) };
+			waiting.Enqueue(c);
+			Enqueue(() => { if (c.Claim()) c.Work(); });
+		}
+
 		public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
 		public override SynchronizationContext CreateCopy() => this;
 
@@ -77,6 +111,21 @@ namespace Android.StandIn
 	public static class Phone
 	{
 		public static readonly UiLoop Ui = new UiLoop();
+		static int requests;
+		static Phone() { DiagnosticListener.AllListeners.Subscribe(new HttpWatch()); }
+
+		/// <summary>Counts the app's HTTP requests in flight, so Settle can wait for their answers too.</summary>
+		sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+		{
+			public void OnNext(DiagnosticListener l) { if (l.Name == "HttpHandlerDiagnosticListener") l.Subscribe(this); }
+			public void OnNext(KeyValuePair<string, object> e)
+			{
+				if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref requests);
+				else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") { Interlocked.Decrement(ref requests); Ui.LastWork = DateTime.UtcNow; }
+			}
+			public void OnError(Exception e) { }
+			public void OnCompleted() { }
+		}
 		static Assembly app;
 		static Dictionary<string, int> ids;
 		static Dictionary<int, string> idNames;
@@ -90,6 +139,31 @@ namespace Android.StandIn
 		public static readonly List<Exception> Crashes = new List<Exception>();
 		internal static readonly List<Activity> Stack = new List<Activity>();
 		public static Application Application { get; internal set; }
+		/// <summary>The activity waiting for an answer from outside the app (e.g. an image picker), with its request code.</summary>
+		public static (Activity Caller, int RequestCode, Intent Intent)? WaitingForResult { get; internal set; }
+		internal static readonly ConcurrentDictionary<string, string> Images = new ConcurrentDictionary<string, string>();
+
+		/// <summary>Puts an image file in the media provider; returns the content URI a document picker gives for it.</summary>
+		public static Android.Net.Uri AddImage(string path)
+		{
+			var id = (Images.Count + 1000).ToString();
+			Images[id] = Path.GetFullPath(path);
+			return Android.Net.Uri.Parse("content://com.android.providers.media.documents/document/image%3A" + id);
+		}
+
+		internal static string ImageId(Android.Net.Uri uri)
+		{
+			var last = uri.PathSegments.LastOrDefault();
+			return last == null ? null : uri.Path.Contains("/document/") ? last.Substring(last.IndexOf(':') + 1) : uri.Path.StartsWith("/external/images/media/") ? last : null;
+		}
+
+		/// <summary>The outside activity answers the waiting one (OnActivityResult, on the UI thread).</summary>
+		public static void AnswerResult(Result result, Intent data)
+		{
+			var w = WaitingForResult ?? throw new InvalidOperationException("no activity is waiting for a result");
+			WaitingForResult = null;
+			Ui.Invoke(() => { w.Caller.DoResult(w.RequestCode, result, data); w.Caller.DoResume(); });
+		}
 
 		/// <summary>The app assembly (the one holding the generated Resource class and the activities).</summary>
 		public static Assembly App
@@ -110,15 +184,15 @@ namespace Android.StandIn
 			Console.Error.WriteLine("CRASH: " + e);
 		}
 
-		internal static void Record<T>(List<T> list, T item) { lock (list) list.Add(item); }
+		public static void Record<T>(List<T> list, T item) { lock (list) list.Add(item); }
 
-		/// <summary>Waits until the UI thread has had no work for quietMs (or maxMs passed).</summary>
+		/// <summary>Waits until the UI thread has had no work and no HTTP request was open for quietMs (or maxMs passed).</summary>
 		public static void Settle(int quietMs = 300, int maxMs = 15000)
 		{
 			var end = DateTime.UtcNow.AddMilliseconds(maxMs);
 			while (DateTime.UtcNow < end)
 			{
-				if (Ui.Idle && (DateTime.UtcNow - Ui.LastWork).TotalMilliseconds >= quietMs) return;
+				if (Ui.Idle && Volatile.Read(ref requests) <= 0 && (DateTime.UtcNow - Ui.LastWork).TotalMilliseconds >= quietMs) return;
 				Thread.Sleep(20);
 			}
 		}
@@ -132,6 +206,7 @@ namespace Android.StandIn
 				foreach (var l in new System.Collections.IList[] { Toasts, Dialogs, Notifications, Services, BrowserUrls, OtherIntents, Crashes })
 					lock (l) l.Clear();
 				Application = null;
+				WaitingForResult = null;
 			});
 		}
 
@@ -238,6 +313,9 @@ namespace Android.StandIn
 		internal static Type ViewType(string name)
 		{
 			var names = name.Contains(".") ? new[] { name } : new[] { "Android.Widget." + name, "Android.Views." + name, "Android.Webkit." + name };
+			if (App != null)
+				foreach (var r in App.GetReferencedAssemblies())
+					try { Assembly.Load(r); } catch (IOException) { }
 			var assemblies = AppDomain.CurrentDomain.GetAssemblies();
 			foreach (var n in names)
 				foreach (var a in assemblies)
