@@ -123,8 +123,14 @@ namespace Android.App
 		protected virtual void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data) { }
 		public virtual void OnBackPressed() => Finish();
 		public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) { }
-		public virtual bool OnKeyDown([GeneratedEnum] Keycode keyCode, KeyEvent e) => false;
-		public virtual bool OnKeyUp([GeneratedEnum] Keycode keyCode, KeyEvent e) => false;
+		/// <summary>The back key is tracked on down and goes back on up (OnBackPressed), as Android's Activity does.</summary>
+		public virtual bool OnKeyDown([GeneratedEnum] Keycode keyCode, KeyEvent e) => keyCode == Keycode.Back;
+		public virtual bool OnKeyUp([GeneratedEnum] Keycode keyCode, KeyEvent e)
+		{
+			if (keyCode != Keycode.Back) return false;
+			OnBackPressed();
+			return true;
+		}
 		public virtual bool OnKeyLongPress([GeneratedEnum] Keycode keyCode, KeyEvent e) => false;
 
 		public virtual void SetContentView(int layoutResID) => SetContentView(LayoutInflater.Inflate(layoutResID, null));
@@ -283,8 +289,13 @@ namespace Android.App
 			foreach (var d in Phone.Dialogs.ToList().Where(d => d.Context == activity)) d.Dismiss();
 		}
 
-		/// <summary>The back key: the top activity's OnBackPressed.</summary>
-		public static void Back() => Phone.Ui.Invoke(() => Phone.CurrentActivity?.OnBackPressed());
+		/// <summary>The back key: pressed and let go on the top activity.</summary>
+		public static void Back() => Phone.Ui.Invoke(() =>
+		{
+			var top = Phone.CurrentActivity;
+			top?.OnKeyDown(Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back));
+			top?.OnKeyUp(Keycode.Back, new KeyEvent(KeyEventActions.Up, Keycode.Back));
+		});
 
 		/// <summary>Creates the app's [Application] class (or a plain one) and calls OnCreate.</summary>
 		public static Application StartApplication()

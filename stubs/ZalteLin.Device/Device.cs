@@ -100,6 +100,9 @@ namespace ZalteLin.Device
 			return done;
 		}
 
+		/// <summary>A command that only the shown screen knows (the Forms head: draw a pattern, send its web view to an address).</summary>
+		public bool Command(string verb, string target, string text = null) => Screen(verb, target, text);
+
 		/// <summary>A finger's tap: down and up on the view (its touch handlers first, then its click).</summary>
 		public void Tap(string target)
 		{

@@ -11,7 +11,7 @@ namespace ZalteLin.Device
 {
 	public static class Program
 	{
-		const string Help = "commands: tap <id|text> | type <id> <text> | hold <id> <ms> | back | open <uri> | browser | dialog <button>[=<input>] | notification <id> | pick <file> | wait [ms] | screen | quit";
+		const string Help = "commands: tap <id|text> | type <id> <text> | hold <id> <ms> | back | open <uri> | browser | dialog <button>[=<input>] | notification <id> | pick <file> | draw <points> | web <url> | wait [ms] | screen | quit";
 
 		public static int Main(string[] args)
 		{
@@ -48,6 +48,10 @@ namespace ZalteLin.Device
 							break;
 						case "pick": device.Pick(line.Trim().Substring(4).Trim()); break;
 						case "notification": device.TapNotification(int.Parse(Arg(1))); break;
+						case "draw":
+						case "web":
+							if (!device.Command(parts[0], line.Trim().Substring(parts[0].Length).Trim())) Console.WriteLine("no " + parts[0] + " on this screen");
+							break;
 						case "wait": device.Wait(int.Parse(Arg(1) ?? "1000")); break;
 						case "screen": device.Settle(); break;
 						default: Console.WriteLine(Help); continue;
