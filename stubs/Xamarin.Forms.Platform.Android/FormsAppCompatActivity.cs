@@ -52,6 +52,7 @@ namespace Xamarin.Forms.Platform.Android
 		{
 			if (e.PropertyName == nameof(Xamarin.Forms.Application.MainPage))
 			{
+				Enable(FormsApplication.MainPage);
 				Show(FormsApplication.MainPage);
 			}
 		}
