@@ -1,6 +1,6 @@
 // Stands in for Xamarin.Forms.Platform.Android's Forms.Init: it gives Forms its platform services
 // (HeadlessPlatformServices, with the app's UI thread), stored Application.Properties, and shows the
-// pages' alerts and prompts as the phone's dialogs.
+// pages' alerts and prompts as the phone's dialogs; the addresses Essentials' Launcher opens go to the phone.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -23,6 +23,7 @@ namespace Xamarin.Forms
 			Device.PlatformServices = new AndroidPlatformServices();
 			DependencyService.RegisterSingleton<IDeserializer>(new PropertiesStore());
 			Platform.Android.FormsDialogs.Listen();
+			Essentials.Launcher.Browser = uri => new AndroidPlatformServices().OpenUriAction(uri);
 			IsInitialized = true;
 		}
 

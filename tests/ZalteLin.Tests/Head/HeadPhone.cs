@@ -1,9 +1,12 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Android.App;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using PhoneDevice = ZalteLin.Device.Device;
 using ZalteLin.Droid;
+using ZalteLin.Models;
 using ZalteLin.Pages;
 using ZalteLin.Tests.Forms;
 
@@ -39,6 +42,16 @@ namespace ZalteLin.Tests.Head
 
 		public string Screen => Device.Screen();
 
+		/// <summary>The scripts the app ran on the site's page, in order.</summary>
+		public List<string> Scripts { get; } = new List<string>();
+
+		/// <summary>The quick-login entries the app keeps.</summary>
+		public List<FastLogin> FastLogins
+		{
+			get => new LocalLoginSetting().FastLoginList;
+			set => new LocalLoginSetting().FastLoginList = value;
+		}
+
 		public void Open()
 		{
 			Device.Open("fenvera://fenvera.example/app");
@@ -54,10 +67,24 @@ namespace ZalteLin.Tests.Head
 		public SitePage PlaySite(string userName = "user1")
 		{
 			WaitForSite();
+			Record(((SmartSite)Page).FindByName<WebView>("MainWebView"));
+			App.DescendantAdded += (sender, e) => Record(e.Element as WebView);
 			Site = new SitePage((SmartSite)Page);
 			Site.Answers["$('#UserName').val()"] = userName;
 			Site.Answers["userName"] = userName;
 			return Site;
+		}
+
+		void Record(WebView webView)
+		{
+			if (webView != null)
+			{
+				((IWebViewController)webView).EvaluateJavaScriptRequested += script =>
+				{
+					lock (Scripts) Scripts.Add(script);
+					return Task.FromResult<string>(null);
+				};
+			}
 		}
 
 		/// <summary>A link on the site's page is followed (or a script of the site sends the web view there).</summary>
