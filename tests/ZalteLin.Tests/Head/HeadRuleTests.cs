@@ -102,6 +102,15 @@ namespace ZalteLin.Tests.Head
 		}
 
 		[Fact]
+		public void AFetchedTokenReachesPushToken()
+		{
+			var phone = new HeadPhone();
+			FirebaseMessageService.GetTokenManual();
+			Assert.True(phone.Device.WaitFor(() => DI.Get<PushToken>().Token != null));
+			Assert.Equal("android:" + FirebaseMessaging.Instance.GetToken().Result, DI.Get<PushToken>().Token);
+		}
+
+		[Fact]
 		public void APushReachesMessagesAsANotificationThatOpensTheActivity()
 		{
 			var phone = new HeadPhone();
