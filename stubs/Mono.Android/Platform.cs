@@ -307,8 +307,3 @@ namespace Android.Webkit
 		public WebView(Android.Content.Context context) : base(context) { }
 	}
 }
-
-namespace Android.Hardware
-{
-	public enum SensorType { Proximity = 8 }
-}

@@ -102,11 +102,3 @@ namespace Android.Gms.Tasks
 		public Exception Exception { get; }
 	}
 }
-
-namespace AndroidX.ViewPager.Widget
-{
-	public class ViewPager : Android.Views.ViewGroup
-	{
-		public ViewPager(Android.Content.Context context) : base(context) { }
-	}
-}
