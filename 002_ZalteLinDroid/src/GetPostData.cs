@@ -280,9 +280,9 @@ namespace ZalteLin.Droid
 			int day = Intent.GetIntExtra("day", 0);
 
 			postCalendar = Java.Util.Calendar.Instance;
-			postCalendar.Set(year, month, day);
+			postCalendar.Set(year, month - 1, day);
 			postDateTime = new DateTime(year, month, day);
-			dateText.Text += postCalendar.Get(Java.Util.CalendarField.DayOfMonth) + "/" + postCalendar.Get(Java.Util.CalendarField.Month) + "/" + postCalendar.Get(Java.Util.CalendarField.Year);
+			dateText.Text += postCalendar.Get(Java.Util.CalendarField.DayOfMonth) + "/" + (postCalendar.Get(Java.Util.CalendarField.Month) + 1) + "/" + postCalendar.Get(Java.Util.CalendarField.Year);
 
 			//returns a 0 indexed week number for any week in a month. the first week of the month will always be 0 depending
 			// on whether the week has more than 3 consecutive days in the current month. if it does it counts as week 0, else its a week 1.
@@ -1111,14 +1111,14 @@ namespace ZalteLin.Droid
 
 			// Blocks on the network to find and delete the account's link to this system post. The
 			// cached system post list is then updated under its lock.
-			List<JS_AccountSystemPostLink> systemPostLinks = new List<JS_AccountSystemPostLink>( DatabaseController.FetchUserEntry<JS_AccountSystemPostLink>(JS_AccountSystemPostLink.GetAccountApiRefrence,AuthenticationStore.instance,(int)AccountPages.Home).GetAwaiter().GetResult());
+			List<JS_AccountSystemPostLink> systemPostLinks = new List<JS_AccountSystemPostLink>( DatabaseController.FetchUserEntry<JS_AccountSystemPostLink>(JS_AccountSystemPostLink.GetAccountApiRefrence,AuthenticationStore.instance).GetAwaiter().GetResult());
 			if(systemPostLinks == null)
 			{
 				return;
 			}
 
-			JS_AccountSystemPostLink link = systemPostLinks.Find(e => e.systemPostId == systemPostLink.id);
-			DatabaseController.DeleteEntry(link,link.id, AuthenticationStore.instance, (int)AccountPages.Home).GetAwaiter().GetResult();
+			JS_AccountSystemPostLink link = systemPostLinks.Find(e => e.systemPostId == systemPostLink.postId);
+			DatabaseController.DeleteEntry(link,link.id, AuthenticationStore.instance).GetAwaiter().GetResult();
 
 			lock (DataStore.SystemPostListLock)
 			{
@@ -1163,7 +1163,7 @@ namespace ZalteLin.Droid
 			// If the current month alone already has enough post times, the answer is taken from
 			// it directly. With a year filter, this only applies when the current month is one of
 			// the chosen months.
-			if (Dates.Length - 1 >= occurneces)
+			if (Dates.Length >= occurneces)
 			{
 				if (year.Length == 0 || year.Any(e => e.postMonth == startOfMonth.Month))
 				{
@@ -1177,16 +1177,16 @@ namespace ZalteLin.Droid
 			if (year.Length == 0 || year.Length == 12)
 			{
 				// totalOccurneces is the running count of post times through the month held in
-				// Dates. The loop stops once that count, less one, reaches the target. The index
-				// is then worked out inside the last fetched month.
+				// Dates. The loop stops once that count reaches the target. The index is then
+				// worked out inside the last fetched month.
 				while (occurneces > totalOccurneces - 1)
 				{
 					totalOccurneces = totalOccurneces + Dates.Length;
 					startOfMonth = startOfMonth.AddMonths(1);
 
-					if (totalOccurneces - 1 >= occurneces)
+					if (totalOccurneces >= occurneces)
 					{
-						int index = occurneces - (totalOccurneces - Dates.Length);
+						int index = occurneces - 1 - (totalOccurneces - Dates.Length);
 						return Dates[index].AddMinutes(10);
 					}
 
@@ -1220,9 +1220,9 @@ namespace ZalteLin.Droid
 
 						totalOccurneces = totalOccurneces + Dates.Length;
 
-						if (totalOccurneces - 1 >= occurneces)
+						if (totalOccurneces >= occurneces)
 						{
-							int index = occurneces - (totalOccurneces- Dates.Length);
+							int index = occurneces - 1 - (totalOccurneces- Dates.Length);
 							return Dates[index].AddMinutes(10);
 						}
 					}
@@ -1482,7 +1482,7 @@ namespace ZalteLin.Droid
 			for (int i = 0; i < 12; i++)
 			{
 				//asserts month is not already listed
-				if (!MonthArray.Contains((int)time.DayOfWeek) && time.Month >= startDate.Month)
+				if (time.Month >= startDate.Month)
 				{
 					int month = time.Month;
 					if (!MonthArray.Contains(month))
@@ -1500,7 +1500,7 @@ namespace ZalteLin.Droid
 			//loop to add months smaller than start date to calander
 			for (int i = 0; i < 12; i++)
 			{
-				if (!MonthArray.Contains((int)time.DayOfWeek) && time.Month <= startDate.Month)
+				if (time.Month <= startDate.Month)
 				{
 					int month = time.Month;
 					if (!MonthArray.Contains(month))
@@ -1654,7 +1654,7 @@ namespace ZalteLin.Droid
 						leasedUrl = "",
 					};
 
-					var x = await DatabaseController.PutEntry(postImage, postImage.id, AuthenticationStore.instance, (int)AccountPages.Home);
+					var x = await DatabaseController.PutEntry(postImage, postImage.id, AuthenticationStore.instance);
 					if (x != null)
 					{
 						//copy picture to local memory
@@ -1683,7 +1683,7 @@ namespace ZalteLin.Droid
 						leasedUrl = "",
 					};
 
-					var x = await DatabaseController.PostEntry(postImage, AuthenticationStore.instance, (int)AccountPages.Home);
+					var x = await DatabaseController.PostEntry(postImage, AuthenticationStore.instance);
 					if (x != null)
 					{
 						PostResponce<CustomPostImage> postReturn = JsonConvert.DeserializeObject<PostResponce<CustomPostImage>>(x);
@@ -1723,7 +1723,7 @@ namespace ZalteLin.Droid
 				{
 					leasedUrl = systemImageLink,
 					postID = post.jS_Post.id
-				}, AuthenticationStore.instance, (int)AccountPages.Home);
+				}, AuthenticationStore.instance);
 
 				if (response != null)
 				{
@@ -1748,7 +1748,7 @@ namespace ZalteLin.Droid
 			// the user has cleared the image
 			if (LoadedPost != null && LoadedPost.jS_CustomImageIds != null && LoadedPost.jS_CustomImageIds.Length > 0)
 			{
-				var response = await DatabaseController.DeleteEntry(new JS_CustomPostImage { id = LoadedPost.jS_CustomImageIds[0] }, LoadedPost.jS_CustomImageIds[0], AuthenticationStore.instance, (int)AccountPages.Home);
+				var response = await DatabaseController.DeleteEntry(new JS_CustomPostImage { id = LoadedPost.jS_CustomImageIds[0] }, LoadedPost.jS_CustomImageIds[0], AuthenticationStore.instance);
 				return;
 			}
 
@@ -1768,7 +1768,7 @@ namespace ZalteLin.Droid
 				postScheduling.jS_Post.startTime = LoadedPost.jS_Post.startTime;
 			}
 
-			var postReturn = DatabaseController.PostEntry(postScheduling, AuthenticationStore.instance, (int)AccountPages.Home);
+			var postReturn = DatabaseController.PostEntry(postScheduling, AuthenticationStore.instance);
 			postReturn.Wait();
 			if (postReturn.Result != null)
 			{
@@ -1891,14 +1891,15 @@ namespace ZalteLin.Droid
 			}
 			
 
-			// Stored times are time-of-day values in UTC, as SaveOnClick writes them.
-			timeFirst.Text = postScheduling.jS_PostDays[0].postTime.ToString(@"hh\:mm");
-			firstTime = DateTime.Now.Date.Add(postScheduling.jS_PostDays[0].postTime);
+			// Stored times are time-of-day values in UTC, as SaveOnClick writes them, so they are
+			// shown and kept as local times.
+			firstTime = new DateTime(DateTime.UtcNow.Date.Add(postScheduling.jS_PostDays[0].postTime).Ticks, DateTimeKind.Utc).ToLocalTime();
+			timeFirst.Text = firstTime.ToString(@"HH\:mm");
 
 			if (postScheduling.jS_PostDays.Length > 1)
 			{
-  				timeSecond.Text = postScheduling.jS_PostDays[1].postTime.ToString(@"hh\:mm");
-				secondTime = DateTime.Now.Date.Add(postScheduling.jS_PostDays[1].postTime);
+				secondTime = new DateTime(DateTime.UtcNow.Date.Add(postScheduling.jS_PostDays[1].postTime).Ticks, DateTimeKind.Utc).ToLocalTime();
+  				timeSecond.Text = secondTime.ToString(@"HH\:mm");
 				secondTimeFlag = true;
 			}
 
@@ -1932,7 +1933,7 @@ namespace ZalteLin.Droid
 		{
 			int imageId = systemImages[0];
 
-			JS_SystemImage info = await DatabaseController.FetchEntry<JS_SystemImage>(JS_SystemImage.GetApiRefrence, imageId, AuthenticationStore.instance, (int)AccountPages.Home);
+			JS_SystemImage info = await DatabaseController.FetchEntry<JS_SystemImage>(JS_SystemImage.GetApiRefrence, imageId, AuthenticationStore.instance);
 
 			// Everything from the last '?' onward is dropped, so the stored link carries no query
 			// string. A path without '?' would make LastIndexOf return -1, and Remove would throw.
@@ -1976,7 +1977,7 @@ namespace ZalteLin.Droid
 		/// </summary>
 		private async Task DownloadSystemImageToLocal(int imageId)
 		{
-			JS_SystemImage dataFetch = await DatabaseController.FetchEntry<JS_SystemImage>(JS_SystemImage.GetApiRefrence, imageId, AuthenticationStore.instance, (int)AccountPages.Home);
+			JS_SystemImage dataFetch = await DatabaseController.FetchEntry<JS_SystemImage>(JS_SystemImage.GetApiRefrence, imageId, AuthenticationStore.instance);
 
 			if (dataFetch == null)
 			{
@@ -2077,8 +2078,8 @@ namespace ZalteLin.Droid
 		/// <param name="jS_PostMonths">weeks that need to be on</param>
 		private void SetWeeks(JS_PostMonth[] jS_PostMonths)
 		{
-			// A stored set of exactly four weeks is shown as "all weeks".
-			if(jS_PostMonths.Length == 4)//actually its a week 0 no matter what
+			// A stored set of all the weeks (UseWeekArray saves 0 to 6) is shown as "all weeks".
+			if(jS_PostMonths.Length == weeksArray.Length)
 			{
 				allWeeks.CallOnClick();
 			}
