@@ -43,7 +43,7 @@ namespace ZalteLin.Device
 			Settle();
 		}
 
-		public void Settle(int quietMs = 300) => Phone.Settle(quietMs);
+		public void Settle(int quietMs = 600) => Phone.Settle(quietMs);
 
 		public void Wait(int ms = 1000)
 		{

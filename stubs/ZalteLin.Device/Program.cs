@@ -1,11 +1,11 @@
 // Stands in for an Android phone: the console that runs the 002 app on the stand-in device (see Device.cs) against the
-// app server stand-in, started in this process. Reads commands from standard input and prints the screen after each.
+// app server stand-in, started in this process (or one already running, with --no-server). Reads commands from standard input and prints the screen after each.
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Threading;
+using ZalteLin.AppServer;
+using ZalteLin.StandardLib;
 
 namespace ZalteLin.Device
 {
@@ -13,15 +13,17 @@ namespace ZalteLin.Device
 	{
 		const string Help = "commands: tap <id|text> | type <id> <text> | hold <id> <ms> | back | open <uri> | browser | dialog <button>[=<input>] | notification <id> | pick <file> | wait [ms] | screen | quit";
 
+		static string Option(string[] args, string name) => args.SkipWhile(a => a != name).Skip(1).FirstOrDefault();
+
+		/// <summary>Options: --app &lt;dll&gt; (default: the ZalteLin.Droid beside it), --res &lt;Resources folder&gt;, --state &lt;server state folder&gt;, --no-server.</summary>
 		public static int Main(string[] args)
 		{
-			var appPath = args.SkipWhile(a => a != "--app").Skip(1).FirstOrDefault();
+			var appPath = Option(args, "--app");
 			var app = appPath != null ? Assembly.LoadFrom(Path.GetFullPath(appPath)) : Assembly.Load("ZalteLin.Droid");
-			if (!args.Contains("--no-server")) StartServer();
-			// the library talks to the server on localhost:49204 (Utils.localDebug), never to a real one
-			try { Assembly.Load("ZalteLin.StandardLib").GetTypes().First(t => t.Name == "Utils" && t.GetField("localDebug") != null).GetField("localDebug").SetValue(null, true); }
-			catch (FileNotFoundException) { }
-			var device = new Device(app, args.SkipWhile(a => a != "--res").Skip(1).FirstOrDefault());
+			if (!args.Contains("--no-server")) StartServer(Option(args, "--state"));
+			// the library talks to the server on localhost:49204, never to a real one
+			Utils.localDebug = true;
+			var device = new Device(app, Option(args, "--res"));
 			device.Start();
 			Console.WriteLine(Help);
 			Console.Write(device.Screen());
@@ -59,21 +61,21 @@ namespace ZalteLin.Device
 			return 0;
 		}
 
-		/// <summary>Starts the app server stand-in in this process (when it is built beside the device) and lets it answer the third-party sign-in hosts (ThirdPartyHosts.Register).</summary>
-		static void StartServer()
+		/// <summary>Starts the app server stand-in in this process (its state in the folder given, else the server's own default)
+		/// and lets it answer the third-party sign-in hosts.</summary>
+		static void StartServer(string stateDir)
 		{
-			Assembly server;
-			try { server = Assembly.Load("ZalteLin.AppServer"); }
-			catch (FileNotFoundException) { Console.WriteLine("(no app server stand-in built: the app talks to whatever answers on localhost:49204)"); return; }
-			new Thread(() => server.EntryPoint.Invoke(null, server.EntryPoint.GetParameters().Length == 0 ? null : new object[] { new string[0] })) { IsBackground = true }.Start();
-			for (int i = 0; i < 150 && !Listening(49204); i++) Thread.Sleep(100);
-			server.GetTypes().FirstOrDefault(t => t.Name == "ThirdPartyHosts")?.GetMethod("Register")?.Invoke(null, null);
-		}
-
-		static bool Listening(int port)
-		{
-			try { using var c = new TcpClient("localhost", port); return true; }
-			catch (SocketException) { return false; }
+			stateDir ??= Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ZalteLin.AppServer");
+			try
+			{
+				var server = AppServer.AppServer.Start(stateDir);
+				Console.WriteLine("app server stand-in on " + server.BaseUrl + " (state: " + Path.GetFullPath(stateDir) + ")");
+			}
+			catch (System.Net.HttpListenerException e)
+			{
+				Console.WriteLine("localhost:" + AppServer.AppServer.DefaultPort + " is taken (" + e.Message + "): the app talks to the server already there");
+			}
+			ThirdPartyHosts.Register();
 		}
 	}
 }
