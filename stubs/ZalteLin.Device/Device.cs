@@ -67,7 +67,8 @@ namespace ZalteLin.Device
 
 		public bool WaitForActivity(string name, int timeoutMs = 15000) => WaitFor(() => CurrentActivity?.GetType().Name == name, timeoutMs);
 
-		/// <summary>A shown view of the current screen, by id name ("name" or "name:2" for the second), else by its text.</summary>
+		/// <summary>A shown view of the current screen, by id name ("name" or "name:2" for the second), else by its text;
+		/// "parent/3" is the third shown child of the view with id parent.</summary>
 		public View Find(string target)
 		{
 			View found = null;
@@ -77,6 +78,14 @@ namespace ZalteLin.Device
 				int colon = target.LastIndexOf(':');
 				if (colon > 0 && int.TryParse(target.Substring(colon + 1), out var n)) { name = target.Substring(0, colon); nth = n; }
 				var shown = Shown(CurrentActivity?.ContentView).ToList();
+				int slash = name.LastIndexOf('/');
+				if (slash > 0 && int.TryParse(name.Substring(slash + 1), out var child))
+				{
+					// "parent/N": the Nth shown child of a view (for views made in code with neither id nor text)
+					var parent = shown.OfType<ViewGroup>().FirstOrDefault(v => v.Id != -1 && Phone.IdName(v.Id) == name.Substring(0, slash));
+					found = parent == null ? null : Enumerable.Range(0, parent.ChildCount).Select(parent.GetChildAt).Where(shown.Contains).Skip(child - 1).FirstOrDefault();
+					return;
+				}
 				found = shown.Where(v => v.Id != -1 && Phone.IdName(v.Id) == name).Skip(nth - 1).FirstOrDefault()
 					?? shown.Where(v => v is TextView t && t.Text == name).Skip(nth - 1).FirstOrDefault();
 			});

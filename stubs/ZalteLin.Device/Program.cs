@@ -11,7 +11,7 @@ namespace ZalteLin.Device
 {
 	public static class Program
 	{
-		const string Help = "commands: tap <id|text> | type <id> <text> | hold <id> <ms> | back | open <uri> | browser | dialog <button>[=<input>] | notification <id> | pick <file> | wait [ms] | screen | quit";
+		const string Help = "commands: tap <id|id:n|text|parent/n> | type <id> <text> | hold <id> <ms> | back | open <uri> | browser | dialog <button>[=<input>] | notification <id> | pick <file> | wait [ms] | screen | quit";
 
 		static string Option(string[] args, string name) => args.SkipWhile(a => a != name).Skip(1).FirstOrDefault();
 
