@@ -88,7 +88,7 @@ namespace Android.StandIn
 		public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
 		public override SynchronizationContext CreateCopy() => this;
 
-		/// <summary>Runs the action on the UI thread and waits for it; its exception is thrown here.</summary>
+		/// <summary>Runs the action on the UI thread and waits for it (a minute at most); its exception is thrown here.</summary>
 		public void Invoke(Action a)
 		{
 			if (IsCurrent) { a(); return; }
@@ -96,7 +96,7 @@ namespace Android.StandIn
 			using (var done = new ManualResetEventSlim())
 			{
 				Enqueue(() => { try { a(); } catch (Exception e) { error = e; } finally { done.Set(); } });
-				done.Wait();
+				if (!done.Wait(TimeSpan.FromSeconds(60))) throw new TimeoutException("the UI thread has been blocked for a minute");
 			}
 			if (error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
 		}
@@ -169,7 +169,7 @@ namespace Android.StandIn
 		public static Assembly App
 		{
 			get => app;
-			set { app = value; ids = null; idNames = null; }
+			set { app = value; ids = null; idNames = null; values = null; types.Clear(); }
 		}
 
 		/// <summary>The app's Resources folder (layout/, values/); found next to the app assembly or above it when not set.</summary>
@@ -228,11 +228,13 @@ namespace Android.StandIn
 
 		public static int Id(string name)
 		{
-			if (ids == null)
-			{
-				ids = new Dictionary<string, int>();
-				foreach (var kv in Constants("Id")) ids[kv.Key] = kv.Value;
-			}
+			lock (types)
+				if (ids == null)
+				{
+					var table = new Dictionary<string, int>();
+					foreach (var kv in Constants("Id")) table[kv.Key] = kv.Value;
+					ids = table;
+				}
 			lock (ids)
 			{
 				if (!ids.TryGetValue(name, out int id))
@@ -310,7 +312,10 @@ namespace Android.StandIn
 		}
 
 		/// <summary>Finds a view class named in a layout: a .NET full name, a Java-style lowercase name, or a bare Android widget name.</summary>
-		internal static Type ViewType(string name)
+		static readonly ConcurrentDictionary<string, Type> types = new ConcurrentDictionary<string, Type>();
+		internal static Type ViewType(string name) => types.GetOrAdd(name, FindViewType);
+
+		static Type FindViewType(string name)
 		{
 			var names = name.Contains(".") ? new[] { name } : new[] { "Android.Widget." + name, "Android.Views." + name, "Android.Webkit." + name };
 			if (App != null)
