@@ -51,5 +51,103 @@ namespace ZalteLin.Tests.Droid
 			Assert.IsType<SignInActivity>(device.CurrentActivity);
 			Assert.Null(device.Find("loadingLayout"));
 		}
+
+		[Theory]
+		[InlineData("new", "Passw0rd!", "Passw0rd?", "The two Passwords do not match")]
+		[InlineData("new", "Pa0!", "Pa0!", "Password must be 6 characters or longer")]
+		[InlineData("taken", "Passw0rd!", "Passw0rd!", "Name {0} is already taken.")]
+		[InlineData("not-an-email", "Passw0rd!", "Passw0rd!", "Email 'not-an-email' is invalid.")]
+		[InlineData("new", "Passw0rd", "Passw0rd", "Passwords must have at least one non letter or digit character.")]
+		[InlineData("new", "Password!", "Password!", "Passwords must have at least one digit ('0'-'9').")]
+		[InlineData("new", "passw0rd!", "passw0rd!", "Passwords must have at least one uppercase ('A'-'Z').")]
+		public void Sign_up_shows_why_an_account_is_refused(string email, string password, string confirm, string message)
+		{
+			var device = New();
+			if (email == "new") email = "new" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+			if (email == "taken") email = Account(subscribed: false).SynolioTokenResponce.userName;
+			int accounts = TestServer.Server.State.Accounts.Count;
+			device.Launch(typeof(SignUpActivity));
+			device.Type("EmailFileld", email);
+			device.Type("PasswordFileld", password);
+			device.Type("PasswordFieldConferm", confirm);
+			device.Tap("RegsterBtn");
+			device.Until(() => device.Toasts.Contains(string.Format(message, email)) && device.Find("loadingLayout") == null);
+			Assert.IsType<SignUpActivity>(device.CurrentActivity);
+			Assert.Equal(accounts, TestServer.Server.State.Accounts.Count);
+		}
+
+		[Fact]
+		public void Sign_up_creates_the_account_and_offers_the_plans_before_the_wizard()
+		{
+			var device = New();
+			var email = "new" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+			device.Launch(typeof(SignUpActivity));
+			device.Type("EmailFileld", email);
+			device.Type("PasswordFileld", "Passw0rd!");
+			device.Type("PasswordFieldConferm", "Passw0rd!");
+			device.Tap("RegsterBtn");
+			device.Go("SubscriptionActivity");
+			Assert.Null(ServerAccount(email).SubscriptionExpiry);
+			Assert.Equal(typeof(StartUpWizardActivity), SubscriptionActivity.redirectType);
+			Assert.Equal(email, AuthenticationStore.instance.SynolioTokenResponce.userName);
+		}
+
+		[Fact]
+		public void Sign_in_of_an_unsubscribed_account_lists_the_plans()
+		{
+			var device = New();
+			var email = Account(subscribed: false).SynolioTokenResponce.userName;
+			device.Launch(typeof(SignInActivity));
+			device.Type("emailEditText", email);
+			device.Type("emailPassword", "Passw0rd!");
+			device.Tap("loginButton");
+			device.Go("SubscriptionActivity");
+			device.Until(() => device.Find("subscriptionActivityLoadingScreen") == null);
+			var plans = (LinearLayout)device.Find("subscriptionActivityContainer");
+			var buttons = Enumerable.Range(0, plans.ChildCount).Select(plans.GetChildAt).OfType<Button>().Select(b => b.Text).ToList();
+			Assert.Equal(4, buttons.Count(b => b == "Buy (store price)"));
+			Assert.Null(device.Find("subscriptionActivityContinue"));
+			Assert.Equal(typeof(StartUpWizardActivity), SubscriptionActivity.redirectType);
+		}
+
+		[Fact]
+		public void Subscription_screen_sells_nothing_without_payment()
+		{
+			var device = New();
+			AuthenticationStore.instance = Account(subscribed: false);
+			device.Launch(typeof(SubscriptionActivity));
+			device.Until(() => device.Find("Buy (store price)") != null);
+			device.Tap("Buy (store price)");
+			device.Until(() => device.Toasts.Contains("Purchase Unsuccessful"));
+			Assert.Null(ServerAccount(AuthenticationStore.instance.SynolioTokenResponce.userName).SubscriptionExpiry);
+			Assert.True(AuthenticationStore.SubscriptionTime < DateTime.UtcNow);
+			Assert.Null(device.Find("subscriptionActivityContinue"));
+		}
+
+		[Fact]
+		public void Google_sign_in_comes_back_through_the_callback_signed_in()
+		{
+			var device = New();
+			device.Launch(typeof(SignInActivity));
+			device.Tap("googleButton");
+			device.FollowBrowser();
+			device.Go("SubscriptionActivity");
+			Assert.Equal("google.user@localhost", AuthenticationStore.instance.SynolioTokenResponce.userName);
+			Assert.NotEmpty(AuthenticationStore.instance.GoogleCredential.oauthToken);
+		}
+
+		[Fact]
+		public void Reset_password_asks_the_server_for_the_mail_and_closes()
+		{
+			var device = New();
+			var email = Account(subscribed: false).SynolioTokenResponce.userName;
+			device.Launch(typeof(SignInActivity));
+			device.Tap("forgotPasswordText");
+			device.Go("ResetPasswordActivity");
+			device.Type("infoEmailText", email);
+			device.Tap("submitButton");
+			device.Go("SignInActivity");
+			Assert.Contains(TestServer.Server.State.Outbox, m => (string)m["to"] == email);
+		}
 	}
 }
