@@ -1,14 +1,15 @@
 // Stand-in for the Syncfusion DataForm date editor (Syncfusion.Xamarin.SfDataForm.Android):
-// holds the chosen date; the device prints it and sets it from typed text.
+// holds the chosen date; the device prints it and sets it by "type onDatePicker 2027-01-31".
 using System;
 using System.Globalization;
 using Android.Content;
+using Android.StandIn;
 using Android.Util;
 using Android.Views;
 
 namespace Syncfusion.Android.DataForm.Editors
 {
-	public class SfDatePicker : View
+	public class SfDatePicker : View, IDeviceScreen
 	{
 		public SfDatePicker(Context context) : base(context)
 		{
@@ -22,14 +23,17 @@ namespace Syncfusion.Android.DataForm.Editors
 		public int TextColor { get; set; }
 
 		/// <summary>
-		/// Sets the date from text such as "2027-01-31" (what a user picks).
+		/// The device's "type" on this view: a date such as "2027-01-31" (what a user picks).
 		/// </summary>
-		public void PickDate(string text)
+		public bool Command(string verb, string target, string text)
 		{
-			Date = DateTime.Parse(text, CultureInfo.InvariantCulture).Date;
+			if (verb != "type" || !DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date))
+				return false;
+			Date = date.Date;
+			return true;
 		}
 
-		public override string ToString()
+		public string Describe()
 		{
 			return Date?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) ?? "";
 		}

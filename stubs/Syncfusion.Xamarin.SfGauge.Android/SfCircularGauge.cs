@@ -4,11 +4,12 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Android.Content;
 using Android.Graphics;
+using Android.StandIn;
 using Android.Views;
 
 namespace Com.Syncfusion.Gauges.SfCircularGauge
 {
-	public class SfCircularGauge : View
+	public class SfCircularGauge : View, IDeviceScreen
 	{
 		public SfCircularGauge(Context context) : base(context)
 		{
@@ -20,12 +21,14 @@ namespace Com.Syncfusion.Gauges.SfCircularGauge
 		/// <summary>
 		/// The headers' text and the first range's end on each scale, e.g. "3 (50/100)".
 		/// </summary>
-		public override string ToString()
+		public string Describe()
 		{
 			string ranges = string.Join(" ", CircularScales.Where(s => s.CircularRanges.Count > 0)
 				.Select(s => $"({s.CircularRanges[0].EndValue:0.##}/{s.EndValue:0.##})"));
 			return (string.Join(" ", Headers.Select(h => h.Text)) + " " + ranges).Trim();
 		}
+
+		public bool Command(string verb, string target, string text) => false;
 	}
 
 	public class CircularScale

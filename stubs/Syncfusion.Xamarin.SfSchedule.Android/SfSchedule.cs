@@ -1,11 +1,13 @@
 // Stand-in for the Syncfusion schedule view (Syncfusion.Xamarin.SfSchedule.Android), month view only:
 // holds the appointments and settings the app sets, raises MonthCellLoaded for each cell it lays out
-// and CellDoubleTapped when a day is double-tapped; the device prints the month's marked days.
+// and CellDoubleTapped when a day is double-tapped; the device prints the month's marked days and
+// taps a day by "type schedule tap 15" or "type schedule double 15".
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Android.Content;
+using Android.StandIn;
 using Android.Util;
 using Android.Views;
 using Com.Syncfusion.Schedule.Enums;
@@ -13,7 +15,7 @@ using Java.Util;
 
 namespace Com.Syncfusion.Schedule
 {
-	public class SfSchedule : View
+	public class SfSchedule : View, IDeviceScreen
 	{
 		private DateTime visibleMonth = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
 
@@ -70,7 +72,7 @@ namespace Com.Syncfusion.Schedule
 		/// and describes the shown month's days that carry appointments, e.g. "3 S C" for a day with a
 		/// "System Post" and a "Custom Post".
 		/// </summary>
-		public override string ToString()
+		public string Describe()
 		{
 			int offset = ((int)visibleMonth.DayOfWeek - (FirstDayOfWeek - 1) + 7) % 7;
 			DateTime first = visibleMonth.AddDays(-offset);
@@ -98,6 +100,21 @@ namespace Com.Syncfusion.Schedule
 			}).Where(m => m.subjects.Count > 0).Select(m => m.day.Day + " " + string.Join(" ", m.subjects));
 			string selected = SelectedDate == null ? "" : " selected " + ToDate(SelectedDate).ToString("yyyy-MM-dd");
 			return visibleMonth.ToString("MMMM yyyy", System.Globalization.CultureInfo.InvariantCulture) + selected + ": " + string.Join(" | ", marks);
+		}
+
+		/// <summary>
+		/// The device's "type" on this view: "tap 15" or "double 15" for the 15th of the shown month.
+		/// </summary>
+		public bool Command(string verb, string target, string text)
+		{
+			var words = (text ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (verb != "type" || words.Length != 2 || !int.TryParse(words[1], out int day))
+				return false;
+			if (words[0] == "double")
+				DoubleTapDay(day);
+			else
+				TapDay(day);
+			return true;
 		}
 
 		private static Calendar ToCalendar(DateTime day)

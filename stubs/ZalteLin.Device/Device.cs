@@ -128,6 +128,7 @@ namespace ZalteLin.Device
 			if (Screen("type", target, text)) return;
 			On(target, v =>
 			{
+				if (v is IDeviceScreen ds && ds.Command("type", target, text)) return true;
 				if (v is Spinner sp)
 				{
 					var pos = Enumerable.Range(0, sp.Adapter.Count).First(i => sp.Adapter.GetItem(i).ToString() == text);
@@ -230,6 +231,7 @@ namespace ZalteLin.Device
 			}
 			if (v is CompoundButton cb) line.Append(cb.Checked ? " [x]" : " [ ]");
 			if (v is Spinner sp && sp.SelectedItem != null) line.Append(" \"" + sp.SelectedItem + "\"");
+			if (v is IDeviceScreen ds) line.Append(" " + ds.Describe());
 			if (!v.Enabled) line.Append(" disabled");
 			bool print = id != null || line.Length > 0;
 			if (print) sb.AppendLine(new string(' ', 2 * depth) + (id ?? "-") + " " + v.GetType().Name + line);
