@@ -1,5 +1,5 @@
-// Stands in for the AndroidX AppCompat activity and Android's web view cookie store, which the Forms
-// head uses through the Forms platform.
+// Stands in for the AndroidX AppCompat activity and ViewPager and Android's web view cookie store,
+// which the Forms head uses through the Forms platform, and Android.Hardware, which it imports.
 using System.Collections.Generic;
 using Android.Content;
 
@@ -7,6 +7,14 @@ namespace AndroidX.AppCompat.App
 {
 	public class AppCompatActivity : Android.App.Activity
 	{
+	}
+}
+
+namespace AndroidX.ViewPager.Widget
+{
+	public class ViewPager : Android.Views.ViewGroup
+	{
+		public ViewPager(Context context) : base(context) { }
 	}
 }
 
@@ -38,4 +46,9 @@ namespace Android.Webkit
 			}
 		}
 	}
+}
+
+namespace Android.Hardware
+{
+	public enum SensorType { Proximity = 8 }
 }
