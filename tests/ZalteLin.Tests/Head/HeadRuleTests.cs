@@ -102,6 +102,17 @@ namespace ZalteLin.Tests.Head
 		}
 
 		[Fact]
+		public void TheBackgroundServiceRunsInTheForegroundAndItsNotificationOpensTheSplash()
+		{
+			var phone = new HeadPhone(open: false);
+			BackgroundService.StopService();
+			BackgroundService.StartService();
+			Assert.True(phone.Device.WaitFor(() => phone.Device.Services.OfType<BackgroundService>().Any()));
+			var notification = phone.Device.Services.OfType<BackgroundService>().Single().ForegroundNotification;
+			Assert.Equal(("FenveRa", typeof(ZalteLin.Droid.Code.Activitys.SplashScreenActivivty)), (notification.Title, notification.ContentIntent.Intent.ComponentType));
+		}
+
+		[Fact]
 		public void AFetchedTokenReachesPushToken()
 		{
 			var phone = new HeadPhone();
