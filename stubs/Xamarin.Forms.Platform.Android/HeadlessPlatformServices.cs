@@ -1,6 +1,6 @@
 // Stands in for the platform services that Xamarin.Forms' Android platform gives Forms
 // (Device.PlatformServices and the system resources), for running Forms pages without Android.
-// Forms.Init of this platform may call HeadlessPlatformServices.Init().
+// Forms.Init of this platform calls HeadlessPlatformServices.Init() and then puts the UI thread in.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,13 +29,13 @@ namespace Xamarin.Forms.Platform.Android
 			DependencyService.Register<ISystemResourcesProvider, SystemResources>();
 		}
 
-		public bool IsInvokeRequired => false;
+		public virtual bool IsInvokeRequired => false;
 
 		public string RuntimePlatform => Device.Android;
 
 		public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
-		public void BeginInvokeOnMainThread(Action action) => action();
+		public virtual void BeginInvokeOnMainThread(Action action) => action();
 
 		public Ticker CreateTicker() => new TimerTicker();
 
@@ -71,7 +71,7 @@ namespace Xamarin.Forms.Platform.Android
 
 		public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("No isolated storage without a platform.");
 
-		public void OpenUriAction(Uri uri) => throw new NotSupportedException("Device.OpenUri has no browser without a platform.");
+		public virtual void OpenUriAction(Uri uri) => throw new NotSupportedException("Device.OpenUri has no browser without a platform.");
 
 		public void StartTimer(TimeSpan interval, Func<bool> callback)
 		{
