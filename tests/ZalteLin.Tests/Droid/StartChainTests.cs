@@ -149,5 +149,58 @@ namespace ZalteLin.Tests.Droid
 			device.Go("SignInActivity");
 			Assert.Contains(TestServer.Server.State.Outbox, m => (string)m["to"] == email);
 		}
+
+		[Fact]
+		public void A_subscribed_account_goes_through_wizard_setup_and_tutorial_to_the_main_screen()
+		{
+			var device = New();
+			var email = Account(subscribed: true).SynolioTokenResponce.userName;
+			device.Launch(typeof(SignInActivity));
+			device.Type("emailEditText", email);
+			device.Type("emailPassword", "Passw0rd!");
+			device.Tap("loginButton");
+			device.Go("StartUpWizardActivity");
+			device.Type("edittext_name_first", "Ann");
+			device.Type("edittext_name_last", "Lee");
+			device.Type("edittext_profile_info_name_business", "Shop");
+			device.Tap("button_next_to_payment");
+			device.Go("SetupAuthActivity");
+			device.Tap("setupAuthNextButton");
+			device.Go("SetupContactPrefActivity");
+			device.Tap("emailSwitch");
+			device.Tap("preferenceContinueButton");
+			device.Go("TutorialActivity");
+			var info = ServerAccount(email).List("accountinfo").Single();
+			Assert.Equal("Ann", (string)info["firstName"]);
+			Assert.True((bool)info["setUpCompleet"] && (bool)info["emailCorrespondence"]);
+			Assert.True(File.Exists(AuthPath));
+			for (int page = 0; page < 5; page++)
+				device.Tap("nextButton");
+			device.Go("MainScreenActivity");
+		}
+
+		[Fact]
+		public void Subscription_screen_does_not_count_a_cancelled_purchase_as_current()
+		{
+			var device = New();
+			AuthenticationStore.instance = Account(subscribed: false);
+			lock (InAppBillingImplementation.Purchases)
+				InAppBillingImplementation.Purchases.Add(new InAppBillingPurchase { Id = "GPA.1", PurchaseToken = "t1", ProductId = "01_month_standard_test", Payload = AuthenticationStore.instance.SynolioTokenResponce.userName, State = PurchaseState.Canceled });
+			device.Launch(typeof(SubscriptionActivity));
+			device.Until(() => device.Find("subscriptionActivityLoadingScreen") == null);
+			Assert.NotNull(device.Find("Buy (store price):4"));
+		}
+
+		[Fact]
+		public void Tutorial_hides_prev_when_the_first_page_dot_is_tapped()
+		{
+			var device = New();
+			device.Launch(typeof(TutorialActivity));
+			device.Tap("nextButton");
+			var firstDot = ((LinearLayout)device.Find("pageTickerHolder")).GetChildAt(0);
+			device.WaitFor(() => firstDot.PerformClick());
+			Assert.Null(device.Find("prevButton"));
+			Assert.NotNull(device.Find("nextButton"));
+		}
 	}
 }

@@ -429,7 +429,7 @@ namespace ZalteLin.Droid.Code.Activitys
                 var purchases = await CrossInAppBilling.Current.GetPurchasesAsync(ItemType.Subscription);
                 foreach(var subscription in purchases)
                 {
-                    if(subscription.AutoRenewing || (subscription.State & PurchaseState.Deferred | PurchaseState.FreeTrial | PurchaseState.Purchasing | PurchaseState.Restored) != 0 || subscription.State == PurchaseState.Purchased)
+                    if(subscription.AutoRenewing || (subscription.State & (PurchaseState.Deferred | PurchaseState.FreeTrial | PurchaseState.Purchasing | PurchaseState.Restored)) != 0 || subscription.State == PurchaseState.Purchased)
                     {
                         activeSubscriptions.Add(subscription);
                     }

@@ -172,9 +172,9 @@ namespace ZalteLin.Droid.Code.Activitys
                 imageSwitcher.SetOutAnimation(this, Resource.Animation.slide_out_right);
             }
 
-            // Back and Next visibility are not changed here. Jumping to page 0 leaves Back
-            // visible, and jumping away from page 0 leaves it hidden.
+            // Back is shown on every page but the first, as the Back and Next buttons leave it.
             currentImage = i;
+            prevButton.Visibility = currentImage == 0 ? ViewStates.Gone : ViewStates.Visible;
 
             imageSwitcher.SetImageResource(imageResources[currentImage]);
 
