@@ -202,5 +202,20 @@ namespace ZalteLin.Tests.Droid
 			Assert.Null(device.Find("prevButton"));
 			Assert.NotNull(device.Find("nextButton"));
 		}
+
+		[Fact]
+		public void Setup_connects_a_Google_account_through_the_callback_and_uploads_it()
+		{
+			var device = New();
+			AuthenticationStore.instance = Account(subscribed: true);
+			device.Launch(typeof(SetupAuthActivity));
+			device.Tap("connectGoogleButton");
+			device.FollowBrowser();
+			device.Until(() => device.CurrentActivity is SetupAuthActivity && AuthenticationStore.instance.GoogleCredential != null);
+			Assert.NotEqual("google.user@localhost", AuthenticationStore.instance.SynolioTokenResponce.userName);
+			device.Tap("setupAuthNextButton");
+			device.Go("SetupContactPrefActivity");
+			device.Until(() => ServerAccount(AuthenticationStore.instance.SynolioTokenResponce.userName).List("googlecredential").Count == 1);
+		}
 	}
 }

@@ -13,7 +13,7 @@ namespace ZalteLin.Droid.Code.Activitys
     [IntentFilter(new[] { Android.Content.Intent.ActionView },
             Categories = new[] { Android.Content.Intent.CategoryDefault, Android.Content.Intent.CategoryBrowsable },
             DataScheme = "https",
-            DataHost = "zaltelin.android.SetupAuth",
+            DataHost = "zaltelin.android.setupauth",
             DataPathPrefix = "/")]
     public class SetupAuthActivity : AuthenticationHanderlerActivity
     {

@@ -21,7 +21,7 @@ namespace ZalteLin.Droid.Code.Activitys
     [IntentFilter(new[] { Intent.ActionView },
         Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable },
         DataScheme = "https",
-        DataHost = "zaltelin.android.Signup",
+        DataHost = "zaltelin.android.signup",
         DataPathPrefix = "/")]
     public class SignUpActivity : AuthenticationHanderlerActivity
     {
