@@ -254,6 +254,7 @@ namespace Android.StandIn
 		internal static Type ViewType(string name)
 		{
 			var names = name.Contains(".") ? new[] { name } : new[] { "Android.Widget." + name, "Android.Views." + name, "Android.Webkit." + name };
+			foreach (var r in App?.GetReferencedAssemblies() ?? new AssemblyName[0]) Assembly.Load(r); // views of packages the app has not touched yet
 			var assemblies = AppDomain.CurrentDomain.GetAssemblies();
 			foreach (var n in names)
 				foreach (var a in assemblies)
