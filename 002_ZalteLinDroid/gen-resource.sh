@@ -7,7 +7,11 @@ here=$(dirname "$0"); out=$1; res=$out/res; map=$out/names.sed
 rm -rf "$res" "$out/gen"; mkdir -p "$res" "$out/gen"; : > "$map"
 for f in "$here"/Resources/*/*; do
 	d=$(basename "$(dirname "$f")"); n=$(basename "$f"); l=$(echo "$n" | tr A-Z a-z)
-	mkdir -p "$res/$d"; sed 's/@\(drawable\|layout\|anim\)\/\([A-Za-z0-9_]*\)/@\1\/\L\2/g' "$f" > "$res/$d/$l"
+	mkdir -p "$res/$d"
+	case "$n" in
+		*.xml) sed 's/@\(drawable\|layout\|anim\)\/\([A-Za-z0-9_]*\)/@\1\/\L\2/g' "$f" > "$res/$d/$l" ;;
+		*) cp "$f" "$res/$d/$l" ;;
+	esac
 	[ "$n" = "$l" ] || echo "s/ int ${l%%.*}=/ int ${n%%.*}=/" >> "$map"
 done
 aapt package -f -m -J "$out/gen" -M "$here/Properties/AndroidManifest.xml" -S "$res" -I /usr/share/android-framework-res/framework-res.apk

@@ -22,6 +22,8 @@ namespace ZalteLin.Tests.Droid
 	{
 		public static string AuthPath => Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + AuthenticationStore.LocalPath;
 
+		static Handset() => AppDomain.CurrentDomain.ProcessExit += (s, e) => File.Delete(AuthPath);
+
 		public static Device New()
 		{
 			TestServer.Start();
