@@ -23,17 +23,30 @@ namespace Android.StandIn
 		bool Command(string verb, string target, string text);
 	}
 
+	/// <summary>The main looper: one UI thread running posted work in order, and the SynchronizationContext of that thread, so an
+	/// await in UI code comes back to it. A UI thread blocked on a task (GetAwaiter().GetResult(), which the screens do while a
+	/// request answers) does not deadlock: await continuations posted while it waits run on the thread pool instead.</summary>
 	public class UiLoop : SynchronizationContext
 	{
 		readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+		readonly ConcurrentQueue<Continuation> waiting = new ConcurrentQueue<Continuation>();
 		readonly Thread thread;
 		int busy;
+		DateTime busySince;
 		internal DateTime LastWork = DateTime.UtcNow;
+
+		sealed class Continuation
+		{
+			public Action Work; int claimed;
+			public bool Claim() => Interlocked.Exchange(ref claimed, 1) == 0;
+			public bool Claimed => Volatile.Read(ref claimed) == 1;
+		}
 
 		public UiLoop()
 		{
 			thread = new Thread(Run) { IsBackground = true, Name = "main" };
 			thread.Start();
+			new Thread(Watch) { IsBackground = true, Name = "main-watch" }.Start();
 		}
 
 		void Run()
@@ -41,6 +54,7 @@ namespace Android.StandIn
 			SetSynchronizationContext(this);
 			foreach (var work in queue.GetConsumingEnumerable())
 			{
+				busySince = DateTime.UtcNow;
 				Interlocked.Increment(ref busy);
 				try { work(); }
 				catch (Exception e) { Phone.Crash(e); }
@@ -48,14 +62,33 @@ namespace Android.StandIn
 			}
 		}
 
+		void Watch()
+		{
+			while (true)
+			{
+				Thread.Sleep(50);
+				while (waiting.TryPeek(out var done) && done.Claimed) waiting.TryDequeue(out _);
+				if (waiting.IsEmpty || busy == 0 || (DateTime.UtcNow - busySince).TotalMilliseconds < 100 || (thread.ThreadState & ThreadState.WaitSleepJoin) == 0) continue;
+				while (waiting.TryDequeue(out var c))
+					if (c.Claim()) ThreadPool.QueueUserWorkItem(_ => { try { c.Work(); } catch (Exception e) { Phone.Crash(e); } });
+			}
+		}
+
 		public bool IsCurrent => Thread.CurrentThread == thread;
 		public bool Idle => queue.Count == 0 && busy == 0;
 		public void Enqueue(Action a) { LastWork = DateTime.UtcNow; queue.Add(a); }
-		public override void Post(SendOrPostCallback d, object state) => Enqueue(() => d(state));
+
+		public override void Post(SendOrPostCallback d, object state)
+		{
+			var c = new Continuation { Work = () => d(state) };
+			waiting.Enqueue(c);
+			Enqueue(() => { if (c.Claim()) c.Work(); });
+		}
+
 		public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
 		public override SynchronizationContext CreateCopy() => this;
 
-		/// <summary>Runs the action on the UI thread and waits for it; its exception is thrown here.</summary>
+		/// <summary>Runs the action on the UI thread and waits for it (a minute at most); its exception is thrown here.</summary>
 		public void Invoke(Action a)
 		{
 			if (IsCurrent) { a(); return; }
@@ -63,7 +96,7 @@ namespace Android.StandIn
 			using (var done = new ManualResetEventSlim())
 			{
 				Enqueue(() => { try { a(); } catch (Exception e) { error = e; } finally { done.Set(); } });
-				done.Wait();
+				if (!done.Wait(TimeSpan.FromSeconds(60))) throw new TimeoutException("the UI thread has been blocked for a minute");
 			}
 			if (error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
 		}
@@ -106,12 +139,37 @@ namespace Android.StandIn
 		public static readonly List<Exception> Crashes = new List<Exception>();
 		internal static readonly List<Activity> Stack = new List<Activity>();
 		public static Application Application { get; internal set; }
+		/// <summary>The activity waiting for an answer from outside the app (e.g. an image picker), with its request code.</summary>
+		public static (Activity Caller, int RequestCode, Intent Intent)? WaitingForResult { get; internal set; }
+		internal static readonly ConcurrentDictionary<string, string> Images = new ConcurrentDictionary<string, string>();
+
+		/// <summary>Puts an image file in the media provider; returns the content URI a document picker gives for it.</summary>
+		public static Android.Net.Uri AddImage(string path)
+		{
+			var id = (Images.Count + 1000).ToString();
+			Images[id] = Path.GetFullPath(path);
+			return Android.Net.Uri.Parse("content://com.android.providers.media.documents/document/image%3A" + id);
+		}
+
+		internal static string ImageId(Android.Net.Uri uri)
+		{
+			var last = uri.PathSegments.LastOrDefault();
+			return last == null ? null : uri.Path.Contains("/document/") ? last.Substring(last.IndexOf(':') + 1) : uri.Path.StartsWith("/external/images/media/") ? last : null;
+		}
+
+		/// <summary>The outside activity answers the waiting one (OnActivityResult, on the UI thread).</summary>
+		public static void AnswerResult(Result result, Intent data)
+		{
+			var w = WaitingForResult ?? throw new InvalidOperationException("no activity is waiting for a result");
+			WaitingForResult = null;
+			Ui.Invoke(() => { w.Caller.DoResult(w.RequestCode, result, data); w.Caller.DoResume(); });
+		}
 
 		/// <summary>The app assembly (the one holding the generated Resource class and the activities).</summary>
 		public static Assembly App
 		{
 			get => app;
-			set { app = value; ids = null; idNames = null; }
+			set { app = value; ids = null; idNames = null; values = null; types.Clear(); }
 		}
 
 		/// <summary>The app's Resources folder (layout/, values/); found next to the app assembly or above it when not set.</summary>
@@ -148,6 +206,7 @@ namespace Android.StandIn
 				foreach (var l in new System.Collections.IList[] { Toasts, Dialogs, Notifications, Services, BrowserUrls, OtherIntents, Crashes })
 					lock (l) l.Clear();
 				Application = null;
+				WaitingForResult = null;
 			});
 		}
 
@@ -169,11 +228,13 @@ namespace Android.StandIn
 
 		public static int Id(string name)
 		{
-			if (ids == null)
-			{
-				ids = new Dictionary<string, int>();
-				foreach (var kv in Constants("Id")) ids[kv.Key] = kv.Value;
-			}
+			lock (types)
+				if (ids == null)
+				{
+					var table = new Dictionary<string, int>();
+					foreach (var kv in Constants("Id")) table[kv.Key] = kv.Value;
+					ids = table;
+				}
 			lock (ids)
 			{
 				if (!ids.TryGetValue(name, out int id))
@@ -251,10 +312,15 @@ namespace Android.StandIn
 		}
 
 		/// <summary>Finds a view class named in a layout: a .NET full name, a Java-style lowercase name, or a bare Android widget name.</summary>
-		internal static Type ViewType(string name)
+		static readonly ConcurrentDictionary<string, Type> types = new ConcurrentDictionary<string, Type>();
+		internal static Type ViewType(string name) => types.GetOrAdd(name, FindViewType);
+
+		static Type FindViewType(string name)
 		{
 			var names = name.Contains(".") ? new[] { name } : new[] { "Android.Widget." + name, "Android.Views." + name, "Android.Webkit." + name };
-			foreach (var r in App?.GetReferencedAssemblies() ?? new AssemblyName[0]) Assembly.Load(r); // views of packages the app has not touched yet
+			if (App != null)
+				foreach (var r in App.GetReferencedAssemblies())
+					try { Assembly.Load(r); } catch (IOException) { }
 			var assemblies = AppDomain.CurrentDomain.GetAssemblies();
 			foreach (var n in names)
 				foreach (var a in assemblies)

@@ -17,7 +17,7 @@ namespace ZalteLin.Device
 {
 	public class Device
 	{
-		int toastsSeen;
+		int toastsSeen, intentsSeen;
 
 		/// <summary>A phone with this app installed; resourceDir is the app's Resources folder (found by itself when null).</summary>
 		public Device(Assembly app, string resourceDir = null)
@@ -43,7 +43,7 @@ namespace ZalteLin.Device
 			Settle();
 		}
 
-		public void Settle(int quietMs = 300) => Phone.Settle(quietMs);
+		public void Settle(int quietMs = 600) => Phone.Settle(quietMs);
 
 		public void Wait(int ms = 1000)
 		{
@@ -67,7 +67,8 @@ namespace ZalteLin.Device
 
 		public bool WaitForActivity(string name, int timeoutMs = 15000) => WaitFor(() => CurrentActivity?.GetType().Name == name, timeoutMs);
 
-		/// <summary>A shown view of the current screen, by id name ("name" or "name:2" for the second), else by its text.</summary>
+		/// <summary>A shown view of the current screen, by id name ("name" or "name:2" for the second), else by its text;
+		/// "parent/3" is the third shown child of the view with id parent.</summary>
 		public View Find(string target)
 		{
 			View found = null;
@@ -77,6 +78,14 @@ namespace ZalteLin.Device
 				int colon = target.LastIndexOf(':');
 				if (colon > 0 && int.TryParse(target.Substring(colon + 1), out var n)) { name = target.Substring(0, colon); nth = n; }
 				var shown = Shown(CurrentActivity?.ContentView).ToList();
+				int slash = name.LastIndexOf('/');
+				if (slash > 0 && int.TryParse(name.Substring(slash + 1), out var child))
+				{
+					// "parent/N": the Nth shown child of a view (for views made in code with neither id nor text)
+					var parent = shown.OfType<ViewGroup>().FirstOrDefault(v => v.Id != -1 && Phone.IdName(v.Id) == name.Substring(0, slash));
+					found = parent == null ? null : Enumerable.Range(0, parent.ChildCount).Select(parent.GetChildAt).Where(shown.Contains).Skip(child - 1).FirstOrDefault();
+					return;
+				}
 				found = shown.Where(v => v.Id != -1 && Phone.IdName(v.Id) == name).Skip(nth - 1).FirstOrDefault()
 					?? shown.Where(v => v is TextView t && t.Text == name).Skip(nth - 1).FirstOrDefault();
 			});
@@ -139,10 +148,18 @@ namespace ZalteLin.Device
 			});
 		}
 
+		/// <summary>The back key; while an outside activity (a picker) is open for the app, it closes that one (RESULT_CANCELED).</summary>
 		public void Back()
 		{
-			if (Screen("back", null, null)) return;
-			Launcher.Back();
+			if (Phone.WaitingForResult != null) Phone.AnswerResult(Result.Canceled, null);
+			else if (!Screen("back", null, null)) Launcher.Back();
+			Settle();
+		}
+
+		/// <summary>In the picker the app opened (ACTION_GET_CONTENT), picks this image file.</summary>
+		public void Pick(string file)
+		{
+			Phone.AnswerResult(Result.Ok, new Intent().SetData(Phone.AddImage(file)));
 			Settle();
 		}
 
@@ -155,6 +172,15 @@ namespace ZalteLin.Device
 			if (d != null) Phone.Ui.Invoke(() => done = d.Answer(button, input));
 			Settle();
 			return done;
+		}
+
+		/// <summary>Taps a shown notification: its content intent is sent (and an auto-cancel notification goes away).</summary>
+		public void TapNotification(int id)
+		{
+			var n = Notifications.LastOrDefault(x => x.Id == id) ?? throw new ArgumentException("no notification #" + id);
+			if (n.Notification.AutoCancel) lock (Phone.Notifications) Phone.Notifications.Remove(n);
+			n.Notification.ContentIntent?.Send();
+			Settle();
 		}
 
 		/// <summary>A link tapped outside the app (e.g. a deep link): ACTION_VIEW for the uri.</summary>
@@ -211,6 +237,11 @@ namespace ZalteLin.Device
 			var toasts = Toasts;
 			foreach (var t in toasts.Skip(toastsSeen)) sb.AppendLine("toast: " + t);
 			toastsSeen = toasts.Count;
+			List<Intent> intents;
+			lock (Phone.OtherIntents) intents = Phone.OtherIntents.Skip(intentsSeen).ToList();
+			intentsSeen += intents.Count;
+			foreach (var i in intents) sb.AppendLine("intent: " + i + (i.Action == Intent.ActionChooser ? " " + i.GetParcelableExtra(Intent.ExtraIntent) : ""));
+			if (Phone.WaitingForResult is var (caller, code, _)) sb.AppendLine($"waiting: {caller.GetType().Name} for request {code} (pick <file> | back)");
 			foreach (var d in Dialogs.Where(d => d.Context == CurrentActivity || d.Context is not Activity)) sb.AppendLine("dialog: " + d);
 			foreach (var n in Notifications) sb.AppendLine("notification: " + n);
 			foreach (var s in Services) sb.AppendLine("service: " + s);
