@@ -1,0 +1,86 @@
+using System.Linq;
+using Xunit;
+using Xunit.Abstractions;
+using ZalteLin.Droid;
+using ZalteLin.Droid.Authentication;
+
+namespace ZalteLin.Tests.Screens
+{
+	public class SettingsTests
+	{
+		readonly ITestOutputHelper output;
+		public SettingsTests(ITestOutputHelper output) { this.output = output; }
+
+		static MainScreen OpenSettings()
+		{
+			var main = new MainScreen();
+			main.Device.Tap("SettingsButton");
+			return main;
+		}
+
+		[Fact]
+		public void SectorsAndTagsAreSaved()
+		{
+			var main = new MainScreen();
+			main.Device.Tap("buttonEveryDay");
+			main.Device.Tap("buttonSaveSystemPosts");
+			main.WaitLoaded();
+			var before = main.ServerList("accountsystempostlink").Select(l => (int)l["id"]).ToArray();
+			main.Device.Tap("SettingsButton");
+			main.Device.Tap("tagsSectorsButton");
+			Assert.True(main.Device.WaitForActivity("TagSectorSettingsActivity"));
+			main.Device.Tap("Hospitality");
+			main.Device.Tap("Events");
+			main.Device.Tap("save");
+			main.Device.Tap("continueBackfall");
+			Assert.True(main.Device.WaitForActivity("MainScreenActivity", 20000));
+			Assert.Equal(new[] { 1, 2 }, main.ServerList("accountsectorlink").Select(l => (int)l["sectorId"]).OrderBy(i => i));
+			Assert.Equal(new[] { 1, 2 }, main.ServerList("accounttaglink").Select(l => (int)l["tagId"]).OrderBy(i => i));
+			// the links are cleared and the premade posts chosen again for the days that had them
+			var after = main.ServerList("accountsystempostlink").Select(l => (int)l["id"]).ToArray();
+			Assert.NotEmpty(after);
+			Assert.Empty(after.Intersect(before));
+		}
+
+		[Theory]
+		[InlineData("Passw0rd!", "Abc1!", "Abc1!", "Your new password must be 6 characters or longer", "ChangePasswordActivity")]
+		[InlineData("Passw0rd!", "Newpassw0rd!", "Other", "The Two new passwords do not match", "ChangePasswordActivity")]
+		[InlineData("Passw0rd!", "Newpassw0rd!", "Newpassw0rd!", null, "AccountInfoActivity")]
+		public void PasswordChangeAnswers(string current, string next, string confirm, string toast, string screenAfter)
+		{
+			var main = OpenSettings();
+			main.Device.Tap("accountInfoButton");
+			Assert.True(main.Device.WaitForActivity("AccountInfoActivity"));
+			Assert.Contains("infoFirstNameText EditText \"Ann\"", main.Screen());
+			main.Device.Tap("changePasswordButton");
+			Assert.True(main.Device.WaitForActivity("ChangePasswordActivity"));
+			main.Device.Type("currentPasswordText", current);
+			main.Device.Type("newPasswordText", next);
+			main.Device.Type("confirmPasswordText", confirm);
+			main.Device.Tap("changeButton");
+			Assert.True(main.Device.WaitForActivity(screenAfter));
+			if (toast != null)
+				Assert.Contains(toast, main.Device.Toasts);
+		}
+
+		[Fact]
+		public void LogOutReturnsToSignIn()
+		{
+			var main = OpenSettings();
+			Assert.Contains("emailTextView TextView \"" + main.Account.SynolioTokenResponce.userName + "\"", main.Screen());
+			main.Device.Tap("logOutButton");
+			Assert.True(main.Device.WaitForActivity("SignInActivity"));
+			Assert.Null(AuthenticationStore.instance);
+			Assert.Null(DataStore.SystemPosts);
+		}
+
+		/// <summary>Slip SettingsLayout:113: a hold of more than 2 seconds opens the plans.</summary>
+		[Fact]
+		public void HoldingTheHiddenButtonOpensThePlans()
+		{
+			var main = OpenSettings();
+			main.Device.Hold("devButton", 2500);
+			Assert.True(main.Device.WaitForActivity("SubscriptionActivity", 5000));
+		}
+	}
+}
