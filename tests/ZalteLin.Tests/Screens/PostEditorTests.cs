@@ -45,10 +45,63 @@ namespace ZalteLin.Tests.Screens
 			Assert.Equal("Fresh bread at noon", saved.jS_Post.message);
 			main.WaitLoaded();
 			output.WriteLine(main.Screen());
+			Assert.Contains("13 C".Replace("13", DateTime.Today.Day.ToString()), main.Line("schedule"));
 			main.Device.Tap("DayViewButton");
 			main.Device.Wait(1500);
-			output.WriteLine(main.Screen());
-			Assert.Contains("Fresh bread at noon", main.Screen());
+			Assert.Contains("messageTextView TextView \"Fresh bread at noon\"", main.Screen());
+		}
+
+		/// <summary>Writes a daily post at 23:59 in the editor, ending after the given number of posts.</summary>
+		static void WriteDaily(MainScreen main, int occurrences)
+		{
+			main.Device.Type("messageText", "Daily special");
+			main.Device.Tap("timeFirstText");
+			main.Device.Dialog("OK", "23:59");
+			main.Device.Type("repeatIntervalSpinner", "Days");
+			main.Device.Tap("radioEndAfter");
+			main.Device.Type("occurencesText", occurrences.ToString());
+		}
+
+		/// <summary>Slips GetPostData:279,283 (the day shown) and 1166-1226 ("ends after N" allowed N+1 posts).</summary>
+		[Fact]
+		public void EndsAfterNStoresASchedulOfNPostsFromTheChosenDay()
+		{
+			var main = new MainScreen();
+			OpenEditor(main);
+			var today = DateTime.Today;
+			Assert.Equal($"startDateText TextView \"{today.Day}/{today.Month}/{today.Year}\"", main.Line("startDateText"));
+			// more posts than are left in this month, so the count runs into the next
+			int n = DateTime.DaysInMonth(today.Year, today.Month) - today.Day + 1 + 6;
+			WriteDaily(main, n);
+			var saved = Save(main);
+			Assert.Equal(n, saved.jS_Post.remainingOccurences);
+			Assert.Equal(n, GetPostsFromDB.GetDateTimes(saved, TimeSpan.FromDays(90), today).Length);
+		}
+
+		/// <summary>Slip GetPostData:2081: a post repeating on four weeks of the month is edited and saved as four weeks.</summary>
+		[Fact]
+		public void FourWeeksOfTheMonthStayFourWeeksWhenEdited()
+		{
+			var main = new MainScreen();
+			OpenEditor(main);
+			main.Device.Type("messageText", "Monthly tip");
+			main.Device.Tap("timeFirstText");
+			main.Device.Dialog("OK", "23:59");
+			main.Device.Type("repeatIntervalSpinner", "Months");
+			main.Device.Tap("buttonAll");
+			// the chosen day's week is on already, so these leave the other four weeks on
+			foreach (var week in new[] { "buttonWk1", "buttonWk2", "buttonWk3", "buttonWk4", "buttonWk5" })
+				main.Device.Tap(week);
+			var weeks = Save(main).jS_PostMonths.Select(w => w.postWeek).ToArray();
+			Assert.Equal(4, weeks.Length);
+			main.WaitLoaded();
+			main.Device.Tap("DayViewButton");
+			main.Device.Wait(1500);
+			main.Device.Tap("postContainer");
+			Assert.True(main.Device.WaitForActivity(nameof(GetPostData)));
+			Assert.Equal("messageText EditText \"Monthly tip\"", main.Line("messageText"));
+			var edited = Save(main);
+			Assert.Equal(weeks, edited.jS_PostMonths.Select(w => w.postWeek));
 		}
 	}
 }
