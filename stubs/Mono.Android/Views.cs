@@ -103,7 +103,12 @@ namespace Android.Views
 		public ViewStates Visibility
 		{
 			get => visibility;
-			set => visibility = value;
+			set
+			{
+				// a view that comes into sight gets a layout pass, as the phone lays out what it shows
+				if (value == ViewStates.Visible && visibility != ViewStates.Visible && this is ViewGroup g) Phone.Ui.Enqueue(() => g.LayoutPass());
+				visibility = value;
+			}
 		}
 
 		/// <summary>Visible itself and inside visible parents.</summary>
@@ -217,6 +222,14 @@ namespace Android.Views
 
 		protected virtual void OnViewAdded(View child) { }
 		protected virtual void OnLayout(bool changed, int l, int t, int r, int b) { }
+
+		/// <summary>OnLayout on this group and the groups inside it (the size each view reports).</summary>
+		internal void LayoutPass()
+		{
+			if (!IsShown) return;
+			OnLayout(true, 0, 0, Width, Height);
+			foreach (var c in children.ToArray()) if (c is ViewGroup g) g.LayoutPass();
+		}
 		internal virtual LayoutParams DefaultLayoutParams(int width, int height) => new MarginLayoutParams(width, height);
 
 		internal override View Find(int id)
