@@ -37,6 +37,25 @@ namespace ZalteLin.Tests.Screens
 			Assert.True(main.Device.WaitFor(Active, 5000));
 		}
 
+		/// <summary>Slips DayViewLayout:609-610 (a row whose image arrived stopped opening) and GetPostData:1120 (the link
+		/// to the premade post was looked up by its own id): a premade post written over in the editor loses its link.</summary>
+		[Fact]
+		public void APremadePostEditedInTheEditorReplacesItsLink()
+		{
+			// the premade post with an image, on Mondays
+			var main = new MainScreen(premadePosts: new[] { 1 });
+			main.Device.Tap("DayViewButton");
+			Assert.True(main.Device.WaitFor(() => main.Device.Find("imageImageView") != null, 10000));
+			main.Device.Tap("postContainer");
+			Assert.True(main.Device.WaitForActivity("GetPostData", 5000));
+			main.Device.Type("messageText", "My own words");
+			main.Device.Type("occurencesText", "5");
+			main.Device.Tap("saveOnDataButton");
+			Assert.True(main.Device.WaitForActivity("MainScreenActivity"));
+			Assert.Equal("My own words", (string)main.ServerList("postscheduling").Single()["jS_Post"]["message"]);
+			Assert.Empty(main.ServerList("accountsystempostlink"));
+		}
+
 		/// <summary>Slip DayViewLayout:119-134 with DayViewElement:127-135: Keep posts no second link; Remove does not reopen the popup.</summary>
 		[Fact]
 		public void KeepAndRemoveOfARepeatingPremadePost()

@@ -20,7 +20,7 @@ namespace ZalteLin.Tests.Screens
 		public readonly ZalteLin.Device.Device Device;
 		public readonly AuthenticationInstance Account;
 
-		public MainScreen(int[] sectors = null, int[] tags = null)
+		public MainScreen(int[] sectors = null, int[] tags = null, int[] premadePosts = null)
 		{
 			Account = TestServer.NewAccount();
 			Device = new ZalteLin.Device.Device(typeof(MainScreenActivity).Assembly);
@@ -35,6 +35,8 @@ namespace ZalteLin.Tests.Screens
 				DatabaseController.PostEntry(new JS_AccountSectorLink { sectorId = id }, Account).GetAwaiter().GetResult();
 			foreach (var id in tags ?? new[] { 1 })
 				DatabaseController.PostEntry(new JS_AccountTagLink { tagId = id }, Account).GetAwaiter().GetResult();
+			foreach (var id in premadePosts ?? new int[0])
+				DatabaseController.PostEntry(new JS_AccountSystemPostLink { systemPostId = id }, Account).GetAwaiter().GetResult();
 			DatabaseController.PostEntry(new JS_AccountInfo { firstName = "Ann", lastName = "Lee", businessName = "Shop", setUpCompleet = true }, Account).GetAwaiter().GetResult();
 			AuthenticationStore.AccountInfo = DatabaseController.FetchUserEntry<JS_AccountInfo>(JS_AccountInfo.GetApiRefrence, Account).GetAwaiter().GetResult()[0];
 			AuthenticationStore.SubscriptionTime = DateTime.UtcNow.AddDays(30);

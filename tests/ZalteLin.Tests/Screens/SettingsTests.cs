@@ -74,6 +74,24 @@ namespace ZalteLin.Tests.Screens
 			Assert.Null(DataStore.SystemPosts);
 		}
 
+		[Fact]
+		public void GeneralSettingsSaveTheContactChoicesAndFeedbackIsSent()
+		{
+			var main = OpenSettings();
+			main.Device.Tap("generalSettingsButton");
+			Assert.True(main.Device.WaitForActivity("GeneralSettingsActivity"));
+			main.Device.Tap("emailSwitch");
+			main.Device.Back();
+			Assert.True(main.Device.WaitForActivity("MainScreenActivity"));
+			Assert.True((bool)main.ServerList("accountinfo").Single()["emailCorrespondence"]);
+			main.Device.Tap("feedbackButton");
+			Assert.True(main.Device.WaitForActivity("HelpFeedbackActivity"));
+			main.Device.Type("messageText", "Lovely app");
+			main.Device.Tap("submitButton");
+			Assert.True(main.Device.WaitForActivity("MainScreenActivity"));
+			Assert.True(main.Device.WaitFor(() => TestServer.Server.State.Accounts.Any(a => a.List("userfeedback").Any(f => (string)f["message"] == "Lovely app")), 5000));
+		}
+
 		/// <summary>Slip SettingsLayout:113: a hold of more than 2 seconds opens the plans.</summary>
 		[Fact]
 		public void HoldingTheHiddenButtonOpensThePlans()
