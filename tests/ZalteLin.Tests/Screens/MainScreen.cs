@@ -24,6 +24,9 @@ namespace ZalteLin.Tests.Screens
 		{
 			Account = TestServer.NewAccount();
 			Device = new ZalteLin.Device.Device(typeof(MainScreenActivity).Assembly);
+			// a fresh phone: no images downloaded yet
+			if (System.IO.Directory.Exists(DataStore.ImageStoragePath))
+				System.IO.Directory.Delete(DataStore.ImageStoragePath, true);
 			DataStore.SystemPosts = null;
 			DataStore.CustomPosts = null;
 			DataStore.UserSectors = null;
