@@ -78,6 +78,37 @@ namespace ZalteLin.Tests.Screens
 			Assert.Equal(n, GetPostsFromDB.GetDateTimes(saved, TimeSpan.FromDays(90), today).Length);
 		}
 
+		/// <summary>Slip GetPostData:1895-1901: a loaded post's UTC time is shown and saved as local (here UTC+1), so each
+		/// edit moved it by the offset.</summary>
+		[Fact]
+		public void AnEditedPostKeepsItsTime()
+		{
+			var zone = Environment.GetEnvironmentVariable("TZ");
+			Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
+			TimeZoneInfo.ClearCachedData();
+			try
+			{
+				var main = new MainScreen();
+				OpenEditor(main);
+				main.Device.Type("messageText", "Evening post");
+				main.Device.Tap("timeFirstText");
+				main.Device.Dialog("OK", "23:58");
+				var time = Save(main).jS_PostDays[0].postTime;
+				main.WaitLoaded();
+				main.Device.Tap("DayViewButton");
+				main.Device.Wait(1500);
+				main.Device.Tap("postContainer");
+				Assert.True(main.Device.WaitForActivity(nameof(GetPostData)));
+				Assert.Equal("timeFirstText EditText \"23:58\"", main.Line("timeFirstText"));
+				Assert.Equal(time, Save(main).jS_PostDays[0].postTime);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("TZ", zone);
+				TimeZoneInfo.ClearCachedData();
+			}
+		}
+
 		/// <summary>Slip GetPostData:2081: a post repeating on four weeks of the month is edited and saved as four weeks.</summary>
 		[Fact]
 		public void FourWeeksOfTheMonthStayFourWeeksWhenEdited()
