@@ -92,6 +92,22 @@ namespace ZalteLin.Tests.Screens
 			Assert.True(main.Device.WaitFor(() => TestServer.Server.State.Accounts.Any(a => a.List("userfeedback").Any(f => (string)f["message"] == "Lovely app")), 5000));
 		}
 
+		/// <summary>Inventory 002 §6.30: the browser brings the callback host back in lower case, which the intent filter
+		/// must match for the connection to reach the settings screen.</summary>
+		[Fact]
+		public void AuthenticationSettingsConnectAGoogleAccountAndUploadIt()
+		{
+			var main = OpenSettings();
+			main.Device.Tap("authenticationButton");
+			Assert.True(main.Device.WaitForActivity("AuthenticationSettingsActivity"));
+			main.Device.Tap("connectGoogleButton");
+			main.Device.FollowBrowser();
+			Assert.True(main.Device.WaitFor(() => main.Device.CurrentActivity is ZalteLin.Droid.Code.Activitys.AuthenticationSettingsActivity
+				&& AuthenticationStore.instance.GoogleCredential != null, 10000));
+			main.Device.Back();
+			Assert.True(main.Device.WaitFor(() => main.ServerList("googlecredential").Count == 1, 10000));
+		}
+
 		/// <summary>Slip SettingsLayout:113: a hold of more than 2 seconds opens the plans.</summary>
 		[Fact]
 		public void HoldingTheHiddenButtonOpensThePlans()

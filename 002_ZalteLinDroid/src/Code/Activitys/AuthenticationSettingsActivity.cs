@@ -15,7 +15,7 @@ namespace ZalteLin.Droid.Code.Activitys
     [IntentFilter(new[] { Android.Content.Intent.ActionView },
             Categories = new[] { Android.Content.Intent.CategoryDefault, Android.Content.Intent.CategoryBrowsable },
             DataScheme = "https",
-            DataHost = "zaltelin.android.SettingsAuth",
+            DataHost = "zaltelin.android.settingsauth",
             DataPathPrefix = "/")]
     public class AuthenticationSettingsActivity : AuthenticationHanderlerActivity
     {
@@ -23,8 +23,8 @@ namespace ZalteLin.Droid.Code.Activitys
         {
             base.OnCreate(savedInstanceState);
             ActionBar.Hide();
-            // Must equal the DataHost in the intent filter above, or the callback will not return
-            // to this screen.
+            // Must equal the DataHost in the intent filter above (the browser sends the host in
+            // lower case), or the callback will not return to this screen.
             AuthenticationStore.CallbackUrl = "https://zaltelin.android.SettingsAuth/";
             HandleIntnet(Intent);
             SetContentView(Resource.Layout.AuthenticationPageLayout);
