@@ -51,6 +51,24 @@ namespace ZalteLin.Tests.Screens
 			Assert.Contains("messageTextView TextView \"Fresh bread at noon\"", main.Screen());
 		}
 
+		[Fact]
+		public void APickedImageIsUploadedWithThePost()
+		{
+			var main = new MainScreen();
+			OpenEditor(main);
+			var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+			System.IO.File.WriteAllBytes(file, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAAECAIAAAAmkwkpAAAAD0lEQVR42mP4jwQYiOMAANuQL9HXPgz1AAAAAElFTkSuQmCC"));
+			main.Device.Tap("messageImage");
+			main.Device.Pick(file);
+			main.Device.Type("messageText", "With a picture");
+			main.Device.Tap("timeFirstText");
+			main.Device.Dialog("OK", "23:59");
+			var saved = Save(main);
+			Assert.True(main.Device.WaitFor(() => main.ServerList("custompostimage").Count == 1, 10000));
+			Assert.Equal(saved.jS_Post.id, (int)main.ServerList("custompostimage").Single()["postID"]);
+			Assert.Empty(main.Crashes);
+		}
+
 		/// <summary>Writes a daily post at 23:59 in the editor, ending after the given number of posts.</summary>
 		static void WriteDaily(MainScreen main, int occurrences)
 		{
