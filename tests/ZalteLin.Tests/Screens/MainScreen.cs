@@ -20,10 +20,13 @@ namespace ZalteLin.Tests.Screens
 		public readonly ZalteLin.Device.Device Device;
 		public readonly AuthenticationInstance Account;
 
-		public MainScreen(int[] sectors = null, int[] tags = null)
+		public MainScreen(int[] sectors = null, int[] tags = null, int[] premadePosts = null)
 		{
 			Account = TestServer.NewAccount();
 			Device = new ZalteLin.Device.Device(typeof(MainScreenActivity).Assembly);
+			// a fresh phone: no images downloaded yet
+			if (System.IO.Directory.Exists(DataStore.ImageStoragePath))
+				System.IO.Directory.Delete(DataStore.ImageStoragePath, true);
 			DataStore.SystemPosts = null;
 			DataStore.CustomPosts = null;
 			DataStore.UserSectors = null;
@@ -35,6 +38,8 @@ namespace ZalteLin.Tests.Screens
 				DatabaseController.PostEntry(new JS_AccountSectorLink { sectorId = id }, Account).GetAwaiter().GetResult();
 			foreach (var id in tags ?? new[] { 1 })
 				DatabaseController.PostEntry(new JS_AccountTagLink { tagId = id }, Account).GetAwaiter().GetResult();
+			foreach (var id in premadePosts ?? new int[0])
+				DatabaseController.PostEntry(new JS_AccountSystemPostLink { systemPostId = id }, Account).GetAwaiter().GetResult();
 			DatabaseController.PostEntry(new JS_AccountInfo { firstName = "Ann", lastName = "Lee", businessName = "Shop", setUpCompleet = true }, Account).GetAwaiter().GetResult();
 			AuthenticationStore.AccountInfo = DatabaseController.FetchUserEntry<JS_AccountInfo>(JS_AccountInfo.GetApiRefrence, Account).GetAwaiter().GetResult()[0];
 			AuthenticationStore.SubscriptionTime = DateTime.UtcNow.AddDays(30);

@@ -1,0 +1,78 @@
+using System.Linq;
+using Newtonsoft.Json;
+using Xunit;
+using ZalteLin.StandardLib.Models.API;
+
+namespace ZalteLin.Tests.Screens
+{
+	public class DayViewTests
+	{
+		static MainScreen WithPremadePosts()
+		{
+			var main = new MainScreen();
+			main.Device.Tap("buttonEveryDay");
+			main.Device.Tap("buttonSaveSystemPosts");
+			main.WaitLoaded();
+			main.Device.Tap("DayViewButton");
+			main.Device.Wait(1500);
+			return main;
+		}
+
+		[Fact]
+		public void SwitchingAnOwnPostOffAndOnReachesTheServer()
+		{
+			var main = new MainScreen();
+			main.Device.Tap("buttonCustom");
+			main.Device.Type("messageText", "Switch me");
+			main.Device.Tap("timeFirstText");
+			main.Device.Dialog("OK", "23:59");
+			main.Device.Tap("saveOnDataButton");
+			main.WaitLoaded();
+			main.Device.Tap("DayViewButton");
+			main.Device.Wait(1500);
+			bool Active() => JsonConvert.DeserializeObject<PostScheduling>(main.ServerList("postscheduling").Single().ToJsonString()).jS_Post.isActive;
+			main.Device.Tap("selectedSwitch");
+			Assert.True(main.Device.WaitFor(() => !Active(), 5000));
+			main.Device.Tap("selectedSwitch");
+			Assert.True(main.Device.WaitFor(Active, 5000));
+		}
+
+		/// <summary>Slips DayViewLayout:609-610 (a row whose image arrived stopped opening) and GetPostData:1120 (the link
+		/// to the premade post was looked up by its own id): a premade post written over in the editor loses its link.</summary>
+		[Fact]
+		public void APremadePostEditedInTheEditorReplacesItsLink()
+		{
+			// the premade post with an image, on Mondays
+			var main = new MainScreen(premadePosts: new[] { 1 });
+			main.Device.Tap("DayViewButton");
+			Assert.True(main.Device.WaitFor(() => main.Device.Find("imageImageView") != null, 10000));
+			main.Device.Tap("postContainer");
+			Assert.True(main.Device.WaitForActivity("GetPostData", 5000));
+			main.Device.Type("messageText", "My own words");
+			main.Device.Type("occurencesText", "5");
+			main.Device.Tap("saveOnDataButton");
+			Assert.True(main.Device.WaitForActivity("MainScreenActivity"));
+			Assert.Equal("My own words", (string)main.ServerList("postscheduling").Single()["jS_Post"]["message"]);
+			Assert.Empty(main.ServerList("accountsystempostlink"));
+		}
+
+		/// <summary>Slip DayViewLayout:119-134 with DayViewElement:127-135: Keep posts no second link; Remove does not reopen the popup.</summary>
+		[Fact]
+		public void KeepAndRemoveOfARepeatingPremadePost()
+		{
+			var main = WithPremadePosts();
+			int links = main.ServerList("accountsystempostlink").Count;
+			main.Device.Tap("selectedSwitch");
+			Assert.Contains("popUpScreen", main.Screen());
+			main.Device.Tap("popupKeepPost");
+			main.Device.Wait(1000);
+			Assert.DoesNotContain("popUpScreen", main.Screen());
+			Assert.Equal(links, main.ServerList("accountsystempostlink").Count);
+			main.Device.Tap("selectedSwitch");
+			main.Device.Tap("popupRemovePost");
+			main.Device.Wait(1000);
+			Assert.DoesNotContain("popUpScreen", main.Screen());
+			Assert.Equal(links - 1, main.ServerList("accountsystempostlink").Count);
+		}
+	}
+}

@@ -1,0 +1,156 @@
+using System;
+using System.Linq;
+using Newtonsoft.Json;
+using Xunit;
+using Xunit.Abstractions;
+using ZalteLin.Droid;
+using ZalteLin.StandardLib.Methods;
+using ZalteLin.StandardLib.Models.API;
+
+namespace ZalteLin.Tests.Screens
+{
+	public class PostEditorTests
+	{
+		readonly ITestOutputHelper output;
+		public PostEditorTests(ITestOutputHelper output) { this.output = output; }
+
+		/// <summary>Opens the editor from the calendar's Custom button (today is selected).</summary>
+		static void OpenEditor(MainScreen main)
+		{
+			main.Device.Tap("buttonCustom");
+			Assert.True(main.Device.WaitForActivity(nameof(GetPostData)));
+		}
+
+		/// <summary>Saves the editor's post and returns what the server stored.</summary>
+		static PostScheduling Save(MainScreen main)
+		{
+			main.Device.Tap("saveOnDataButton");
+			Assert.True(main.Device.WaitForActivity("MainScreenActivity"));
+			return JsonConvert.DeserializeObject<PostScheduling>(main.ServerList("postscheduling").Last().ToJsonString());
+		}
+
+		[Fact]
+		public void NewPostIsSavedAndShownInTheDayViewAndCalendar()
+		{
+			var main = new MainScreen();
+			OpenEditor(main);
+			main.Device.Tap("saveOnDataButton");
+			Assert.Contains("Please Enter a message", main.Device.Toasts);
+			Assert.Empty(main.ServerList("postscheduling"));
+			main.Device.Type("messageText", "Fresh bread at noon");
+			main.Device.Tap("timeFirstText");
+			main.Device.Dialog("OK", "23:59");
+			output.WriteLine(main.Screen());
+			var saved = Save(main);
+			Assert.Equal("Fresh bread at noon", saved.jS_Post.message);
+			main.WaitLoaded();
+			output.WriteLine(main.Screen());
+			Assert.Contains("13 C".Replace("13", DateTime.Today.Day.ToString()), main.Line("schedule"));
+			main.Device.Tap("DayViewButton");
+			main.Device.Wait(1500);
+			Assert.Contains("messageTextView TextView \"Fresh bread at noon\"", main.Screen());
+		}
+
+		[Fact]
+		public void APickedImageIsUploadedWithThePost()
+		{
+			var main = new MainScreen();
+			OpenEditor(main);
+			var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+			System.IO.File.WriteAllBytes(file, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAAECAIAAAAmkwkpAAAAD0lEQVR42mP4jwQYiOMAANuQL9HXPgz1AAAAAElFTkSuQmCC"));
+			main.Device.Tap("messageImage");
+			main.Device.Pick(file);
+			main.Device.Type("messageText", "With a picture");
+			main.Device.Tap("timeFirstText");
+			main.Device.Dialog("OK", "23:59");
+			var saved = Save(main);
+			Assert.True(main.Device.WaitFor(() => main.ServerList("custompostimage").Count == 1, 10000));
+			Assert.Equal(saved.jS_Post.id, (int)main.ServerList("custompostimage").Single()["postID"]);
+			Assert.Empty(main.Crashes);
+		}
+
+		/// <summary>Writes a daily post at 23:59 in the editor, ending after the given number of posts.</summary>
+		static void WriteDaily(MainScreen main, int occurrences)
+		{
+			main.Device.Type("messageText", "Daily special");
+			main.Device.Tap("timeFirstText");
+			main.Device.Dialog("OK", "23:59");
+			main.Device.Type("repeatIntervalSpinner", "Days");
+			main.Device.Tap("radioEndAfter");
+			main.Device.Type("occurencesText", occurrences.ToString());
+		}
+
+		/// <summary>Slips GetPostData:279,283 (the day shown) and 1166-1226 ("ends after N" allowed N+1 posts).</summary>
+		[Fact]
+		public void EndsAfterNStoresASchedulOfNPostsFromTheChosenDay()
+		{
+			var main = new MainScreen();
+			OpenEditor(main);
+			var today = DateTime.Today;
+			Assert.Equal($"startDateText TextView \"{today.Day}/{today.Month}/{today.Year}\"", main.Line("startDateText"));
+			// more posts than are left in this month, so the count runs into the next
+			int n = DateTime.DaysInMonth(today.Year, today.Month) - today.Day + 1 + 6;
+			WriteDaily(main, n);
+			var saved = Save(main);
+			Assert.Equal(n, saved.jS_Post.remainingOccurences);
+			Assert.Equal(n, GetPostsFromDB.GetDateTimes(saved, TimeSpan.FromDays(90), today).Length);
+		}
+
+		/// <summary>Slip GetPostData:1895-1901: a loaded post's UTC time is shown and saved as local (here UTC+1), so each
+		/// edit moved it by the offset.</summary>
+		[Fact]
+		public void AnEditedPostKeepsItsTime()
+		{
+			var zone = Environment.GetEnvironmentVariable("TZ");
+			Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
+			TimeZoneInfo.ClearCachedData();
+			try
+			{
+				var main = new MainScreen();
+				OpenEditor(main);
+				main.Device.Type("messageText", "Evening post");
+				main.Device.Tap("timeFirstText");
+				main.Device.Dialog("OK", "23:58");
+				var time = Save(main).jS_PostDays[0].postTime;
+				main.WaitLoaded();
+				main.Device.Tap("DayViewButton");
+				main.Device.Wait(1500);
+				main.Device.Tap("postContainer");
+				Assert.True(main.Device.WaitForActivity(nameof(GetPostData)));
+				Assert.Equal("timeFirstText EditText \"23:58\"", main.Line("timeFirstText"));
+				Assert.Equal(time, Save(main).jS_PostDays[0].postTime);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("TZ", zone);
+				TimeZoneInfo.ClearCachedData();
+			}
+		}
+
+		/// <summary>Slip GetPostData:2081: a post repeating on four weeks of the month is edited and saved as four weeks.</summary>
+		[Fact]
+		public void FourWeeksOfTheMonthStayFourWeeksWhenEdited()
+		{
+			var main = new MainScreen();
+			OpenEditor(main);
+			main.Device.Type("messageText", "Monthly tip");
+			main.Device.Tap("timeFirstText");
+			main.Device.Dialog("OK", "23:59");
+			main.Device.Type("repeatIntervalSpinner", "Months");
+			main.Device.Tap("buttonAll");
+			// the chosen day's week is on already, so these leave the other four weeks on
+			foreach (var week in new[] { "buttonWk1", "buttonWk2", "buttonWk3", "buttonWk4", "buttonWk5" })
+				main.Device.Tap(week);
+			var weeks = Save(main).jS_PostMonths.Select(w => w.postWeek).ToArray();
+			Assert.Equal(4, weeks.Length);
+			main.WaitLoaded();
+			main.Device.Tap("DayViewButton");
+			main.Device.Wait(1500);
+			main.Device.Tap("postContainer");
+			Assert.True(main.Device.WaitForActivity(nameof(GetPostData)));
+			Assert.Equal("messageText EditText \"Monthly tip\"", main.Line("messageText"));
+			var edited = Save(main);
+			Assert.Equal(weeks, edited.jS_PostMonths.Select(w => w.postWeek));
+		}
+	}
+}
