@@ -1165,7 +1165,7 @@ namespace ZalteLin.Droid
 			// the chosen months.
 			if (Dates.Length >= occurneces)
 			{
-				if (year.Length == 0 || year.Any(e => e.postMonth == startOfMonth.Month))
+				if (year.Length == 0 || year.Any(e => e.postMonth + 1 == startOfMonth.Month))
 				{
 					return Dates[occurneces - 1].AddMinutes(10);
 				}
@@ -1205,7 +1205,7 @@ namespace ZalteLin.Droid
 				// Months outside the chosen set are stepped over without being counted.
 				while (occurneces > totalOccurneces - 1)
 				{
-					if (!year.Any(e => e.postMonth == startOfMonth.Month))
+					if (!year.Any(e => e.postMonth + 1 == startOfMonth.Month))
 					{
 					}
 					else
@@ -1261,7 +1261,7 @@ namespace ZalteLin.Droid
 			int OccurnecsSum = 0;
 			while (startOfMonth < endDate)
 			{
-				if (year.Length == 0 || year.Any(e => e.postMonth == startOfMonth.Month))
+				if (year.Length == 0 || year.Any(e => e.postMonth + 1 == startOfMonth.Month))
 				{
 					// Each month is fetched fresh. The fetch made before the loop is replaced on
 					// the first pass.
@@ -1522,7 +1522,7 @@ namespace ZalteLin.Droid
 			{
 				year[i] = new JS_PostYear
 				{
-					postMonth = (int)MonthArray[i]
+					postMonth = (int)MonthArray[i] - 1
 				};
 			}
 

@@ -152,5 +152,23 @@ namespace ZalteLin.Tests.Screens
 			var edited = Save(main);
 			Assert.Equal(weeks, edited.jS_PostMonths.Select(w => w.postWeek));
 		}
+
+		/// <summary>Slip GetPostData:1525 with GetPostsFromDB:350: the editor stored months 1-based while the library
+		/// reads them as stored, 0-based, so a post every other month went out a month late (and a December one never).</summary>
+		[Fact]
+		public void APostEveryOtherMonthGoesOutInTheChosenMonths()
+		{
+			var main = new MainScreen();
+			OpenEditor(main);
+			main.Device.Type("messageText", "Every other month");
+			main.Device.Tap("timeFirstText");
+			main.Device.Dialog("OK", "23:59");
+			main.Device.Type("repeatIntervalSpinner", "Months");
+			main.Device.Type("intervalNumberText", "2");
+			var saved = Save(main);
+			var today = DateTime.Today;
+			var months = GetPostsFromDB.GetDateTimes(saved, TimeSpan.FromDays(366), today).Select(d => d.Month).Distinct();
+			Assert.Equal(Enumerable.Range(0, 6).Select(i => today.AddMonths(2 * i).Month), months.Take(6));
+		}
 	}
 }
