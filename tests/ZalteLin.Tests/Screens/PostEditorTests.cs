@@ -21,6 +21,14 @@ namespace ZalteLin.Tests.Screens
 			Assert.True(main.Device.WaitForActivity(nameof(GetPostData)));
 		}
 
+		/// <summary>Writes the message and sets the first time to 23:59.</summary>
+		static void Write(MainScreen main, string message)
+		{
+			main.Device.Type("messageText", message);
+			main.Device.Tap("timeFirstText");
+			main.Device.Dialog("OK", "23:59");
+		}
+
 		/// <summary>Saves the editor's post and returns what the server stored.</summary>
 		static PostScheduling Save(MainScreen main)
 		{
@@ -37,9 +45,7 @@ namespace ZalteLin.Tests.Screens
 			main.Device.Tap("saveOnDataButton");
 			Assert.Contains("Please Enter a message", main.Device.Toasts);
 			Assert.Empty(main.ServerList("postscheduling"));
-			main.Device.Type("messageText", "Fresh bread at noon");
-			main.Device.Tap("timeFirstText");
-			main.Device.Dialog("OK", "23:59");
+			Write(main, "Fresh bread at noon");
 			output.WriteLine(main.Screen());
 			var saved = Save(main);
 			Assert.Equal("Fresh bread at noon", saved.jS_Post.message);
@@ -60,9 +66,7 @@ namespace ZalteLin.Tests.Screens
 			System.IO.File.WriteAllBytes(file, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAAECAIAAAAmkwkpAAAAD0lEQVR42mP4jwQYiOMAANuQL9HXPgz1AAAAAElFTkSuQmCC"));
 			main.Device.Tap("messageImage");
 			main.Device.Pick(file);
-			main.Device.Type("messageText", "With a picture");
-			main.Device.Tap("timeFirstText");
-			main.Device.Dialog("OK", "23:59");
+			Write(main, "With a picture");
 			var saved = Save(main);
 			Assert.True(main.Device.WaitFor(() => main.ServerList("custompostimage").Count == 1, 10000));
 			Assert.Equal(saved.jS_Post.id, (int)main.ServerList("custompostimage").Single()["postID"]);
@@ -72,9 +76,7 @@ namespace ZalteLin.Tests.Screens
 		/// <summary>Writes a daily post at 23:59 in the editor, ending after the given number of posts.</summary>
 		static void WriteDaily(MainScreen main, int occurrences)
 		{
-			main.Device.Type("messageText", "Daily special");
-			main.Device.Tap("timeFirstText");
-			main.Device.Dialog("OK", "23:59");
+			Write(main, "Daily special");
 			main.Device.Type("repeatIntervalSpinner", "Days");
 			main.Device.Tap("radioEndAfter");
 			main.Device.Type("occurencesText", occurrences.ToString());
@@ -133,9 +135,7 @@ namespace ZalteLin.Tests.Screens
 		{
 			var main = new MainScreen();
 			OpenEditor(main);
-			main.Device.Type("messageText", "Monthly tip");
-			main.Device.Tap("timeFirstText");
-			main.Device.Dialog("OK", "23:59");
+			Write(main, "Monthly tip");
 			main.Device.Type("repeatIntervalSpinner", "Months");
 			main.Device.Tap("buttonAll");
 			// the chosen day's week is on already, so these leave the other four weeks on
@@ -160,9 +160,7 @@ namespace ZalteLin.Tests.Screens
 		{
 			var main = new MainScreen();
 			OpenEditor(main);
-			main.Device.Type("messageText", "Every other month");
-			main.Device.Tap("timeFirstText");
-			main.Device.Dialog("OK", "23:59");
+			Write(main, "Every other month");
 			main.Device.Type("repeatIntervalSpinner", "Months");
 			main.Device.Type("intervalNumberText", "2");
 			var saved = Save(main);
