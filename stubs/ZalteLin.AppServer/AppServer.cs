@@ -1,7 +1,7 @@
 // Stands in for the app's own server (the one DatabaseController and AuthenticationController call;
 // Utils.localDebug = true points them at http://localhost:49204/), including a plain stand-in of the
-// Google and Facebook sign-in pages and profile lookups. It binds localhost only and keeps its state
-// in a JSON file in the state folder.
+// Google and Facebook sign-in pages and profile lookups, and of the Graph's pages (FacebookGraph.cs).
+// It binds localhost only and keeps its state in a JSON file in the state folder.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -222,6 +222,8 @@ namespace ZalteLin.AppServer
 			}
 			if (method == "GET" && route.StartsWith("files/"))
 				return ServeFile(path.Substring(6));
+			if (method == "GET" && route.StartsWith("signin/graph/") && FacebookGraph.Answer(route.Substring(13), query) is Reply graph)
+				return graph;
 			if (method == "GET" && route.StartsWith("signin/graph/") && route.EndsWith("/me"))
 				return GraphMe(query["access_token"]);
 			if (method == "GET" && route == "signin/google/oauth2/v2/userinfo")

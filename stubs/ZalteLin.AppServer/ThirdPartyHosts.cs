@@ -1,5 +1,6 @@
 // Stands in for the third-party hosts the library reaches with WebRequest (Facebook Graph and Google
-// userinfo): requests to them are sent to the app server stand-in's sign-in routes on localhost instead.
+// userinfo): requests to them are sent to the app server stand-in's sign-in routes on localhost instead
+// (Graph requests with a page's token are answered from FacebookGraph's pages).
 using System;
 using System.Net;
 

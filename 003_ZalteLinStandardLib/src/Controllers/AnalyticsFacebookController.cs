@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using ZalteLin.StandardLib.Interfaces;
 using static ZalteLin.StandardLib.Models.FacebookDataModels;
+using System;
 using System.Collections.Generic;
 
 namespace ZalteLin.StandardLib.Controllers
@@ -110,22 +111,37 @@ namespace ZalteLin.StandardLib.Controllers
         }
 
         /// <summary>
-        /// The metrics are read but always null is returned, so callers get no figures yet.
+        /// Returns the post's clicks, engaged users, impressions and reactions by type, or null when
+        /// the request fails.
         /// </summary>
-        public FacebookPostMetrics GetPostMetrics(string postId)
+        public FacebookPostMetrics GetPostMetrics(string postId, AuthenticationInstance authenticationInstance)
         {
             string postsResponce = Utils.CreateWebRequest(
                 string.Format("https://graph.facebook.com/v3.1/{0}/insights/" +
                 "post_reactions_by_type_total,"+
                 "post_impressions," +
                 "post_clicks," +
-                "post_engaged_users" , postId.ToString()));
+                "post_engaged_users?access_token={1}" , postId.ToString(), authenticationInstance.FacebookPage.oauthToken));
             if (postsResponce == null)
                 return null;
 
             FacebookPostMetricsRaw postInMatics = JsonConvert.DeserializeObject<FacebookPostMetricsRaw>(postsResponce);
 
-            return null;
+            FacebookPostMetrics postMetrics = new FacebookPostMetrics();
+            foreach (PostMetrics metric in postInMatics.data)
+            {
+                if (metric.name == "post_clicks")
+                    postMetrics.postClicks = metric.values[0].Value;
+                else if (metric.name == "post_engaged_users")
+                    postMetrics.postEngagedUsers = metric.values[0].Value;
+                else if (metric.name == "post_impressions")
+                    postMetrics.postImpressions = metric.values[0].Value;
+                else if (metric.name == "post_reactions_by_type_total")
+                    foreach (KeyValuePair<string, int> reaction in metric.values)
+                        if (Enum.TryParse(reaction.Key, out Reactions type))
+                            postMetrics.reactions[(int)type] = new KeyValuePair<Reactions, int>(type, reaction.Value);
+            }
+            return postMetrics;
         }
 
         /// <summary>

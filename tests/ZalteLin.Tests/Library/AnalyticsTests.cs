@@ -1,54 +1,42 @@
+using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Tweetinvi;
 using Tweetinvi.Models;
 using Xunit;
+using ZalteLin.AppServer;
 using ZalteLin.StandardLib.Controllers;
 using ZalteLin.StandardLib.Models.API;
+using static ZalteLin.StandardLib.Models.FacebookDataModels;
 
 namespace ZalteLin.Tests.Library
 {
 	public class AnalyticsTests
 	{
-		const string Page2 = "https://graph.facebook.com/v3.1/page/2";
-
-		static string Graph(string url)
-		{
-			if (!url.Contains("access_token=page-token") && !url.StartsWith(Page2))
-				return null;
-			if (url.Contains("fields=posts"))
-				return "{\"posts\":{\"data\":[{\"id\":\"p3\"},{\"id\":\"p2\"}],\"paging\":{\"next\":\"" + Page2 + "\"}}}";
-			if (url.StartsWith(Page2))
-				return "{\"data\":[{\"id\":\"p1\"}],\"paging\":{}}";
-			int value = url.Contains("page_fans") ? 42 : url.Contains("page_impressions") ? 1000 : 7;
-			return "{\"insights\":{\"data\":[{\"values\":[{\"value\":" + value + "}]}]}}";
-		}
-
-		static AuthenticationInstance PageInstance() => new AuthenticationInstance { FacebookPage = new JS_FacebookPage { oauthToken = "page-token" } };
-
 		[Fact]
-		public void Facebook_CountsPostsOverAllPagesAndReadsThePageMetrics()
+		public void Facebook_ReadsThePagesFansItsPostsOverTwoPagesAndAPostsMetrics()
 		{
-			FakeGraph.Use(Graph);
+			TestServer.Start();
+			string token = Guid.NewGuid().ToString("N");
+			FacebookGraph.AddPage(token);
+			string oldest = FacebookGraph.PostStatus(token, "post 0");
+			for (int i = 1; i <= FacebookGraph.PageSize; i++)
+				FacebookGraph.PostStatus(token, "post " + i);
+			FacebookGraph.Like(token, 42);
+			FacebookGraph.Engage(oldest, 120, 9, 11);
+			FacebookGraph.React(oldest, "love", 3);
+			var instance = new AuthenticationInstance { FacebookPage = new JS_FacebookPage { oauthToken = token } };
 			var controller = new AnalyticsFacebookController();
-			var instance = PageInstance();
 
-			Assert.Equal(3, controller.TotalPosts(instance));
 			Assert.Equal(42, controller.TotalPageLikes(instance));
-			Assert.Equal(1000, controller.TotalImpressions(instance));
-			Assert.Equal(7, controller.TotalEngagment(instance));
-		}
-
-		// Slip: a paging address answers with the page itself, which was read as InsitePostsData.
-		[Fact]
-		public void Facebook_GetPostsReadsThePageBehindAPagingAddress()
-		{
-			FakeGraph.Use(Graph);
-			var controller = new AnalyticsFacebookController();
-			var first = controller.GetPosts(PageInstance());
-
-			var next = controller.GetPosts(first.paging.next);
-
-			Assert.Equal("p1", Assert.Single(next.data).id);
+			Assert.Equal(120, controller.TotalImpressions(instance));
+			Assert.Equal(FacebookGraph.PageSize + 1, controller.TotalPosts(instance));
+			var first = controller.GetPosts(instance);
+			Assert.Equal(FacebookGraph.PageSize, first.data.Count);
+			Assert.Equal(oldest, Assert.Single(controller.GetPosts(first.paging.next).data).id);
+			var metrics = controller.GetPostMetrics(oldest, instance);
+			Assert.Equal((9, 11, 120), (metrics.postClicks, metrics.postEngagedUsers, metrics.postImpressions));
+			Assert.Equal(new KeyValuePair<Reactions, int>(Reactions.love, 3), metrics.reactions[(int)Reactions.love]);
 		}
 
 		[Fact]
