@@ -1,7 +1,8 @@
 // Part of the Xamarin.Forms Android platform stand-in: what the phone's screen shows of a Forms
 // activity (the page on top, and the popups over it as Rg.Plugins.Popup's Android part shows them),
-// and the device's commands on it: tap a button by its text, type into an entry (by its
-// placeholder), draw a pattern (points 0-based, row by row), send the web view to an address.
+// with the scripts the app ran on the site's pages since the screen was last shown, and the device's commands on it: tap a
+// button by its text, type into an entry (by its placeholder), draw a pattern (points 0-based, row
+// by row), send the web view to an address.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -12,6 +13,8 @@ namespace Xamarin.Forms.Platform.Android
 {
 	public partial class FormsAppCompatActivity : global::Android.StandIn.IDeviceScreen
 	{
+		static int scriptsShown;
+
 		IEnumerable<Page> Layers()
 		{
 			return new[] { shownPage }.Concat(PopupNavigation.Instance.PopupStack).Where(page => page != null);
@@ -57,6 +60,14 @@ namespace Xamarin.Forms.Platform.Android
 							break;
 					}
 				}
+			}
+			lock (WebViewHost.Scripts)
+			{
+				foreach (var script in WebViewHost.Scripts.Skip(scriptsShown))
+				{
+					screen.AppendLine("script: " + script);
+				}
+				scriptsShown = WebViewHost.Scripts.Count;
 			}
 			return screen.ToString();
 		}

@@ -1,6 +1,9 @@
 // Part of the Xamarin.Forms Android platform stand-in: the web view as a plain host. It loads
 // nothing: an address it is sent to raises Navigating and, unless a handler cancels it, becomes the
-// current page and raises Navigated. Scripts are answered with no result.
+// current page and raises Navigated; Back and Forward go along its list of pages. Scripts are
+// answered as the site's page would: window.location.href with the address shown, any other from
+// the page's answers (set by the device or a test), else with no result.
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -13,13 +16,15 @@ namespace Xamarin.Forms.Platform.Android
 
 		readonly WebView webView;
 		readonly List<string> history = new List<string>();
+		int current = -1;
 
 		WebViewHost(WebView webView)
 		{
 			this.webView = webView;
 			IWebViewController controller = webView;
-			controller.EvaluateJavaScriptRequested += script => Task.FromResult<string>(null);
-			controller.GoBackRequested += (sender, e) => GoBack();
+			controller.EvaluateJavaScriptRequested += script => Task.FromResult(Evaluate(script));
+			controller.GoBackRequested += (sender, e) => Go(-1, WebNavigationEvent.Back);
+			controller.GoForwardRequested += (sender, e) => Go(1, WebNavigationEvent.Forward);
 			webView.PropertyChanged += (sender, e) =>
 			{
 				if (e.PropertyName == WebView.SourceProperty.PropertyName)
@@ -30,18 +35,38 @@ namespace Xamarin.Forms.Platform.Android
 			Device.BeginInvokeOnMainThread(Load);
 		}
 
+		/// <summary>The site's answers to scripts, by script (e.g. "userName": the signed-in user; "$('#UserName').val()":
+		/// what the user typed into the login form). One site stands behind every web view.</summary>
+		public static ConcurrentDictionary<string, string> Answers { get; } = new ConcurrentDictionary<string, string>();
+
+		/// <summary>The scripts the app ran on the site's pages, in order.</summary>
+		public static List<string> Scripts { get; } = new List<string>();
+
 		/// <summary>The address shown, or null before the first page.</summary>
-		public string Url => history.Count > 0 ? history[history.Count - 1] : null;
+		public string Url => current >= 0 ? history[current] : null;
 
 		public static WebViewHost Of(WebView webView)
 		{
 			return Hosts.GetValue(webView, view => new WebViewHost(view));
 		}
 
-		/// <summary>Goes to the address as a link on the shown page would.</summary>
-		public void Navigate(string url)
+		/// <summary>Goes to the address as a link on the shown page would; false when the app cancels it.</summary>
+		public bool Navigate(string url)
 		{
-			Navigate(url, WebNavigationEvent.NewPage);
+			return Navigate(url, WebNavigationEvent.NewPage);
+		}
+
+		string Evaluate(string script)
+		{
+			lock (Scripts)
+			{
+				Scripts.Add(script);
+			}
+			if (script == "window.location.href")
+			{
+				return Url;
+			}
+			return Answers.TryGetValue(script, out var answer) ? answer : null;
 		}
 
 		void Load()
@@ -52,15 +77,15 @@ namespace Xamarin.Forms.Platform.Android
 			}
 		}
 
-		void GoBack()
+		void Go(int step, WebNavigationEvent navigationEvent)
 		{
-			if (history.Count > 1)
+			if (current + step >= 0 && current + step < history.Count)
 			{
-				Navigate(history[history.Count - 2], WebNavigationEvent.Back);
+				Navigate(history[current + step], navigationEvent);
 			}
 		}
 
-		void Navigate(string url, WebNavigationEvent navigationEvent)
+		bool Navigate(string url, WebNavigationEvent navigationEvent)
 		{
 			IWebViewController controller = webView;
 			var source = new UrlWebViewSource { Url = url };
@@ -68,18 +93,26 @@ namespace Xamarin.Forms.Platform.Android
 			controller.SendNavigating(navigating);
 			if (navigating.Cancel)
 			{
-				return;
+				return false;
 			}
-			if (navigationEvent == WebNavigationEvent.Back)
+			switch (navigationEvent)
 			{
-				history.RemoveAt(history.Count - 1);
+				case WebNavigationEvent.Back:
+					current--;
+					break;
+				case WebNavigationEvent.Forward:
+					current++;
+					break;
+				default:
+					history.RemoveRange(current + 1, history.Count - current - 1);
+					history.Add(url);
+					current++;
+					break;
 			}
-			else
-			{
-				history.Add(url);
-			}
-			controller.CanGoBack = history.Count > 1;
+			controller.CanGoBack = current > 0;
+			controller.CanGoForward = current < history.Count - 1;
 			controller.SendNavigated(new WebNavigatedEventArgs(navigationEvent, source, url, WebNavigationResult.Success));
+			return true;
 		}
 	}
 }

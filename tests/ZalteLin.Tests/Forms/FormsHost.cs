@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
@@ -53,6 +54,9 @@ namespace ZalteLin.Tests.Forms
 			Site.Version = ConfigHelper.Version;
 			File.Delete(SecureStorage.FilePath);
 			SmartDomainHelper.AvailableDomain = null;
+			WebViewHost.Answers.Clear();
+			lock (WebViewHost.Scripts)
+				WebViewHost.Scripts.Clear();
 			Launcher.Opened.Clear();
 			Alerts.Clear();
 			AlertAnswer = true;
@@ -89,8 +93,8 @@ namespace ZalteLin.Tests.Forms
 	}
 
 	/// <summary>
-	/// A SmartSite page with its web view played by the test: scripts are answered from Answers,
-	/// and Navigate raises the web view's Navigating and, unless the page cancels, Navigated.
+	/// A SmartSite page in the web view stand-in, which loads the page's address at once: scripts are
+	/// answered from the stand-in's Answers, and Navigate goes to an address as a link on the page does.
 	/// </summary>
 	internal class SitePage
 	{
@@ -98,24 +102,15 @@ namespace ZalteLin.Tests.Forms
 		{
 			Page = page;
 			Page.IsPlatformEnabled = true;
-			WebView = page.FindByName<WebView>("MainWebView");
-			((IWebViewController)WebView).EvaluateJavaScriptRequested += script => Task.FromResult(Answers.TryGetValue(script, out var answer) ? answer : null);
+			Host = WebViewHost.Of(page.FindByName<WebView>("MainWebView"));
 		}
 
 		public SmartSite Page { get; }
 
-		public WebView WebView { get; }
+		public WebViewHost Host { get; }
 
-		public Dictionary<string, string> Answers { get; } = new Dictionary<string, string>();
+		public ConcurrentDictionary<string, string> Answers => WebViewHost.Answers;
 
-		public bool Navigate(string url)
-		{
-			var source = new UrlWebViewSource { Url = url };
-			var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, source, url);
-			((IWebViewController)WebView).SendNavigating(navigating);
-			if (!navigating.Cancel)
-				((IWebViewController)WebView).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, WebNavigationResult.Success));
-			return !navigating.Cancel;
-		}
+		public bool Navigate(string url) => Host.Navigate(url);
 	}
 }

@@ -22,12 +22,12 @@ namespace ZalteLin.Tests.Forms
 		public async Task A_failed_background_refresh_of_the_domain_list_leaves_the_next_start_working()
 		{
 			FormsHost.Start();
-			var site = new SitePage(new SmartSite((await FormsHost.OpenDomain()).LoginPage));
+			var domain = await FormsHost.OpenDomain();
 			FormsHost.Site.SetUp("api", false);
 			FormsHost.Site.SetUp("api-b", false);
 			var refreshPending = typeof(SmartSite).GetField("_isGetNewDomainListDone", BindingFlags.NonPublic | BindingFlags.Instance);
 
-			site.Navigate(SmartDomainHelper.AvailableDomain.LoginPage + "?lang=");
+			var site = new SitePage(new SmartSite(domain.LoginPage));
 			await FormsHost.Until(() => !(bool)refreshPending.GetValue(site.Page));
 			FormsHost.Site.SetUp("api", true);
 			FormsHost.Site.SetUp("api-b", true);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using Android.App;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -37,13 +36,17 @@ namespace ZalteLin.Tests.Head
 
 		public Page Page => App.MainPage is NavigationPage navigation ? navigation.CurrentPage : App.MainPage;
 
-		/// <summary>The site shown in the web view, its scripts answered from Site.Answers.</summary>
-		public SitePage Site { get; private set; }
-
 		public string Screen => Device.Screen();
 
-		/// <summary>The scripts the app ran on the site's page, in order.</summary>
-		public List<string> Scripts { get; } = new List<string>();
+		/// <summary>The scripts the app ran on the site's pages, in order.</summary>
+		public List<string> Scripts
+		{
+			get
+			{
+				lock (WebViewHost.Scripts)
+					return WebViewHost.Scripts.ToList();
+			}
+		}
 
 		/// <summary>The quick-login entries the app keeps.</summary>
 		public List<FastLogin> FastLogins
@@ -63,28 +66,12 @@ namespace ZalteLin.Tests.Head
 			return Device.WaitFor(() => Device.CurrentActivity is MainActivity && Page is SmartSite smartSite && WebViewHost.Of(smartSite.FindByName<WebView>("MainWebView")).Url != null);
 		}
 
-		/// <summary>Waits for the site, then plays its scripts: the user name in the login form and the signed-in user.</summary>
-		public SitePage PlaySite(string userName = "user1")
+		/// <summary>Waits for the site, then gives its page's answers: the user name in the login form and the signed-in user.</summary>
+		public void PlaySite(string userName = "user1")
 		{
 			WaitForSite();
-			Record(((SmartSite)Page).FindByName<WebView>("MainWebView"));
-			App.DescendantAdded += (sender, e) => Record(e.Element as WebView);
-			Site = new SitePage((SmartSite)Page);
-			Site.Answers["$('#UserName').val()"] = userName;
-			Site.Answers["userName"] = userName;
-			return Site;
-		}
-
-		void Record(WebView webView)
-		{
-			if (webView != null)
-			{
-				((IWebViewController)webView).EvaluateJavaScriptRequested += script =>
-				{
-					lock (Scripts) Scripts.Add(script);
-					return Task.FromResult<string>(null);
-				};
-			}
+			WebViewHost.Answers["$('#UserName').val()"] = userName;
+			WebViewHost.Answers["userName"] = userName;
 		}
 
 		/// <summary>A link on the site's page is followed (or a script of the site sends the web view there).</summary>
