@@ -1,5 +1,5 @@
 // Stands in for the Android platform API: Android.App (activities with their lifecycle and back stack, the application,
-// services, dialogs, notifications, pending intents, the manifest attributes).
+// services, dialogs, notifications, pending intents, the manifest attributes, the system's broadcasts to the app's receivers).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -209,7 +209,20 @@ namespace Android.App
 		{
 			if (intent.Action == Intent.ActionChooser) intent = (Intent)intent.GetParcelableExtra(Intent.ExtraIntent);
 			if (intent.ComponentType != null) return intent.ComponentType;
-			return AppTypes(typeof(Activity)).FirstOrDefault(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Matches(intent)));
+			return Matching(typeof(Activity), intent).FirstOrDefault();
+		}
+
+		/// <summary>The app's classes of a kind (activities, services, receivers) whose [IntentFilter] takes the intent.</summary>
+		public static IEnumerable<Type> Matching(Type baseType, Intent intent) =>
+			AppTypes(baseType).Where(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Matches(intent)));
+
+		/// <summary>A broadcast from the system: each receiver of the app whose [IntentFilter] takes it gets it, on the UI thread.
+		/// Returns the receivers' classes.</summary>
+		public static List<Type> Broadcast(Intent intent)
+		{
+			var receivers = Matching(typeof(BroadcastReceiver), intent).ToList();
+			foreach (var type in receivers) Phone.Ui.Enqueue(() => ((BroadcastReceiver)Activator.CreateInstance(type, true)).OnReceive(Application.Context, intent));
+			return receivers;
 		}
 
 		internal static void Start(Context from, Intent intent, int requestCode)
@@ -356,15 +369,27 @@ namespace Android.App
 	{
 		public Service() { }
 		protected Service(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+		int foregroundId;
 		public Notification ForegroundNotification { get; private set; }
 		public virtual void OnCreate() { }
 		[return: GeneratedEnum]
 		public virtual StartCommandResult OnStartCommand(Intent intent, [GeneratedEnum] StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
 		public abstract IBinder OnBind(Intent intent);
 		public virtual void OnDestroy() { }
-		public void StartForeground(int id, Notification notification) => ForegroundNotification = notification;
+		/// <summary>The service's notification is shown among the phone's notifications while it runs in the foreground.</summary>
+		public void StartForeground(int id, Notification notification)
+		{
+			ForegroundNotification = notification;
+			foregroundId = id;
+			NotificationManager.Instance.Notify(id, notification);
+		}
 		public void StartForeground(int id, Notification notification, [GeneratedEnum] ForegroundService foregroundServiceType) => StartForeground(id, notification);
-		public void StopForeground(bool removeNotification) { if (removeNotification) ForegroundNotification = null; }
+		public void StopForeground(bool removeNotification)
+		{
+			if (!removeNotification || ForegroundNotification == null) return;
+			ForegroundNotification = null;
+			NotificationManager.Instance.Cancel(foregroundId);
+		}
 		public void StopSelf() => StopService(new Intent(this, GetType()));
 		public override string ToString() => GetType().Name + (ForegroundNotification != null ? " (foreground: " + ForegroundNotification + ")" : "");
 	}

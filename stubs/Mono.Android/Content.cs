@@ -71,6 +71,7 @@ namespace Android.Content
 			lock (Phone.Services) s = Phone.Services.FirstOrDefault(x => x.GetType() == name.ComponentType);
 			if (s == null) return false;
 			lock (Phone.Services) Phone.Services.Remove(s);
+			s.StopForeground(true);
 			Phone.Ui.Enqueue(s.OnDestroy);
 			return true;
 		}

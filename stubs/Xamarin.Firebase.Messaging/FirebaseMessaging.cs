@@ -1,7 +1,9 @@
 // Stands in for Firebase Cloud Messaging on Android (Xamarin.Firebase.Messaging): the device's push
 // token, and the messaging service that gets each push. A push comes as the MESSAGING_EVENT
-// intent that starts the service, its data in the intent's extras.
+// intent that starts the service, its data in the intent's extras (FirebaseMessaging.Deliver).
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -31,6 +33,19 @@ namespace Firebase.Messaging
 				token = null;
 			}
 			return new Android.Gms.Tasks.Task(null);
+		}
+
+		/// <summary>A push for this app arrives: as the phone's Firebase client does, it starts the app's messaging service
+		/// (the one whose intent filter takes MESSAGING_EVENT) with the push's data as the intent's extras.</summary>
+		public static void Deliver(IDictionary<string, string> data)
+		{
+			var intent = new Intent(FirebaseMessagingService.MessagingEvent);
+			intent.SetClass(Application.Context, Launcher.Matching(typeof(FirebaseMessagingService), intent).Single());
+			foreach (var entry in data)
+			{
+				intent.PutExtra(entry.Key, entry.Value);
+			}
+			Application.Context.StartService(intent);
 		}
 
 		class Token : Java.Lang.Object
