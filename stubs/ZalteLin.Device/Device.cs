@@ -1,7 +1,8 @@
 // Stands in for an Android phone running the 002 app: it starts the app on the Mono.Android stand-in and acts as its user
-// (tap, type, back, open a link, the browser step of a sign-in, answering dialogs), and prints the screen as text.
+// (tap, type, back, open a link, the browser step of a sign-in, answering dialogs, a push, the boot), and prints the screen as text.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
@@ -25,6 +26,8 @@ namespace ZalteLin.Device
 			Phone.Reset();
 			Phone.App = app;
 			Phone.ResourceDir = resourceDir;
+			// a phone always has its documents folder (on Linux it is $HOME/Documents, and the app is given "" while that is missing)
+			Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify));
 		}
 
 		public Activity CurrentActivity => Phone.CurrentActivity;
@@ -40,6 +43,23 @@ namespace ZalteLin.Device
 		{
 			Launcher.StartApplication();
 			Launcher.StartMain();
+			Settle();
+		}
+
+		/// <summary>The phone has just booted: the app's process starts for BOOT_COMPLETED (its [Application] class with what
+		/// that starts, and no activity), then the broadcast goes to the receivers that take it. Returns those receivers.</summary>
+		public List<Type> Boot()
+		{
+			Launcher.StartApplication();
+			var receivers = Launcher.Broadcast(new Intent(Intent.ActionBootCompleted));
+			Settle();
+			return receivers;
+		}
+
+		/// <summary>A push for the app arrives through Firebase, its data entry "json" holding this JSON.</summary>
+		public void Push(string json)
+		{
+			Firebase.Messaging.FirebaseMessaging.Deliver(new Dictionary<string, string> { ["json"] = json });
 			Settle();
 		}
 
