@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Plugin.Fingerprint.Abstractions;
@@ -98,11 +99,22 @@ namespace ZalteLin.Tests.Forms
 	/// </summary>
 	internal class SitePage
 	{
-		public SitePage(SmartSite page)
+		private static readonly FieldInfo RefreshPending = typeof(SmartSite).GetField("_isGetNewDomainListDone", BindingFlags.NonPublic | BindingFlags.Instance);
+
+		private SitePage(SmartSite page)
 		{
 			Page = page;
 			Page.IsPlatformEnabled = true;
 			Host = WebViewHost.Of(page.FindByName<WebView>("MainWebView"));
+		}
+
+		/// <summary>Shows the page and waits for the domain list refresh that its first load starts, so that
+		/// the refresh does not write into the next test's storage.</summary>
+		public static async Task<SitePage> Open(SmartSite page)
+		{
+			var site = new SitePage(page);
+			await FormsHost.Until(() => !(bool)RefreshPending.GetValue(page));
+			return site;
 		}
 
 		public SmartSite Page { get; }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using FaulandCc.XF.GesturePatternView;
 using Rg.Plugins.Popup.Services;
@@ -25,10 +24,8 @@ namespace ZalteLin.Tests.Forms
 			var domain = await FormsHost.OpenDomain();
 			FormsHost.Site.SetUp("api", false);
 			FormsHost.Site.SetUp("api-b", false);
-			var refreshPending = typeof(SmartSite).GetField("_isGetNewDomainListDone", BindingFlags.NonPublic | BindingFlags.Instance);
 
-			var site = new SitePage(new SmartSite(domain.LoginPage));
-			await FormsHost.Until(() => !(bool)refreshPending.GetValue(site.Page));
+			await SitePage.Open(new SmartSite(domain.LoginPage));
 			FormsHost.Site.SetUp("api", true);
 			FormsHost.Site.SetUp("api-b", true);
 			var app = new App();
@@ -43,7 +40,7 @@ namespace ZalteLin.Tests.Forms
 		public async Task Removing_a_quick_login_type_the_user_does_not_have_does_not_add_it()
 		{
 			FormsHost.Start();
-			var site = new SitePage(new SmartSite((await FormsHost.OpenDomain()).LoginPage));
+			var site = await SitePage.Open(new SmartSite((await FormsHost.OpenDomain()).LoginPage));
 			new LocalLoginSetting().FastLoginList = new List<FastLogin> { new FastLogin { UserName = "u1", Password = "p", FastLoginType = FastLoginType.Biometric } };
 			site.Answers["userName"] = "\"u1\"";
 
@@ -108,7 +105,7 @@ namespace ZalteLin.Tests.Forms
 		{
 			FormsHost.Start();
 			var domain = await FormsHost.OpenDomain();
-			var site = new SitePage(new SmartSite(domain.LoginPage));
+			var site = await SitePage.Open(new SmartSite(domain.LoginPage));
 
 			Assert.False(site.Navigate(domain.FullDomain + "/pay.aspx?ExternalBrowser&b=2"));
 
