@@ -92,11 +92,17 @@ namespace ZalteLin.Tests.Droid
 			Assert.Equal(email, AuthenticationStore.instance.SynolioTokenResponce.userName);
 		}
 
-		[Fact]
-		public void Sign_in_of_an_unsubscribed_account_lists_the_plans()
+		/// <summary>Slip SignInActivity:160-167, 185-189: Back from the plans showed the sign-in screen under its loading overlay.</summary>
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void Sign_in_of_an_unsubscribed_account_lists_the_plans(bool setupStarted)
 		{
 			var device = New();
-			var email = Account(subscribed: false).SynolioTokenResponce.userName;
+			var instance = Account(subscribed: false);
+			var email = instance.SynolioTokenResponce.userName;
+			if (setupStarted)
+				Assert.NotNull(DatabaseController.PostEntry(new ZalteLin.StandardLib.Models.API.JS_AccountInfo { firstName = "Ann" }, instance).Result);
 			device.Launch(typeof(SignInActivity));
 			device.Type("emailEditText", email);
 			device.Type("emailPassword", "Passw0rd!");
@@ -108,6 +114,9 @@ namespace ZalteLin.Tests.Droid
 			Assert.Equal(4, buttons.Count(b => b == "Buy (store price)"));
 			Assert.Null(device.Find("subscriptionActivityContinue"));
 			Assert.Equal(typeof(StartUpWizardActivity), SubscriptionActivity.redirectType);
+			device.Back();
+			device.Go("SignInActivity");
+			Assert.Null(device.Find("loadingLayout"));
 		}
 
 		[Fact]

@@ -161,9 +161,9 @@ namespace ZalteLin.Droid.Code.Activitys
                             {
                                 SubscriptionActivity.redirectType = typeof(StartUpWizardActivity);
                                 // Finish is not called on the subscription route, so this screen
-                                // stays on the back stack. The loading overlay is not hidden on
-                                // this route either.
+                                // stays on the back stack.
                                 StartActivity(typeof(SubscriptionActivity));
+                                loadingLayout.Visibility = ViewStates.Gone;
                             }
                             else
                             {
@@ -186,6 +186,7 @@ namespace ZalteLin.Droid.Code.Activitys
                                 {
                                     SubscriptionActivity.redirectType = typeof(StartUpWizardActivity);
                                     StartActivity(typeof(SubscriptionActivity));
+                                    loadingLayout.Visibility = ViewStates.Gone;
                                 }
                                 else
                                 {
