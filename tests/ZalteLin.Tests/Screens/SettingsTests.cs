@@ -63,6 +63,25 @@ namespace ZalteLin.Tests.Screens
 				Assert.Contains(toast, main.Device.Toasts);
 		}
 
+		/// <summary>Slip AccountInfoActivity:73-96: a refused update stayed in the cached account info.</summary>
+		[Fact]
+		public void ARefusedAccountUpdateIsNotKept()
+		{
+			var main = OpenSettings();
+			main.Device.Tap("accountInfoButton");
+			Assert.True(main.Device.WaitForActivity("AccountInfoActivity"));
+			main.Device.Type("infoFirstNameText", "Bea");
+			main.Device.Type("infoBusnessNameText", "");
+			main.Device.Tap("UpdateProfileButton");
+			Assert.Contains("First, last and business name can not be empty", main.Device.Toasts);
+			main.Device.Tap("cansleButton");
+			Assert.True(main.Device.WaitForActivity("MainScreenActivity"));
+			Assert.Equal("userNameTextView TextView \"Ann Lee\"", main.Line("userNameTextView"));
+			main.Device.Tap("accountInfoButton");
+			Assert.True(main.Device.WaitForActivity("AccountInfoActivity"));
+			Assert.Equal("infoBusnessNameText EditText \"Shop\"", main.Line("infoBusnessNameText"));
+		}
+
 		[Fact]
 		public void LogOutReturnsToSignIn()
 		{

@@ -68,9 +68,8 @@ namespace ZalteLin.Droid.Code.Activitys
         private void SaveButtonClick(object sender, EventArgs e)
         {
 
-            // This is the cached object itself, so the edited names stay in the cache even when
-            // validation or the upload fails below.
-            var accountModel = AuthenticationStore.AccountInfo;
+            // A copy of the cached object: the edited names reach the cache only once uploaded.
+            var accountModel = Newtonsoft.Json.JsonConvert.DeserializeObject<JS_AccountInfo>(AuthenticationStore.AccountInfo.ToPost());
             bool uploaded = false;
 
             if (accountModel.firstName != firstNameText.Text)
@@ -91,8 +90,6 @@ namespace ZalteLin.Droid.Code.Activitys
                 accountModel.businessName = buissnessNameText.Text;
             }
 
-            // Checked after the copy into the model, so an empty name is already in the cache when
-            // this returns.
             if (accountModel.firstName.Length == 0 || accountModel.lastName.Length == 0 || accountModel.businessName.Length == 0)
             {
                 notifcationTost.SetText("First, last and business name can not be empty");
