@@ -1892,14 +1892,18 @@ namespace ZalteLin.Droid
 			
 
 			// Stored times are time-of-day values in UTC, as SaveOnClick writes them, so they are
-			// shown and kept as local times.
+			// shown and kept as local times, and the time pickers open at them.
 			firstTime = new DateTime(DateTime.UtcNow.Date.Add(postScheduling.jS_PostDays[0].postTime).Ticks, DateTimeKind.Utc).ToLocalTime();
 			timeFirst.Text = firstTime.ToString(@"HH\:mm");
+			firstHour = firstTime.Hour;
+			firstMinute = firstTime.Minute;
 
 			if (postScheduling.jS_PostDays.Length > 1)
 			{
 				secondTime = new DateTime(DateTime.UtcNow.Date.Add(postScheduling.jS_PostDays[1].postTime).Ticks, DateTimeKind.Utc).ToLocalTime();
   				timeSecond.Text = secondTime.ToString(@"HH\:mm");
+				secondHour = secondTime.Hour;
+				secondMinute = secondTime.Minute;
 				secondTimeFlag = true;
 			}
 

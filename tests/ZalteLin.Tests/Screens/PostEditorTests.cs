@@ -98,8 +98,8 @@ namespace ZalteLin.Tests.Screens
 			Assert.Equal(n, GetPostsFromDB.GetDateTimes(saved, TimeSpan.FromDays(90), today).Length);
 		}
 
-		/// <summary>Slip GetPostData:1895-1901: a loaded post's UTC time is shown and saved as local (here UTC+1), so each
-		/// edit moved it by the offset.</summary>
+		/// <summary>Slips GetPostData:1895-1901: a loaded post's UTC time is shown and saved as local (here UTC+1), so each
+		/// edit moved it by the offset; 1896-1903: its time picker opened at 00:00.</summary>
 		[Fact]
 		public void AnEditedPostKeepsItsTime()
 		{
@@ -119,6 +119,8 @@ namespace ZalteLin.Tests.Screens
 				main.Device.Wait(1500);
 				main.Device.Tap("postContainer");
 				Assert.True(main.Device.WaitForActivity(nameof(GetPostData)));
+				main.Device.Tap("timeFirstText");
+				main.Device.Dialog("OK");
 				Assert.Equal("timeFirstText EditText \"23:58\"", main.Line("timeFirstText"));
 				Assert.Equal(time, Save(main).jS_PostDays[0].postTime);
 			}
