@@ -1640,9 +1640,9 @@ namespace ZalteLin.Droid
 				String filePath = GetRealPathFromURI(imageUri);
 				byte[] data = File.ReadAllBytes(filePath);
 				CustomPostImage postImage;
-				// An edited post that already has an image replaces it under the same id. The
-				// local copy is overwritten so that CheckForImageOnLocal finds the new file under
-				// that id.
+				// An edited post that already has an image replaces it under the same id, which the
+				// cached post gets back. The local copy is overwritten so that CheckForImageOnLocal
+				// finds the new file under that id.
 				if (LoadedPost != null && LoadedPost.jS_CustomImageIds != null && LoadedPost.jS_CustomImageIds.Length != 0) // if its a reposting then put
 				{
 					postImage = new CustomPostImage
@@ -1665,6 +1665,7 @@ namespace ZalteLin.Droid
 						// The local file name is the image id plus the original extension.
 						// CheckForImageOnLocal looks files up by this pattern.
 						File.Copy(filePath, DataStore.ImageStoragePath + LoadedPost.jS_CustomImageIds[0] + postImage.fileExstention, true);
+						post.jS_CustomImageIds = LoadedPost.jS_CustomImageIds;
 
 						RunOnUiThread(new Action(() => Toast.MakeText(this, "Uploaded image for post \"" + post.jS_Post.message + "\"", ToastLength.Short).Show()));
 					}

@@ -73,6 +73,33 @@ namespace ZalteLin.Tests.Screens
 			Assert.Empty(main.Crashes);
 		}
 
+		/// <summary>Slip GetPostData:1646-1675: an edit that replaced the image left the cached post without its image id,
+		/// so the day view showed no thumbnail.</summary>
+		[Fact]
+		public void AnImageReplacedInAnEditShowsInTheDayView()
+		{
+			var main = new MainScreen();
+			OpenEditor(main);
+			var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+			System.IO.File.WriteAllBytes(file, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAAECAIAAAAmkwkpAAAAD0lEQVR42mP4jwQYiOMAANuQL9HXPgz1AAAAAElFTkSuQmCC"));
+			main.Device.Tap("messageImage");
+			main.Device.Pick(file);
+			Write(main, "With a picture");
+			Save(main);
+			Assert.True(main.Device.WaitFor(() => main.Device.Toasts.Count(t => t.StartsWith("Uploaded image")) == 1, 10000));
+			main.Device.Tap("DayViewButton");
+			main.Device.Wait(1500);
+			main.Device.Tap("postContainer");
+			Assert.True(main.Device.WaitForActivity(nameof(GetPostData)));
+			main.Device.Tap("messageImage");
+			main.Device.Pick(file);
+			Save(main);
+			Assert.True(main.Device.WaitFor(() => main.Device.Toasts.Count(t => t.StartsWith("Uploaded image")) == 2, 10000));
+			main.Device.Tap("CalenderButton");
+			main.Device.Tap("DayViewButton");
+			Assert.True(main.Device.WaitFor(() => main.Device.Find("imageImageView") != null, 10000));
+		}
+
 		/// <summary>Writes a daily post at 23:59 in the editor, ending after the given number of posts.</summary>
 		static void WriteDaily(MainScreen main, int occurrences)
 		{
