@@ -1422,7 +1422,8 @@ namespace ZalteLin.Droid
 				}
 			}
 			// The recurrence setting is fetched only once and cached; if the server has none, one
-			// is derived from this month's posts and stored on the server.
+			// is derived from this month's posts and stored on the server. The state is reloaded
+			// from it on every load, so Clear drops an unsaved pattern too.
 			if (AuthenticationStore.AccountRecurrenceModel == null)
 			{
 				AccountRecurrenceModel dbModel = DatabaseController.FetchEntry<AccountRecurrenceModel>(AccountRecurrenceModel.GetApiRefrence, null, AuthenticationStore.instance).GetAwaiter().GetResult();
@@ -1440,8 +1441,8 @@ namespace ZalteLin.Droid
 						dbModel = JsonConvert.DeserializeObject<AccountRecurrenceModel>(json);
 				}
 				AuthenticationStore.AccountRecurrenceModel = dbModel;
-				calenderState = (CalenderState)dbModel.RecurenceType;
 			}
+			calenderState = (CalenderState)AuthenticationStore.AccountRecurrenceModel.RecurenceType;
 			if (isAysnc)
 			{
 				using (var handler = new Handler(Looper.MainLooper))

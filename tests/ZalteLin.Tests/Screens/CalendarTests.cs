@@ -26,6 +26,23 @@ namespace ZalteLin.Tests.Screens
 			Assert.Empty(main.Crashes);
 		}
 
+		/// <summary>Slip CalendarActivity:820-826 with 1426: Clear kept the unsaved pattern, so Every day after it switched
+		/// the pattern off and the save linked nothing.</summary>
+		[Fact]
+		public void EveryDayAfterClearIsSavedAsEveryDay()
+		{
+			var main = new MainScreen();
+			main.Device.Tap("buttonEveryDay");
+			main.Device.Tap("buttonClearSystemPosts");
+			Assert.Empty(Marked(main, "S"));
+			main.Device.Tap("buttonEveryDay");
+			main.Device.Tap("buttonSaveSystemPosts");
+			main.Device.Wait(1000);
+			main.WaitLoaded();
+			Assert.NotEmpty(main.ServerList("accountsystempostlink"));
+			Assert.Equal(1, (int)main.ServerList("accountrecurrence").Single()["RecurenceType"]);
+		}
+
 		/// <summary>Slip CalendarActivity:364-371: switching every other day off must clear all its days.</summary>
 		[Fact]
 		public void EveryOtherDayOffClearsEveryMarkedDay()
