@@ -48,6 +48,9 @@ namespace ZalteLin.StandardLib.Methods
                     currentdate = new DateTime(currentdate.Year, currentdate.Month, 1);
                     currentdate = currentdate.AddMonths(1);
                 }
+                // The valid month skipped to can start past the window.
+                if (currentdate >= timeEnd)
+                    break;
 
                 if (IsValidDate(currentdate, months, distinctWeek, distinctDay))
                 {
@@ -169,6 +172,9 @@ namespace ZalteLin.StandardLib.Methods
                     currentdate = new DateTime(currentdate.Year, currentdate.Month, 1);
                     currentdate = currentdate.AddMonths(1);
                 }
+                // The valid month skipped to can start past the window.
+                if (currentdate >= time1)
+                    break;
 
                 if (IsValidDate(currentdate, months, distinctWeek, distinctDay))
                 {

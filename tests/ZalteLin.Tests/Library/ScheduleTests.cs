@@ -59,6 +59,17 @@ namespace ZalteLin.Tests.Library
 			Assert.All(dates, d => Assert.Equal(9, d.Hour));
 		}
 
+		// Slip GetPostsFromDB:42-50, 165-171: skipping to the next valid month went past the window's end.
+		[Fact]
+		public void GetDateTimes_EndsWithTheWindowWhenTheNextValidMonthIsPastIt()
+		{
+			// Fridays in May only (months stored from 0); 1 May 2026 is a Friday
+			var post = Post(new DateTime(2026, 4, 1), new DateTime(2027, 1, 1), new[] { 5 }, new int[0], new[] { 4 }, "08:00");
+
+			Assert.Empty(post.GetDateTimes(TimeSpan.FromDays(30), new DateTime(2026, 4, 1)));
+			Assert.Equal("04-01 08:00", Days(GetPostsFromDB.GetDateTimes(post, TimeSpan.FromDays(29))));
+		}
+
 		// Slip: the weekday rules were matched against the day of the month.
 		[Theory]
 		[InlineData(15, true)]  // Wednesday 15 January 2025
