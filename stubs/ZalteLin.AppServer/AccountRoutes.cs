@@ -25,6 +25,12 @@ namespace ZalteLin.AppServer
 			sectors = data["sectors"].AsArray().ToList();
 			tags = data["tags"].AsArray().ToList();
 			systemPosts = data["systemPosts"].AsArray().ToList();
+			// The posts' dates are written for the catalogue's year and served moved by whole years to the
+			// current one, as a catalogue kept up to date would have them.
+			int years = DateTime.Now.Year - (int)data["year"];
+			foreach (var post in systemPosts)
+				foreach (var field in new[] { "start", "end" })
+					post[field] = Date(post[field]).AddYears(years).ToString("o", CultureInfo.InvariantCulture);
 			systemImages = data["images"].AsArray().ToDictionary(e => (int)e["id"], e => Convert.FromBase64String((string)e["png"]));
 			links = new Dictionary<string, (string, Func<IEnumerable<int>>)>
 			{
@@ -339,7 +345,7 @@ namespace ZalteLin.AppServer
 				["systemPostID"] = id,
 				["postScedulingModel"] = new JsonObject
 				{
-					["jS_Post"] = new JsonObject { ["id"] = id, ["isActive"] = true, ["message"] = (string)post["message"], ["startTime"] = (string)post["start"], ["endTime"] = (string)post["end"], ["remainingOccurences"] = 0, ["isPostingToFacebook"] = true, ["isPostingToTwitter"] = true },
+					["jS_Post"] = new JsonObject { ["id"] = id, ["isActive"] = true, ["message"] = (string)post["message"], ["startTime"] = (string)post["start"], ["endTime"] = (string)post["end"], ["remainingOccurences"] = (int)post["remainingOccurences"], ["isPostingToFacebook"] = true, ["isPostingToTwitter"] = true },
 					["jS_PostDays"] = Rules("times", e => new JsonObject { ["postTime"] = (string)e }),
 					["jS_PostWeeks"] = Rules("weekdays", e => new JsonObject { ["postDay"] = (int)e }),
 					["jS_PostMonths"] = Rules("weeks", e => new JsonObject { ["postWeek"] = (int)e }),

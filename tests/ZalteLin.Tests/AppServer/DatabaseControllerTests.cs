@@ -100,14 +100,16 @@ namespace ZalteLin.Tests.AppServer
 		}
 
 		[Theory]
-		[InlineData(new[] { 4 }, new[] { 1 }, "2026-12-01", "7 10")]
-		[InlineData(new[] { 1 }, new int[0], "2026-12-01", "1 10")]
-		[InlineData(new[] { 1 }, new int[0], "2020-07-01", "9")]
-		[InlineData(new int[0], new[] { 5 }, "2026-12-01", "5 8")]
+		[InlineData(new[] { 4 }, new[] { 1 }, "this month", "7 10")]
+		[InlineData(new[] { 1 }, new int[0], "this month", "1 10 11")]
+		[InlineData(new[] { 1 }, new int[0], "last July", "9")]
+		[InlineData(new int[0], new[] { 5 }, "this month", "5 8")]
 		public async Task SelectedSystemPosts_MatchTagsSectorsAndTimeFrame(int[] tagIds, int[] sectorIds, string start, string expected)
 		{
 			var me = TestServer.NewAccount();
-			var from = DateTime.Parse(start);
+			// the catalogue's posts are served in the current year, the ended one in the last
+			var today = DateTime.Today;
+			var from = start == "last July" ? new DateTime(today.Year - 1, 7, 1) : new DateTime(today.Year, today.Month, 1);
 			var reply = await DatabaseController.PostEntry(new AccountSelectedSystemPosts { tagIds = tagIds, sectorIds = sectorIds, timeFrame = new TimeFrameModel { StartTime = from, EndTime = from.AddMonths(2) } }, me);
 
 			Assert.Equal(expected, string.Join(" ", JsonConvert.DeserializeObject<SystemPostSchedulingModle[]>(reply).Select(e => e.systemPostID)));

@@ -26,6 +26,23 @@ namespace ZalteLin.Tests.Screens
 			Assert.Empty(main.Crashes);
 		}
 
+		/// <summary>Every other day and a double-tapped day link the premade posts without a weekday rule.</summary>
+		[Theory]
+		[InlineData("buttonEveryOtherDay")]
+		[InlineData("double")]
+		public void EveryOtherDayAndATappedDayLinkPremadePosts(string choice)
+		{
+			var main = new MainScreen();
+			if (choice == "double")
+				main.Device.Type("schedule", "double " + System.DateTime.Today.Day);
+			else
+				main.Device.Tap(choice);
+			main.Device.Tap("buttonSaveSystemPosts");
+			main.Device.Wait(1000);
+			main.WaitLoaded();
+			Assert.NotEmpty(main.ServerList("accountsystempostlink"));
+		}
+
 		/// <summary>Slip CalendarActivity:820-826 with 1426: Clear kept the unsaved pattern, so Every day after it switched
 		/// the pattern off and the save linked nothing.</summary>
 		[Fact]

@@ -1,6 +1,7 @@
 using System.Linq;
 using Newtonsoft.Json;
 using Xunit;
+using ZalteLin.StandardLib.Methods;
 using ZalteLin.StandardLib.Models.API;
 
 namespace ZalteLin.Tests.Screens
@@ -17,6 +18,10 @@ namespace ZalteLin.Tests.Screens
 			main.Device.Wait(1500);
 			return main;
 		}
+
+		/// <summary>The switch of the first day view row with this message.</summary>
+		static string SwitchOf(MainScreen main, string message) => "selectedSwitch:" + (main.Screen().Split('\n')
+			.Where(l => l.TrimStart().StartsWith("messageTextView ")).ToList().FindIndex(l => l.Contains(message)) + 1);
 
 		[Fact]
 		public void SwitchingAnOwnPostOffAndOnReachesTheServer()
@@ -49,11 +54,44 @@ namespace ZalteLin.Tests.Screens
 			main.Device.Tap("postContainer");
 			Assert.True(main.Device.WaitForActivity("GetPostData", 5000));
 			main.Device.Type("messageText", "My own words");
-			main.Device.Type("occurencesText", "5");
 			main.Device.Tap("saveOnDataButton");
 			Assert.True(main.Device.WaitForActivity("MainScreenActivity"));
 			Assert.Equal("My own words", (string)main.ServerList("postscheduling").Single()["jS_Post"]["message"]);
 			Assert.Empty(main.ServerList("accountsystempostlink"));
+		}
+
+		/// <summary>A premade post edited from the day view and saved as read (Never, or "after N" for one ending on a date), or
+		/// changed to Never, goes out in the coming days.</summary>
+		[Theory]
+		[InlineData(1, null)]
+		[InlineData(11, null)]
+		[InlineData(11, "radioEndNever")]
+		public void APremadePostEditedInTheEditorGoesOut(int premadePost, string end)
+		{
+			var main = new MainScreen(premadePosts: new[] { premadePost });
+			main.Device.Tap("DayViewButton");
+			main.Device.Wait(1500);
+			main.Device.Tap("postContainer");
+			Assert.True(main.Device.WaitForActivity("GetPostData", 5000));
+			if (end != null)
+				main.Device.Tap(end);
+			main.Device.Tap("saveOnDataButton");
+			Assert.True(main.Device.WaitForActivity("MainScreenActivity"));
+			var saved = JsonConvert.DeserializeObject<PostScheduling>(main.ServerList("postscheduling").Single().ToJsonString());
+			Assert.NotEmpty(GetPostsFromDB.GetDateTimes(saved, System.TimeSpan.FromDays(30), System.DateTime.Now));
+		}
+
+		/// <summary>The start re-links the pattern's premade posts only when no linked one without a weekday rule has dates next month.</summary>
+		[Fact]
+		public void APremadePostRemovedInTheDayViewStaysRemovedAtTheNextStart()
+		{
+			var main = WithPremadePosts();
+			int links = main.ServerList("accountsystempostlink").Count;
+			main.Device.Tap(SwitchOf(main, "10% off"));
+			main.Device.Tap("popupRemovePost");
+			Assert.True(main.Device.WaitFor(() => main.ServerList("accountsystempostlink").Count == links - 1, 5000));
+			main.Restart();
+			Assert.Equal(links - 1, main.ServerList("accountsystempostlink").Count);
 		}
 
 		/// <summary>Slip DayViewLayout:119-134 with DayViewElement:127-135: Keep posts no second link; Remove does not reopen the popup.</summary>
@@ -62,13 +100,13 @@ namespace ZalteLin.Tests.Screens
 		{
 			var main = WithPremadePosts();
 			int links = main.ServerList("accountsystempostlink").Count;
-			main.Device.Tap("selectedSwitch");
+			main.Device.Tap(SwitchOf(main, "10% off"));
 			Assert.Contains("popUpScreen", main.Screen());
 			main.Device.Tap("popupKeepPost");
 			main.Device.Wait(1000);
 			Assert.DoesNotContain("popUpScreen", main.Screen());
 			Assert.Equal(links, main.ServerList("accountsystempostlink").Count);
-			main.Device.Tap("selectedSwitch");
+			main.Device.Tap(SwitchOf(main, "10% off"));
 			main.Device.Tap("popupRemovePost");
 			main.Device.Wait(1000);
 			Assert.DoesNotContain("popUpScreen", main.Screen());

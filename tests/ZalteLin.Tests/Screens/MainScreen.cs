@@ -57,6 +57,17 @@ namespace ZalteLin.Tests.Screens
 			Device.Wait(300);
 		}
 
+		/// <summary>The app started again: nothing cached, the main screen opened anew and loaded.</summary>
+		public void Restart()
+		{
+			DataStore.SystemPosts = null;
+			DataStore.CustomPosts = null;
+			AuthenticationStore.AccountRecurrenceModel = null;
+			Application.Context.StartActivity(new Intent(Application.Context, typeof(MainScreenActivity)));
+			Device.Wait(2000);
+			WaitLoaded();
+		}
+
 		public string Screen() => Device.Screen();
 
 		/// <summary>The screen's line for a view id (the first shown).</summary>
