@@ -57,15 +57,21 @@ namespace ZalteLin.Tests.Screens
 			Assert.Contains("messageTextView TextView \"Fresh bread at noon\"", main.Screen());
 		}
 
+		/// <summary>Picks a small PNG for the post in the editor.</summary>
+		static void PickImage(MainScreen main)
+		{
+			var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+			System.IO.File.WriteAllBytes(file, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAAECAIAAAAmkwkpAAAAD0lEQVR42mP4jwQYiOMAANuQL9HXPgz1AAAAAElFTkSuQmCC"));
+			main.Device.Tap("messageImage");
+			main.Device.Pick(file);
+		}
+
 		[Fact]
 		public void APickedImageIsUploadedWithThePost()
 		{
 			var main = new MainScreen();
 			OpenEditor(main);
-			var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
-			System.IO.File.WriteAllBytes(file, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAAECAIAAAAmkwkpAAAAD0lEQVR42mP4jwQYiOMAANuQL9HXPgz1AAAAAElFTkSuQmCC"));
-			main.Device.Tap("messageImage");
-			main.Device.Pick(file);
+			PickImage(main);
 			Write(main, "With a picture");
 			var saved = Save(main);
 			Assert.True(main.Device.WaitFor(() => main.ServerList("custompostimage").Count == 1, 10000));
@@ -80,10 +86,7 @@ namespace ZalteLin.Tests.Screens
 		{
 			var main = new MainScreen();
 			OpenEditor(main);
-			var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
-			System.IO.File.WriteAllBytes(file, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAAECAIAAAAmkwkpAAAAD0lEQVR42mP4jwQYiOMAANuQL9HXPgz1AAAAAElFTkSuQmCC"));
-			main.Device.Tap("messageImage");
-			main.Device.Pick(file);
+			PickImage(main);
 			Write(main, "With a picture");
 			Save(main);
 			Assert.True(main.Device.WaitFor(() => main.Device.Toasts.Count(t => t.StartsWith("Uploaded image")) == 1, 10000));
@@ -91,8 +94,7 @@ namespace ZalteLin.Tests.Screens
 			main.Device.Wait(1500);
 			main.Device.Tap("postContainer");
 			Assert.True(main.Device.WaitForActivity(nameof(GetPostData)));
-			main.Device.Tap("messageImage");
-			main.Device.Pick(file);
+			PickImage(main);
 			Save(main);
 			Assert.True(main.Device.WaitFor(() => main.Device.Toasts.Count(t => t.StartsWith("Uploaded image")) == 2, 10000));
 			main.Device.Tap("CalenderButton");
