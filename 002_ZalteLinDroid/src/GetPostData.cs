@@ -439,7 +439,7 @@ namespace ZalteLin.Droid
 
 		/// <summary>
 		/// Touch fires on down, move and up. The counter lets only the first event open a dialog
-		/// until OnTime2Set resets it.
+		/// until the dialog is dismissed, set or cancelled.
 		/// </summary>
 		private void TimeSecond_Touch(object sender, View.TouchEventArgs e)
 		{
@@ -447,6 +447,7 @@ namespace ZalteLin.Droid
 			{
 				TimePickerDialog dialog = new TimePickerDialog(this, OnTime2Set, secondHour, secondMinute, true);
 				secondTimeTouched = secondTimeTouched + 1;
+				dialog.DismissEvent += (s, a) => secondTimeTouched = 0;
 				dialog.Show();
 			}
 		}
@@ -472,7 +473,7 @@ namespace ZalteLin.Droid
 		}
 
 		/// <summary>
-		/// Same single-dialog guard as TimeSecond_Touch, reset in OnTime1Set.
+		/// Same single-dialog guard as TimeSecond_Touch.
 		/// </summary>
 		private void TimeFirst_Touch(object sender, View.TouchEventArgs e)
 		{
@@ -481,7 +482,7 @@ namespace ZalteLin.Droid
 			{
 				TimePickerDialog dialog = new TimePickerDialog(this, OnTime1Set, firstHour, firstMinute, true);
 				firstTimeTouched = firstTimeTouched + 1;
-
+				dialog.DismissEvent += (s, a) => firstTimeTouched = 0;
 				dialog.Show();
 			}
 		}
@@ -1905,7 +1906,7 @@ namespace ZalteLin.Droid
   				timeSecond.Text = secondTime.ToString(@"HH\:mm");
 				secondHour = secondTime.Hour;
 				secondMinute = secondTime.Minute;
-				secondTimeFlag = true;
+				toggleSecondTime.PerformClick();
 			}
 
 			if (postScheduling.jS_CustomImageIds.Length > 0)

@@ -124,8 +124,8 @@ namespace ZalteLin.Droid
 
         public override void OnBackPressed()
         {
-            // The back key goes back in the site's history while the site is shown.
-            if ((_app.MainPage as Xamarin.Forms.NavigationPage)?.CurrentPage is Pages.SmartSite smartSite)
+            // The back key goes back in the site's history while the site has a page to go back to.
+            if ((_app.MainPage as Xamarin.Forms.NavigationPage)?.CurrentPage is Pages.SmartSite smartSite && smartSite.CanGoBack)
             {
                 smartSite.GoBack();
                 return;

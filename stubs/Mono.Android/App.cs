@@ -412,11 +412,16 @@ namespace Android.App
 			Phone.Record(Phone.Dialogs, this);
 		}
 
+		/// <summary>A shown dialog that goes away (a button, Cancel or Dismiss) raises DismissEvent.</summary>
 		public virtual void Dismiss()
 		{
+			if (!IsShowing) return;
 			IsShowing = false;
 			lock (Phone.Dialogs) Phone.Dialogs.Remove(this);
+			DismissEvent?.Invoke(this, EventArgs.Empty);
 		}
+
+		public event EventHandler DismissEvent;
 
 		public void Cancel() => Dismiss();
 		public void SetTitle(string title) => Title = title;

@@ -514,6 +514,8 @@ namespace ZalteLin.Pages
             if (MainWebView.CanGoBack) MainWebView.GoBack();
         }
 
+        public bool CanGoBack => MainWebView.CanGoBack;
+
         /// <summary>
         ///     是否為登入頁
         /// </summary>

@@ -63,13 +63,17 @@ namespace ZalteLin.Tests.Head
 		}
 
 		[Fact]
-		public void TheBackKeyGoesBackInTheSite()
+		public void TheBackKeyGoesBackInTheSiteAndThenLeaves()
 		{
 			var phone = new HeadPhone();
 			phone.PlaySite();
 			phone.Link(SmartDomainHelper.AvailableDomain.FullDomain + "/news.aspx");
+			var activity = phone.Activity;
 			phone.Device.Back();
 			Assert.Contains("web: " + SmartDomainHelper.AvailableDomain.LoginPage, phone.Screen);
+			// on the site's first page, Back leaves the activity
+			phone.Device.Back();
+			Assert.True(activity.IsFinishing);
 		}
 
 		[Fact]

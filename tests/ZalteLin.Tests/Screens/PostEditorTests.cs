@@ -102,6 +102,38 @@ namespace ZalteLin.Tests.Screens
 			Assert.True(main.Device.WaitFor(() => main.Device.Find("imageImageView") != null, 10000));
 		}
 
+		/// <summary>Slip GetPostData:1908: a saved post with two times opened with the second time hidden and its toggle off.</summary>
+		[Fact]
+		public void APostWithTwoTimesOpensWithBothTimes()
+		{
+			var main = new MainScreen();
+			OpenEditor(main);
+			Write(main, "Twice a day");
+			main.Device.Tap("timeSecondToggle");
+			main.Device.Tap("timeSecondText");
+			main.Device.Dialog("OK", "12:30");
+			Save(main);
+			main.WaitLoaded();
+			main.Device.Tap("DayViewButton");
+			main.Device.Wait(1500);
+			main.Device.Tap("postContainer");
+			Assert.True(main.Device.WaitForActivity(nameof(GetPostData)));
+			Assert.Equal("timeSecondToggle ToggleButton \"ON\" [x]", main.Line("timeSecondToggle"));
+			Assert.Equal("timeSecondText EditText \"12:30\"", main.Line("timeSecondText"));
+		}
+
+		/// <summary>Slip GetPostData:444-486: after a cancelled time picker, the next tap on the time opened nothing.</summary>
+		[Fact]
+		public void ACancelledTimePickerOpensAgain()
+		{
+			var main = new MainScreen();
+			OpenEditor(main);
+			main.Device.Tap("timeFirstText");
+			main.Device.Dialog("Cancel");
+			main.Device.Tap("timeFirstText");
+			Assert.True(main.Device.Dialog("Cancel"));
+		}
+
 		/// <summary>Writes a daily post at 23:59 in the editor, ending after the given number of posts.</summary>
 		static void WriteDaily(MainScreen main, int occurrences)
 		{
