@@ -187,7 +187,7 @@ namespace ZalteLin.Droid.Code
                 var values = GetPostsFromDB.GetDateTimes(scheduling, TimeSpan.FromDays(30), DateTime.Now.Date);
                 foreach (DateTime date in values)
                 {
-                    if (date > DateTime.Now)
+                    if (date > DateTime.UtcNow)
                     {
                         indervidualPosts.Add(new DayViewDataModel() { systemPostSchedulingModle = systemPostSchedulingModle, postScheduling = scheduling, postTime = localTimeZone.ToLocalTime(date) });
                     }
@@ -198,7 +198,7 @@ namespace ZalteLin.Droid.Code
                 var values = GetPostsFromDB.GetDateTimes(customPost, TimeSpan.FromDays(30), DateTime.Now.Date);
                 foreach (DateTime date in values)
                 {
-                    if (date > DateTime.Now)
+                    if (date > DateTime.UtcNow)
                     {
                         indervidualPosts.Add(new DayViewDataModel() { postScheduling = customPost, postTime = localTimeZone.ToLocalTime(date) });
                     }
