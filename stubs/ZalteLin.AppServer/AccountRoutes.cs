@@ -31,6 +31,19 @@ namespace ZalteLin.AppServer
 			foreach (var post in systemPosts)
 				foreach (var field in new[] { "start", "end" })
 					post[field] = Date(post[field]).AddYears(years).ToString("o", CultureInfo.InvariantCulture);
+			// The daily post is served as one post for each day from the first of last month to the end of the third
+			// month ahead (the months the calendar shows around today, and those its saves and CheckUpdateState reach),
+			// going out on that day only and numbered by its date, so a link names the same day's post on later starts
+			// (and one to a day gone from the window is no longer listed).
+			var month = DateTime.Today.AddDays(1 - DateTime.Today.Day);
+			for (var day = month.AddMonths(-1); day < month.AddMonths(4); day = day.AddDays(1))
+			{
+				var post = data["daily"].DeepClone();
+				post["id"] = int.Parse(day.ToString("yyyyMMdd", CultureInfo.InvariantCulture));
+				post["start"] = day.ToString("o", CultureInfo.InvariantCulture);
+				post["end"] = day.AddDays(1).AddMilliseconds(-200).ToString("o", CultureInfo.InvariantCulture);
+				systemPosts.Add(post);
+			}
 			systemImages = data["images"].AsArray().ToDictionary(e => (int)e["id"], e => Convert.FromBase64String((string)e["png"]));
 			links = new Dictionary<string, (string, Func<IEnumerable<int>>)>
 			{
@@ -76,7 +89,7 @@ namespace ZalteLin.AppServer
 				case "GET accounttags" when !hasId:
 					return Ok(Chosen(account, tags, "accounttaglink", "tagId"));
 				case "GET accountsystemposts" when !hasId:
-					return Ok(new JsonArray(account.List("accountsystempostlink").Select(e => SystemPost(systemPosts.First(p => (int)p["id"] == Int(e, "systemPostId")), e)).ToArray()));
+					return Ok(new JsonArray(account.List("accountsystempostlink").Join(systemPosts, e => Int(e, "systemPostId"), p => (int?)p["id"], (e, p) => SystemPost(p, e)).ToArray()));
 				case "POST accountselectedsystemposts" when !hasId:
 					return SelectSystemPosts(account, Json(body));
 				case "POST accountsystempostlink/addmeny":

@@ -101,7 +101,7 @@ namespace ZalteLin.Tests.AppServer
 
 		[Theory]
 		[InlineData(new[] { 4 }, new[] { 1 }, "this month", "7 10")]
-		[InlineData(new[] { 1 }, new int[0], "this month", "1 10 11")]
+		[InlineData(new[] { 1 }, new int[0], "this month", "1 10 11 days")]
 		[InlineData(new[] { 1 }, new int[0], "last July", "9")]
 		[InlineData(new int[0], new[] { 5 }, "this month", "5 8")]
 		public async Task SelectedSystemPosts_MatchTagsSectorsAndTimeFrame(int[] tagIds, int[] sectorIds, string start, string expected)
@@ -112,7 +112,9 @@ namespace ZalteLin.Tests.AppServer
 			var from = start == "last July" ? new DateTime(today.Year - 1, 7, 1) : new DateTime(today.Year, today.Month, 1);
 			var reply = await DatabaseController.PostEntry(new AccountSelectedSystemPosts { tagIds = tagIds, sectorIds = sectorIds, timeFrame = new TimeFrameModel { StartTime = from, EndTime = from.AddMonths(2) } }, me);
 
-			Assert.Equal(expected, string.Join(" ", JsonConvert.DeserializeObject<SystemPostSchedulingModle[]>(reply).Select(e => e.systemPostID)));
+			// and with tag 1 the daily post of each day in the time frame, numbered by its date
+			var days = Enumerable.Range(0, (from.AddMonths(2) - from).Days + 1).Select(i => from.AddDays(i).ToString("yyyyMMdd"));
+			Assert.Equal(expected.Replace("days", string.Join(" ", days)), string.Join(" ", JsonConvert.DeserializeObject<SystemPostSchedulingModle[]>(reply).Select(e => e.systemPostID)));
 		}
 
 		/// <summary>
