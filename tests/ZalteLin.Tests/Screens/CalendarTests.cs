@@ -26,21 +26,29 @@ namespace ZalteLin.Tests.Screens
 			Assert.Empty(main.Crashes);
 		}
 
-		/// <summary>Every other day and a double-tapped day link the premade posts without a weekday rule.</summary>
+		/// <summary>Every other day from an odd or an even day, and a double-tapped day, link the premade posts without a weekday
+		/// rule on the chosen days: the days stay marked, after the save and at the next start.</summary>
 		[Theory]
-		[InlineData("buttonEveryOtherDay")]
+		[InlineData("tap 1")]
+		[InlineData("tap 2")]
 		[InlineData("double")]
-		public void EveryOtherDayAndATappedDayLinkPremadePosts(string choice)
+		public void EveryOtherDayAndATappedDayKeepTheirMarksWhenSaved(string choice)
 		{
 			var main = new MainScreen();
 			if (choice == "double")
 				main.Device.Type("schedule", "double " + System.DateTime.Today.Day);
 			else
-				main.Device.Tap(choice);
+			{
+				main.Device.Type("schedule", choice);
+				main.Device.Tap("buttonEveryOtherDay");
+			}
+			var chosen = Marked(main, "S");
 			main.Device.Tap("buttonSaveSystemPosts");
 			main.Device.Wait(1000);
 			main.WaitLoaded();
-			Assert.NotEmpty(main.ServerList("accountsystempostlink"));
+			Assert.Equal(chosen, Marked(main, "S"));
+			main.Restart();
+			Assert.Equal(chosen, Marked(main, "S"));
 		}
 
 		/// <summary>Slip CalendarActivity:820-826 with 1426: Clear kept the unsaved pattern, so Every day after it switched

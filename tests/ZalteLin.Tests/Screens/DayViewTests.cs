@@ -81,14 +81,18 @@ namespace ZalteLin.Tests.Screens
 			Assert.NotEmpty(GetPostsFromDB.GetDateTimes(saved, System.TimeSpan.FromDays(30), System.DateTime.Now));
 		}
 
-		/// <summary>The start re-links the pattern's premade posts only when no linked one without a weekday rule has dates next month.</summary>
-		[Fact]
-		public void APremadePostRemovedInTheDayViewStaysRemovedAtTheNextStart()
+		/// <summary>The start re-links the pattern's premade posts only when no linked one without a weekday rule has dates next month:
+		/// a weekly one removed by the popup, or one day's, stays removed.</summary>
+		[Theory]
+		[InlineData("10% off")]
+		[InlineData("dish of the day")]
+		public void APremadePostRemovedInTheDayViewStaysRemovedAtTheNextStart(string message)
 		{
 			var main = WithPremadePosts();
 			int links = main.ServerList("accountsystempostlink").Count;
-			main.Device.Tap(SwitchOf(main, "10% off"));
-			main.Device.Tap("popupRemovePost");
+			main.Device.Tap(SwitchOf(main, message));
+			if (main.Screen().Contains("popUpScreen"))
+				main.Device.Tap("popupRemovePost");
 			Assert.True(main.Device.WaitFor(() => main.ServerList("accountsystempostlink").Count == links - 1, 5000));
 			main.Restart();
 			Assert.Equal(links - 1, main.ServerList("accountsystempostlink").Count);
