@@ -1641,8 +1641,9 @@ namespace ZalteLin.Droid
 				byte[] data = File.ReadAllBytes(filePath);
 				CustomPostImage postImage;
 				// An edited post that already has an image replaces it under the same id, which the
-				// cached post gets back. The local copy is overwritten so that CheckForImageOnLocal
-				// finds the new file under that id.
+				// cached post gets back. The local copy is replaced (any other extension's file for
+				// the id deleted) so that CheckForImageOnLocal finds the new file under that id, and
+				// the day view drops its bitmap of that id.
 				if (LoadedPost != null && LoadedPost.jS_CustomImageIds != null && LoadedPost.jS_CustomImageIds.Length != 0) // if its a reposting then put
 				{
 					postImage = new CustomPostImage
@@ -1664,10 +1665,12 @@ namespace ZalteLin.Droid
 						}
 						// The local file name is the image id plus the original extension.
 						// CheckForImageOnLocal looks files up by this pattern.
+						foreach (String old in Directory.GetFiles(DataStore.ImageStoragePath, postImage.id + ".*"))
+							File.Delete(old);
 						File.Copy(filePath, DataStore.ImageStoragePath + LoadedPost.jS_CustomImageIds[0] + postImage.fileExstention, true);
 						post.jS_CustomImageIds = LoadedPost.jS_CustomImageIds;
 
-						RunOnUiThread(new Action(() => Toast.MakeText(this, "Uploaded image for post \"" + post.jS_Post.message + "\"", ToastLength.Short).Show()));
+						RunOnUiThread(new Action(() => { DayViewLayout.cachedImages.Remove(postImage.id); Toast.MakeText(this, "Uploaded image for post \"" + post.jS_Post.message + "\"", ToastLength.Short).Show(); }));
 					}
 					else
 					{

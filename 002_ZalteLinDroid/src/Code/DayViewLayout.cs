@@ -53,9 +53,10 @@ namespace ZalteLin.Droid.Code
 
         /// <summary>
         /// Resized bitmaps keyed by image id. Custom and system images share this dictionary, so
-        /// the same id from both sources maps to one entry.
+        /// the same id from both sources maps to one entry. Used on the UI thread only; the post
+        /// editor removes an id whose image it replaced.
         /// </summary>
-        private Dictionary<int, Bitmap> cachedImages = new Dictionary<int, Bitmap>();
+        internal static readonly Dictionary<int, Bitmap> cachedImages = new Dictionary<int, Bitmap>();
         private Dictionary<int, Bitmap> SystemLoadedImages = new Dictionary<int, Bitmap>();
 
         private View loadingScreen;

@@ -57,11 +57,12 @@ namespace ZalteLin.Tests.Screens
 			Assert.Contains("messageTextView TextView \"Fresh bread at noon\"", main.Screen());
 		}
 
-		/// <summary>Picks a small PNG for the post in the editor.</summary>
-		static void PickImage(MainScreen main)
+		/// <summary>Picks a small PNG (or a JPEG's header, all the device reads) for the post in the editor.</summary>
+		static void PickImage(MainScreen main, bool jpeg = false)
 		{
-			var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
-			System.IO.File.WriteAllBytes(file, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAAECAIAAAAmkwkpAAAAD0lEQVR42mP4jwQYiOMAANuQL9HXPgz1AAAAAElFTkSuQmCC"));
+			var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + (jpeg ? ".jpg" : ".png"));
+			System.IO.File.WriteAllBytes(file, jpeg ? new byte[] { 0xFF, 0xD8, 0xFF, 0xC0, 0, 11, 8, 0, 4, 0, 4, 1, 1, 0x11, 0, 0xFF, 0xD9 }
+				: Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAAECAIAAAAmkwkpAAAAD0lEQVR42mP4jwQYiOMAANuQL9HXPgz1AAAAAElFTkSuQmCC"));
 			main.Device.Tap("messageImage");
 			main.Device.Pick(file);
 		}
@@ -100,6 +101,35 @@ namespace ZalteLin.Tests.Screens
 			main.Device.Tap("CalenderButton");
 			main.Device.Tap("DayViewButton");
 			Assert.True(main.Device.WaitFor(() => main.Device.Find("imageImageView") != null, 10000));
+		}
+
+		/// <summary>Slips GetPostData:1657-1668 with DayViewLayout:58,411: a JPEG put over a PNG in an edit left &lt;id&gt;.png
+		/// beside &lt;id&gt;.jpg, which the editor and the day view could find first, and the day view kept the old bitmap.</summary>
+		[Fact]
+		public void AJpegPutOverAPngIsThePictureOfItsId()
+		{
+			var main = new MainScreen();
+			OpenEditor(main);
+			PickImage(main);
+			Write(main, "With a picture");
+			Save(main);
+			Assert.True(main.Device.WaitFor(() => main.Device.Toasts.Count(t => t.StartsWith("Uploaded image")) == 1, 10000));
+			main.Device.Tap("DayViewButton");
+			Assert.True(main.Device.WaitFor(() => main.Device.Find("imageImageView") != null, 10000));
+			main.Device.Tap("postContainer");
+			Assert.True(main.Device.WaitForActivity(nameof(GetPostData)));
+			PickImage(main, jpeg: true);
+			Save(main);
+			Assert.True(main.Device.WaitFor(() => main.Device.Toasts.Count(t => t.StartsWith("Uploaded image")) == 2, 10000));
+			var name = (int)main.ServerList("custompostimage").Single()["id"] + ".jpg";
+			Assert.Equal(new[] { name }, System.IO.Directory.GetFiles(DataStore.ImageStoragePath, System.IO.Path.ChangeExtension(name, ".*")).Select(System.IO.Path.GetFileName));
+			main.Device.Tap("CalenderButton");
+			main.Device.Tap("DayViewButton");
+			string Shown(string id) => System.IO.Path.GetFileName((main.Device.Find(id) as Android.Widget.ImageView)?.Bitmap?.Source);
+			Assert.True(main.Device.WaitFor(() => Shown("imageImageView") == name, 10000), Shown("imageImageView"));
+			main.Device.Tap("postContainer");
+			Assert.True(main.Device.WaitForActivity(nameof(GetPostData)));
+			Assert.Equal(name, Shown("messageImage"));
 		}
 
 		/// <summary>Writes a daily post at 23:59 in the editor, ending after the given number of posts.</summary>
