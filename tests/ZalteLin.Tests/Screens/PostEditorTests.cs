@@ -37,6 +37,16 @@ namespace ZalteLin.Tests.Screens
 			return JsonConvert.DeserializeObject<PostScheduling>(main.ServerList("postscheduling").Last().ToJsonString());
 		}
 
+		/// <summary>Opens the first post of the day view in the editor, once the main screen has loaded.</summary>
+		static void OpenFromDayView(MainScreen main)
+		{
+			main.WaitLoaded();
+			main.Device.Tap("DayViewButton");
+			main.Device.Wait(1500);
+			main.Device.Tap("postContainer");
+			Assert.True(main.Device.WaitForActivity(nameof(GetPostData)));
+		}
+
 		[Fact]
 		public void NewPostIsSavedAndShownInTheDayViewAndCalendar()
 		{
@@ -121,11 +131,7 @@ namespace ZalteLin.Tests.Screens
 			main.Device.Tap("timeSecondText");
 			main.Device.Dialog("OK", "12:30");
 			Save(main);
-			main.WaitLoaded();
-			main.Device.Tap("DayViewButton");
-			main.Device.Wait(1500);
-			main.Device.Tap("postContainer");
-			Assert.True(main.Device.WaitForActivity(nameof(GetPostData)));
+			OpenFromDayView(main);
 			Assert.Equal("timeSecondToggle ToggleButton \"ON\" [x]", main.Line("timeSecondToggle"));
 			Assert.Equal("timeSecondText EditText \"12:30\"", main.Line("timeSecondText"));
 		}
@@ -183,11 +189,7 @@ namespace ZalteLin.Tests.Screens
 				main.Device.Tap("timeFirstText");
 				main.Device.Dialog("OK", "23:58");
 				var time = Save(main).jS_PostDays[0].postTime;
-				main.WaitLoaded();
-				main.Device.Tap("DayViewButton");
-				main.Device.Wait(1500);
-				main.Device.Tap("postContainer");
-				Assert.True(main.Device.WaitForActivity(nameof(GetPostData)));
+				OpenFromDayView(main);
 				main.Device.Tap("timeFirstText");
 				main.Device.Dialog("OK");
 				Assert.Equal("timeFirstText EditText \"23:58\"", main.Line("timeFirstText"));
@@ -214,11 +216,7 @@ namespace ZalteLin.Tests.Screens
 				main.Device.Tap(week);
 			var weeks = Save(main).jS_PostMonths.Select(w => w.postWeek).ToArray();
 			Assert.Equal(4, weeks.Length);
-			main.WaitLoaded();
-			main.Device.Tap("DayViewButton");
-			main.Device.Wait(1500);
-			main.Device.Tap("postContainer");
-			Assert.True(main.Device.WaitForActivity(nameof(GetPostData)));
+			OpenFromDayView(main);
 			Assert.Equal("messageText EditText \"Monthly tip\"", main.Line("messageText"));
 			var edited = Save(main);
 			Assert.Equal(weeks, edited.jS_PostMonths.Select(w => w.postWeek));
