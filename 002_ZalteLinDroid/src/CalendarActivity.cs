@@ -676,12 +676,18 @@ namespace ZalteLin.Droid
 					}
 					break;
 				case CalenderState.EveryOtherDay:
-					if (addDateTimes.Count > 0)
+					// The every-other-day phase comes from the month's first shown premade post,
+					// which the Every other day button has just set for a new choice, then from
+					// the first pending date, then from the first shown appointment, then from the
+					// selected date. Stepping by 2 keeps that phase, e.g. a start on the 3rd gives
+					// 3, 5, 7 and so on. An anchor before startDate adds past dates.
+					var systemPostDays = appointments.Where(a => a.Subject == "System Post").Select(a => a.StartTime.ToDateTime()).ToList();
+					if (systemPostDays.Count > 0)
 					{
-						// The every-other-day phase comes from the first pending date, then from
-						// the first shown appointment, then from the selected date. Stepping by 2
-						// keeps that phase, e.g. a start on the 3rd gives 3, 5, 7 and so on. An
-						// anchor before startDate adds past dates.
+						iterativeTime = systemPostDays.Min();
+					}
+					else if (addDateTimes.Count > 0)
+					{
 						iterativeTime = addDateTimes[0];
 					}
 					else if (appointments.Count > 0)

@@ -297,6 +297,11 @@ namespace ZalteLin.Droid
 			postWeek = postCalendar.Get(Java.Util.CalendarField.WeekOfMonth);
 			System.Diagnostics.Debug.WriteLine("info: currentWeek-" + postWeek);
 
+			// The second time starts at the editor's opening time, which a save stores when the
+			// toggle is on, unless a loaded post has a second time of its own.
+			timeSecond.Text = secondTime.ToShortTimeString();
+			secondHour = secondTime.Hour;
+			secondMinute = secondTime.Minute;
 			// A loaded post or system post fills the form itself and keeps its own times. The
 			// defaults below apply only to a new post.
 			if (SetVariblesFromPost(Intent.GetStringExtra("PostData"), Intent.GetStringExtra("SystemLink")))
@@ -306,11 +311,8 @@ namespace ZalteLin.Droid
 			LoadedPost = null;
 
 			timeFirst.Text = firstTime.ToShortTimeString();
-			timeSecond.Text = secondTime.ToShortTimeString();
 			firstHour = firstTime.Hour;
 			firstMinute = firstTime.Minute;
-			secondHour = secondTime.Hour;
-			secondMinute = secondTime.Minute;
 			SetChecks();
 		}
 

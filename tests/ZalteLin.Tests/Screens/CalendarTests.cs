@@ -27,12 +27,14 @@ namespace ZalteLin.Tests.Screens
 		}
 
 		/// <summary>Every other day from an odd or an even day, and a double-tapped day, link the premade posts without a weekday
-		/// rule on the chosen days: the days stay marked, after the save and at the next start.</summary>
+		/// rule on the chosen days: the days stay marked, after the save and at the next start. Slip CalendarActivity:685: a day
+		/// double-tapped into a saved Every other day gave the pattern its phase, so its save linked every day after it.</summary>
 		[Theory]
 		[InlineData("tap 1")]
 		[InlineData("tap 2")]
 		[InlineData("double")]
-		public void EveryOtherDayAndATappedDayKeepTheirMarksWhenSaved(string choice)
+		[InlineData("tap 1", 2)]
+		public void EveryOtherDayAndATappedDayKeepTheirMarksWhenSaved(string choice, int addedDay = 0)
 		{
 			var main = new MainScreen();
 			if (choice == "double")
@@ -49,6 +51,45 @@ namespace ZalteLin.Tests.Screens
 			Assert.Equal(chosen, Marked(main, "S"));
 			main.Restart();
 			Assert.Equal(chosen, Marked(main, "S"));
+			if (addedDay == 0)
+				return;
+			main.Device.Type("schedule", "double " + addedDay);
+			main.Device.Tap("buttonSaveSystemPosts");
+			main.Device.Wait(1000);
+			main.WaitLoaded();
+			Assert.Equal(chosen.Append(addedDay).OrderBy(d => d), Marked(main, "S"));
+		}
+
+		/// <summary>Slip CalendarActivity:689: the automatic extension at the start took Every other day's phase from the
+		/// month's first appointment, an own post when there is one, so the next month got the opposite days.</summary>
+		[Fact]
+		public void TheExtensionAtTheStartKeepsEveryOtherDaysPhaseBesideAnOwnPost()
+		{
+			var main = new MainScreen();
+			var today = System.DateTime.Today;
+			var first = new System.DateTime(today.Year, today.Month, 1).AddMonths(-1);
+			// an own post on a day of this month outside the pattern's days
+			int ownDay = new[] { 20, 21 }.First(d => (new System.DateTime(today.Year, today.Month, d) - first).Days % 2 == 1);
+			main.Device.Type("schedule", "tap " + ownDay);
+			main.Device.Tap("buttonCustom");
+			main.Device.Type("messageText", "Own post");
+			main.Device.Tap("saveOnDataButton");
+			main.WaitLoaded();
+			main.Device.Tap("buttonPrev");
+			main.WaitLoaded();
+			main.Device.Type("schedule", "tap 15");
+			main.Device.Tap("buttonEveryOtherDay");
+			main.Device.Tap("buttonSaveSystemPosts");
+			main.Device.Wait(1000);
+			main.WaitLoaded();
+			main.Restart();
+			main.Device.Wait(1000);
+			main.WaitLoaded();
+			main.Device.Tap("buttonNext");
+			main.WaitLoaded();
+			var next = first.AddMonths(2);
+			Assert.Equal(Enumerable.Range(1, System.DateTime.DaysInMonth(next.Year, next.Month)).Where(d => (next.AddDays(d - 1) - first).Days % 2 == 0),
+				Marked(main, "S"));
 		}
 
 		/// <summary>Slip CalendarActivity:820-826 with 1426: Clear kept the unsaved pattern, so Every day after it switched

@@ -62,6 +62,8 @@ namespace ZalteLin.Tests.Screens
 		{
 			DataStore.SystemPosts = null;
 			DataStore.CustomPosts = null;
+			DataStore.UserSectors = null;
+			DataStore.UserTags = null;
 			AuthenticationStore.AccountRecurrenceModel = null;
 			Application.Context.StartActivity(new Intent(Application.Context, typeof(MainScreenActivity)));
 			Device.Wait(2000);

@@ -120,20 +120,37 @@ namespace ZalteLin.Tests.Screens
 			Assert.Equal(name, Shown("messageImage"));
 		}
 
-		/// <summary>Slip GetPostData:1908: a saved post with two times opened with the second time hidden and its toggle off.</summary>
-		[Fact]
-		public void APostWithTwoTimesOpensWithBothTimes()
+		/// <summary>Slip GetPostData:1908: a saved post with two times opened with the second time hidden and its toggle off.
+		/// Slip GetPostData:302-313: a saved post with one time showed no second time when it was switched on, its picker
+		/// opened at 00:00, and a save stored the time the editor opened.</summary>
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void APostOpensWithTheSecondTimeThatASaveStores(bool twoTimes)
 		{
 			var main = new MainScreen();
 			OpenEditor(main);
 			Write(main, "Twice a day");
-			main.Device.Tap("timeSecondToggle");
-			main.Device.Tap("timeSecondText");
-			main.Device.Dialog("OK", "12:30");
+			if (twoTimes)
+			{
+				main.Device.Tap("timeSecondToggle");
+				main.Device.Tap("timeSecondText");
+				main.Device.Dialog("OK", "12:30");
+			}
 			Save(main);
 			OpenFromDayView(main);
+			if (!twoTimes)
+				main.Device.Tap("timeSecondToggle");
 			Assert.Equal("timeSecondToggle ToggleButton \"ON\" [x]", main.Line("timeSecondToggle"));
-			Assert.Equal("timeSecondText EditText \"12:30\"", main.Line("timeSecondText"));
+			var shown = main.Line("timeSecondText");
+			if (twoTimes)
+				Assert.Equal("timeSecondText EditText \"12:30\"", shown);
+			// the picker opens at the shown time
+			main.Device.Tap("timeSecondText");
+			main.Device.Dialog("OK");
+			Assert.Equal(shown, main.Line("timeSecondText"));
+			var second = Save(main).jS_PostDays[1].postTime;
+			Assert.Contains(new DateTime(DateTime.UtcNow.Date.Add(second).Ticks, DateTimeKind.Utc).ToLocalTime().ToString("HH:mm"), shown);
 		}
 
 		/// <summary>Slip GetPostData:444-486: after a cancelled time picker, the next tap on the time opened nothing.</summary>
