@@ -10,6 +10,14 @@ namespace ZalteLin.Tests.Screens
 			main.Line("schedule").Split(":").Last().Split('|').Select(d => d.Trim().Split(' '))
 				.Where(d => d.Length > 1 && d.Skip(1).Contains(kind)).Select(d => int.Parse(d[0])).ToArray();
 
+		/// <summary>Saves the calendar's premade posts and waits until the calendar has loaded again.</summary>
+		static void SavePattern(MainScreen main)
+		{
+			main.Device.Tap("buttonSaveSystemPosts");
+			main.Device.Wait(1000);
+			main.WaitLoaded();
+		}
+
 		[Fact]
 		public void EveryDaySavedLinksThePremadePosts()
 		{
@@ -17,9 +25,7 @@ namespace ZalteLin.Tests.Screens
 			Assert.Empty(Marked(main, "S"));
 			main.Device.Tap("buttonEveryDay");
 			Assert.Equal(System.DateTime.DaysInMonth(System.DateTime.Now.Year, System.DateTime.Now.Month), Marked(main, "S").Length);
-			main.Device.Tap("buttonSaveSystemPosts");
-			main.Device.Wait(1000);
-			main.WaitLoaded();
+			SavePattern(main);
 			Assert.NotEmpty(main.ServerList("accountsystempostlink"));
 			Assert.Equal(1, (int)main.ServerList("accountrecurrence").Single()["RecurenceType"]);
 			Assert.NotEmpty(Marked(main, "S"));
@@ -45,18 +51,14 @@ namespace ZalteLin.Tests.Screens
 				main.Device.Tap("buttonEveryOtherDay");
 			}
 			var chosen = Marked(main, "S");
-			main.Device.Tap("buttonSaveSystemPosts");
-			main.Device.Wait(1000);
-			main.WaitLoaded();
+			SavePattern(main);
 			Assert.Equal(chosen, Marked(main, "S"));
 			main.Restart();
 			Assert.Equal(chosen, Marked(main, "S"));
 			if (addedDay == 0)
 				return;
 			main.Device.Type("schedule", "double " + addedDay);
-			main.Device.Tap("buttonSaveSystemPosts");
-			main.Device.Wait(1000);
-			main.WaitLoaded();
+			SavePattern(main);
 			Assert.Equal(chosen.Append(addedDay).OrderBy(d => d), Marked(main, "S"));
 		}
 
@@ -79,10 +81,9 @@ namespace ZalteLin.Tests.Screens
 			main.WaitLoaded();
 			main.Device.Type("schedule", "tap 15");
 			main.Device.Tap("buttonEveryOtherDay");
-			main.Device.Tap("buttonSaveSystemPosts");
-			main.Device.Wait(1000);
-			main.WaitLoaded();
+			SavePattern(main);
 			main.Restart();
+			// the start's automatic save of the pattern, then its reload
 			main.Device.Wait(1000);
 			main.WaitLoaded();
 			main.Device.Tap("buttonNext");
@@ -102,9 +103,7 @@ namespace ZalteLin.Tests.Screens
 			main.Device.Tap("buttonClearSystemPosts");
 			Assert.Empty(Marked(main, "S"));
 			main.Device.Tap("buttonEveryDay");
-			main.Device.Tap("buttonSaveSystemPosts");
-			main.Device.Wait(1000);
-			main.WaitLoaded();
+			SavePattern(main);
 			Assert.NotEmpty(main.ServerList("accountsystempostlink"));
 			Assert.Equal(1, (int)main.ServerList("accountrecurrence").Single()["RecurenceType"]);
 		}
