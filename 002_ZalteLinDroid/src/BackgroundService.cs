@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
@@ -31,9 +32,9 @@ namespace ZalteLin.Droid
 
 		/// <summary>
 		/// Static so that repeated OnStartCommand calls subscribe to sign-in events only once per
-		/// process.
+		/// process; 1 once subscribed, set atomically since those calls run on pool threads.
 		/// </summary>
-		static bool startStopActive;
+		static int startStopActive;
 
 		static bool serviceStarted;
 
@@ -45,6 +46,8 @@ namespace ZalteLin.Droid
 		public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
 		{
 			base.OnStartCommand(intent, flags, startId);
+			// Running however it was started (a sticky restart too), so StopService stops it.
+			serviceStarted = true;
 
 			var intentMainActivity = new Intent(this, typeof(Code.Activitys.SplashScreenActivivty));
 
@@ -147,10 +150,8 @@ namespace ZalteLin.Droid
 
 		private static void StartStopService(UserSession userSession)
 		{
-			if (startStopActive == false)
+			if (Interlocked.Exchange(ref startStopActive, 1) == 0)
 			{
-				startStopActive = true;
-
 				userSession.IsSignedInEvents()
 					.Subscribe(serviceShouldBeActive =>
 					{

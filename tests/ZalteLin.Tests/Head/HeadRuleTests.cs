@@ -114,6 +114,12 @@ namespace ZalteLin.Tests.Head
 			Assert.True(phone.Device.WaitFor(() => phone.Device.Services.OfType<BackgroundService>().Any()));
 			var notification = phone.Device.Services.OfType<BackgroundService>().Single().ForegroundNotification;
 			Assert.Equal(("FenveRa", typeof(ZalteLin.Droid.Code.Activitys.SplashScreenActivivty)), (notification.Title, notification.ContentIntent.Intent.ComponentType));
+			// started by the system (a sticky restart), the service still stops at sign-out
+			BackgroundService.StopService();
+			Android.App.Application.Context.StartService(new Intent(Android.App.Application.Context, typeof(BackgroundService)));
+			phone.Device.Settle();
+			BackgroundService.StopService();
+			Assert.Empty(phone.Device.Services.OfType<BackgroundService>());
 		}
 
 		[Fact]
