@@ -66,6 +66,10 @@ namespace ZalteLin.Droid
                     Analytics.TrackEvent(EventName);
                     Logger.D("FIREBASE", $"{EventName}");
                 }
+                catch (Exception e)
+                {
+                    Microsoft.AppCenter.Crashes.Crashes.TrackError(e);
+                }
                 finally
                 {
                     getTokenProcessRunning = false;
