@@ -27,7 +27,7 @@ namespace ZalteLin.Droid
         /// <summary>
         /// Turns one StartActivityForResult round trip into an awaitable bool. It subscribes to the
         /// main activity's ActivityResult event on construction and unsubscribes on the first
-        /// callback it sees.
+        /// callback it sees, or on Dispose.
         /// </summary>
         private class ActivityResultListener : IDisposable
         {
@@ -67,6 +67,7 @@ namespace ZalteLin.Droid
             /// </summary>
             public void Dispose()
             {
+                ((MainActivity)AndroidApplication.ActivityContext).ActivityResult -= OnActivityResult;
                 _activityResultListener.TrySetResult(false);
                 Task.Dispose();
             }
@@ -222,8 +223,8 @@ namespace ZalteLin.Droid
 
         public bool IsOverlayPermissionEnabled()
         {
-            // At API 23 and below this is treated as granted without asking the system.
-            return ((int)Build.VERSION.SdkInt <= 23
+            // Below API 23 this is treated as granted without asking the system.
+            return ((int)Build.VERSION.SdkInt < 23
                 || Settings.CanDrawOverlays(context));
         }
 

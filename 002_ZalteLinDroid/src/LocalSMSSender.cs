@@ -68,10 +68,10 @@ namespace ZalteLin.Droid
 
             public override void OnReceive(Context context, Intent intent)
             {
-                // Any broadcast with the matching action sets the flag.
+                // A broadcast with the matching action sets the flag to whether it reports success.
                 if (intent.Action == _action)
                 {
-                    result = true;
+                    result = ResultCode == Result.Ok;
                     Common.Logger.D("SMS", "Event:" + _action);
                 }
             }
