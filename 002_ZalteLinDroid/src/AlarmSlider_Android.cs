@@ -123,9 +123,7 @@ namespace ZalteLin.Droid
         public void SetBackgroundSliderWidth(double width, TimeSpan animationSpeed)
         {
             var autoTransition = new AutoTransition();
-            // TimeSpan.Milliseconds is only the 0 to 999 component, so 1.5 s gives a 500 ms
-            // animation and 2 s gives 0.
-            autoTransition.SetDuration(animationSpeed.Milliseconds);
+            autoTransition.SetDuration((long)animationSpeed.TotalMilliseconds);
             TransitionManager.BeginDelayedTransition(this.backgroundSliderLayout, autoTransition);
 
             var widthPixels = (int)dp2px(width, Context);
@@ -171,9 +169,7 @@ namespace ZalteLin.Droid
         public void SetOffset(double offset, TimeSpan duration)
         {
             var autoTransition = new AutoTransition();
-            // TimeSpan.Milliseconds keeps only the sub-second part, so durations of a second or
-            // more lose their whole seconds.
-            autoTransition.SetDuration((long)duration.Milliseconds);
+            autoTransition.SetDuration((long)duration.TotalMilliseconds);
             TransitionManager.BeginDelayedTransition(this.sliderLayout, autoTransition);
 
             // The margin is negative, so the content slides past its edge by the offset.

@@ -167,9 +167,9 @@ namespace ZalteLin.Droid
 			base.Dispose(disposing);
 			isDisposed = true;
 
-			// Uninitialize also disposes the Movin subscription, so no callback updates a dead
-			// fragment.
+			// The Movin subscription is disposed too, so no callback updates a dead fragment.
 			Uninitialize();
+			disposables.Dispose();
 		}
 
 		private void Uninitialize()
@@ -185,8 +185,6 @@ namespace ZalteLin.Droid
 			}
 
 			_googleMap = null;
-
-			disposables.Dispose();
 		}
 	}
 }

@@ -20,16 +20,16 @@ namespace ZalteLin.Droid
     {
       var tmpFile = System.IO.Path.GetTempFileName();
       var recorder = new MediaRecorder();
-      // MediaRecorder requires source, format, encoder and output file to be set in this order
-      // before Prepare.
-      recorder.SetAudioSource(AudioSource.Default);
-      recorder.SetOutputFormat(OutputFormat.Mpeg4);
-      recorder.SetAudioEncoder(AudioEncoder.Aac);
-      recorder.SetOutputFile(tmpFile);
-      recorder.Prepare();
 
       try
       {
+        // MediaRecorder requires source, format, encoder and output file to be set in this order
+        // before Prepare.
+        recorder.SetAudioSource(AudioSource.Default);
+        recorder.SetOutputFormat(OutputFormat.Mpeg4);
+        recorder.SetAudioEncoder(AudioEncoder.Aac);
+        recorder.SetOutputFile(tmpFile);
+        recorder.Prepare();
         recorder.Start();
         // Cancellation throws here, skipping Stop, so no bytes are returned.
         await Task.Delay(timeSpan, cancellationToken);

@@ -241,8 +241,9 @@ namespace ZalteLin.Droid
 
         public override void OnCompleted(FlicScanWizard wizard, FlicButton button)
         {
-            // Connects the new button before completing the task, so the caller sees it as current
-            // when the await returns.
+            // Disconnects the current button, then connects the new one before completing the task,
+            // so the caller sees it as current when the await returns.
+            Disconnect();
             Connect(button);
             _scanTask.TrySetResult(FlicScanResult.Success);
         }

@@ -105,10 +105,9 @@ namespace ZalteLin.Droid
         [Obsolete]
         public async Task PlayFile(byte[] audioFile, CancellationToken cancellationToken)
         {
+            var player = new MediaPlayer();
             try
             {
-                var player = new MediaPlayer();
-
                 var src = "data:audio;base64," + Convert.ToBase64String(audioFile);
 
                 Logger.D("Exception", src);
@@ -130,12 +129,15 @@ namespace ZalteLin.Droid
                 {
                     cancellationRegistration.Dispose();
                     player.Stop();
-                    player.Release();
                 }
             }
             catch(Exception ex)
             {
                 Logger.E("SOUNDPLAYER", "Exception in PLayFile()", ex);
+            }
+            finally
+            {
+                player.Release();
             }
         }
 
@@ -216,6 +218,7 @@ namespace ZalteLin.Droid
                 var resourceId = context.Resources.GetIdentifier(sound, "raw", context.PackageName);
                 var afd = context.Resources.OpenRawResourceFd(resourceId);
                 mMediaPlayer.SetDataSource(afd.FileDescriptor, afd.StartOffset, afd.Length);
+                afd.Close();
                 mMediaPlayer.Prepare();
                 
                 mMediaPlayer.Start();

@@ -63,11 +63,11 @@ namespace IconApp.Droid.Renderers
         }
 
         /// <summary>
-        /// Static and shared by every renderer. It is keyed by source name and then by colour, so
-        /// each tinted drawable is built once and the same instance is shown by every view with
-        /// that pair.
+        /// Kept by each renderer, since a drawable instance shows in one view only (its bounds and
+        /// callback are that view's). It is keyed by source name and then by colour, so each tinted
+        /// drawable is built once per view.
         /// </summary>
-        private static readonly Dictionary<string, Dictionary<Color, Drawable>> _drawableCache =
+        private readonly Dictionary<string, Dictionary<Color, Drawable>> _drawableCache =
                                  new Dictionary<string, Dictionary<Color, Drawable>>();
 
         void UpdateBitmap(IconView previous = null)
