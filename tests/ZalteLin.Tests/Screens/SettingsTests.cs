@@ -106,7 +106,10 @@ namespace ZalteLin.Tests.Screens
 			main.Device.Tap("feedbackButton");
 			Assert.True(main.Device.WaitForActivity("HelpFeedbackActivity"));
 			main.Device.Type("messageText", "Lovely app");
-			main.Device.Tap("submitButton");
+			// the tap does not hold the UI thread while the feedback is sent (on a phone that wait never ends)
+			var feedback = main.Device.CurrentActivity;
+			var submit = main.Device.Find("submitButton");
+			Android.StandIn.Phone.Ui.Invoke(() => { submit.PerformClick(); Assert.False(feedback.IsFinishing); });
 			Assert.True(main.Device.WaitForActivity("MainScreenActivity"));
 			Assert.True(main.Device.WaitFor(() => TestServer.Server.State.Accounts.Any(a => a.List("userfeedback").Any(f => (string)f["message"] == "Lovely app")), 5000));
 		}

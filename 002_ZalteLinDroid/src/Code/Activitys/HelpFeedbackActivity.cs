@@ -24,7 +24,7 @@ namespace ZalteLin.Droid.Code.Activitys
         /// <summary>
         /// The device label joins manufacturer and model with no separator.
         /// </summary>
-        private void SendButton_Click(object sender, EventArgs e)
+        private async void SendButton_Click(object sender, EventArgs e)
         {
             var feedbackText = FindViewById<EditText>(Resource.Id.messageText);
             var modle = new JS_UserFeedback
@@ -32,8 +32,9 @@ namespace ZalteLin.Droid.Code.Activitys
                 message = feedbackText.Text,
                 device = Build.Manufacturer + Build.Model
             };
-            // The result is ignored; the screen closes whether or not the feedback was stored.
-            DatabaseController.PostEntry(modle, AuthenticationStore.instance).GetAwaiter().GetResult();
+            // The result is ignored; the screen closes whether or not the feedback was stored. The
+            // UI thread is not held while the feedback is sent.
+            await DatabaseController.PostEntry(modle, AuthenticationStore.instance);
             Finish();
         }
 
