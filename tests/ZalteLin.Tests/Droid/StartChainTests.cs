@@ -22,6 +22,7 @@ namespace ZalteLin.Tests.Droid
 		[InlineData("staleToken", "SignInActivity", false)]
 		[InlineData("unsubscribed", "SignInActivity", false)]
 		[InlineData("refusedToken", "SignInActivity", false)]
+		[InlineData("cutShort", "SignInActivity", true)]
 		public void Splash_resumes_a_saved_login_only_while_token_and_subscription_last(string saved, string next, bool kept)
 		{
 			var device = New();
@@ -31,6 +32,7 @@ namespace ZalteLin.Tests.Droid
 				if (saved == "staleToken") instance.SynolioTokenResponce.expireTime = DateTime.UtcNow.AddHours(20);
 				if (saved == "refusedToken") instance.SynolioTokenResponce.access_token = "revoked";
 				Save(instance);
+				if (saved == "cutShort") File.WriteAllText(AuthPath, File.ReadAllText(AuthPath).Substring(0, 40));
 			}
 			device.Start();
 			device.Go(next);

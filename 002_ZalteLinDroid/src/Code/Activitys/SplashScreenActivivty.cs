@@ -44,21 +44,23 @@ namespace ZalteLin.Droid.Code.Activitys
         {
             base.OnResume();
 
-            // Runs on every resume, off the UI thread, because setup does file and network I/O.
-            Task task = new Task(() => RunSetup());
-            task.Start();
+            // Runs on every resume, off the UI thread, because setup does file and network I/O. A
+            // failure (e.g. an unreadable saved login) leads to sign-in instead of ending the app.
+            Task task = Task.Run(RunSetup);
+            task.ContinueWith(t => { StartActivity(typeof(SignInActivity)); this.Finish(); }, TaskContinuationOptions.OnlyOnFaulted);
         }
-        private async void RunSetup()
+        private async Task RunSetup()
         {
 
             Syncfusion.Licensing.SyncfusionLicenseProvider.RegisterLicense("YOUR_SYNCFUSION_LICENSE_KEY");
             var AuthPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + AuthenticationStore.LocalPath;
             if (System.IO.File.Exists(AuthPath))
             {
-                StreamReader streamReader = new StreamReader(AuthPath);
-                var auth = JsonConvert.DeserializeObject<AuthenticationInstance>(await streamReader.ReadToEndAsync());
-                streamReader.Close();
-                streamReader.Dispose();
+                AuthenticationInstance auth;
+                using (StreamReader streamReader = new StreamReader(AuthPath))
+                {
+                    auth = JsonConvert.DeserializeObject<AuthenticationInstance>(await streamReader.ReadToEndAsync());
+                }
                 // A saved login is reused only if its token has at least one more day left.
                 // Otherwise the file is deleted and the user signs in again.
                 if (auth.SynolioTokenResponce.expireTime >= DateTime.Now.ToUniversalTime() + TimeSpan.FromDays(1))
