@@ -42,6 +42,21 @@ namespace ZalteLin.Tests.Screens
 			Assert.Empty(after.Intersect(before));
 		}
 
+		/// <summary>Issue 23 find 23: a save whose calendar rebuild fails closed as if it were saved.</summary>
+		[Fact]
+		public void ASaveWhoseRequestsFailStaysOpen()
+		{
+			var main = OpenSettings();
+			main.Device.Tap("tagsSectorsButton");
+			Assert.True(main.Device.WaitForActivity("TagSectorSettingsActivity"));
+			main.Device.Tap("Events");
+			main.Device.Tap("save");
+			// the sign-in lapses on the server while the confirmation is shown
+			TestServer.Server.State.Tokens[main.Account.SynolioTokenResponce.access_token].Expires = System.DateTime.UtcNow;
+			main.Device.Tap("continueBackfall");
+			Assert.True(main.Device.WaitFor(() => main.Device.CurrentActivity is ZalteLin.Droid.Code.Activitys.TagSectorSettingsActivity && main.Device.Find("save") != null, 20000));
+		}
+
 		[Theory]
 		[InlineData("Passw0rd!", "Abc1!", "Abc1!", "Your new password must be 6 characters or longer", "ChangePasswordActivity")]
 		[InlineData("Passw0rd!", "Newpassw0rd!", "Other", "The Two new passwords do not match", "ChangePasswordActivity")]

@@ -609,15 +609,20 @@ namespace ZalteLin.Droid.Code.Activitys
             catch (Exception e)
             {
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(e);
+                // Thrown on, so the save is not closed as done.
+                throw;
             }
         }
         async Task AddSystemPosts(List<SystemPostSchedulingModle> addList)
         {
             // The ids go to the server as one batch, and they are added to the local cache only
-            // after that request returns.
-            await DatabaseController.PostEntry(JsonConvert.SerializeObject(addList.Select(e => new JS_AccountSystemPostLink() { systemPostId = e.systemPostID }).ToArray()),
+            // after that request succeeds.
+            if (await DatabaseController.PostEntry(JsonConvert.SerializeObject(addList.Select(e => new JS_AccountSystemPostLink() { systemPostId = e.systemPostID }).ToArray()),
                 "api/AccountSystemPostLink/AddMeny",
-                AuthenticationStore.instance);
+                AuthenticationStore.instance) == null)
+            {
+                throw new InvalidOperationException("The premade posts could not be linked");
+            }
             lock (DataStore.SystemPostListLock)
             {
                 DataStore.SystemPosts.AddRange(addList);
