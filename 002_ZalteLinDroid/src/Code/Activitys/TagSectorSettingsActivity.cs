@@ -220,6 +220,7 @@ namespace ZalteLin.Droid.Code.Activitys
                     catch (Exception ex)
                     {
                         System.Console.Write(ex);
+                        RunOnUiThread(() => Toast.MakeText(this, "Failed to upload changes. Please check connection", ToastLength.Long).Show());
                     }
                     finally
                     {
