@@ -276,7 +276,9 @@ namespace ZalteLin.Droid.Code.Activitys
 
                 return;
             }
-            // A new source replaces the static one, so the next OnCreate can cancel this upload.
+            // A new source replaces the static one, so the next OnCreate can cancel this upload; an
+            // earlier upload still running is cancelled first.
+            cancellationTokenSource?.Cancel();
             cancellationTokenSource = new CancellationTokenSource();
             // The async lambda makes this an async void delegate: the Task completes at the first
             // await, and exceptions are only seen by the try/catch inside. Cancellation exceptions
@@ -288,7 +290,11 @@ namespace ZalteLin.Droid.Code.Activitys
                     await UploadUserSelection(cancellationTokenSource.Token);
                 }
                 catch (OperationCanceledException){}
-                catch (Exception ex) { Console.Write(ex); }
+                catch (Exception ex)
+                {
+                    Console.Write(ex);
+                    RunOnUiThread(() => Toast.MakeText(this, "Failed to upload changes. Please check connection", ToastLength.Long).Show());
+                }
             }, cancellationTokenSource.Token);
             upload.Start();
 
@@ -302,7 +308,7 @@ namespace ZalteLin.Droid.Code.Activitys
             AuthenticationStore.AccountInfo.businessName = companyNameText.Text;
             AuthenticationStore.AccountInfo.firstName = firstNameText.Text;
             AuthenticationStore.AccountInfo.lastName = lastNameText.Text;
-            AuthenticationStore.AccountInfo.generalPost = FindViewById<Android.Widget.Switch>(Resource.Id.switch_general_subscribe).Checked;
+            AuthenticationStore.AccountInfo.generalPost = generalPost = FindViewById<Android.Widget.Switch>(Resource.Id.switch_general_subscribe).Checked;
             AuthenticationStore.AccountPhoneNumber = phoneNumberText.Text;
             // The phone number is only posted when one was entered, and the post runs without
             // waiting for it.
