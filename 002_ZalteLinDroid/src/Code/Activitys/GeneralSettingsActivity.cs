@@ -39,12 +39,14 @@ namespace ZalteLin.Droid.Code.Activitys
             var textSwitch = FindViewById<Switch>(Resource.Id.textSwitch);
             if (emailSwitch.Checked != AuthenticationStore.AccountInfo.emailCorrespondence || textSwitch.Checked != AuthenticationStore.AccountInfo.textCorrespondence)
             {
-                // Changes the cached object directly, so the cache holds the new values even if
-                // the blocking put fails.
-                var accountInfo = AuthenticationStore.AccountInfo;
+                // A copy of the cached object: the new values reach the cache only once uploaded.
+                var accountInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<JS_AccountInfo>(AuthenticationStore.AccountInfo.ToPost());
                 accountInfo.emailCorrespondence = emailSwitch.Checked;
                 accountInfo.textCorrespondence = textSwitch.Checked;
-                DatabaseController.PutEntry(AuthenticationStore.AccountInfo, AuthenticationStore.AccountInfo.id, AuthenticationStore.instance).GetAwaiter().GetResult();
+                if (DatabaseController.PutEntry(accountInfo, accountInfo.id, AuthenticationStore.instance).GetAwaiter().GetResult() != null)
+                    AuthenticationStore.AccountInfo = accountInfo;
+                else
+                    Toast.MakeText(this, "Failed to upload changes. Please check connection", ToastLength.Long).Show();
             }
             base.OnBackPressed();
         }
