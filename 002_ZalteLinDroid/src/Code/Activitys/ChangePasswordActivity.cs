@@ -62,7 +62,7 @@ namespace ZalteLin.Droid.Code.Activitys
                 return;
             }
             // The server's error text is matched by fragment; a response that matches neither
-            // fragment leaves the screen open without a message.
+            // fragment shows the general error.
             if (respont.Contains("characters long"))
             {
                 notifcationTost.SetText("Your new password must be 6 characters or longer");
@@ -75,6 +75,8 @@ namespace ZalteLin.Droid.Code.Activitys
                 notifcationTost.Show();
                 return;
             }
+            notifcationTost.SetText("An error occurred, please try again");
+            notifcationTost.Show();
         }
     }
 }
