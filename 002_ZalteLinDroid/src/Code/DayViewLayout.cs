@@ -372,10 +372,13 @@ namespace ZalteLin.Droid.Code
 
         /// <summary>
         /// Relies on inflates finishing in request order: the inflated view is bound to the next
-        /// unbound index, which is indervidualViewElements.Count.
+        /// unbound index, which is indervidualViewElements.Count. Inflates still pending from an
+        /// earlier refresh count too, so a view left over once every post is bound is dropped.
         /// </summary>
         public void OnInflateFinished(View view, int resid, ViewGroup parent)
         {
+            if (indervidualViewElements.Count >= indervidualPosts.Count)
+                return;
             var baseDayView = view.FindViewById<DayViewElement>(Resource.Id.AaaThis);
             DayViewDataModel dayViewDataModel = indervidualPosts[indervidualViewElements.Count];
 
@@ -852,7 +855,11 @@ namespace ZalteLin.Droid.Code
                 customScheduling = DataStore.CustomPosts.ToArray();
             }
 
-            UpdatePosts(customScheduling, scheduling, true);
+            // The lists are rebuilt on the UI thread, which reads them when a row is bound or tapped.
+            using (var handler = new Handler(Looper.MainLooper))
+            {
+                handler.Post(() => UpdatePosts(customScheduling, scheduling));
+            }
         }
 
 

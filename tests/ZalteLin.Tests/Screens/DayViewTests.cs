@@ -23,6 +23,27 @@ namespace ZalteLin.Tests.Screens
 		static string SwitchOf(MainScreen main, string message) => "selectedSwitch:" + (main.Screen().Split('\n')
 			.Where(l => l.TrimStart().StartsWith("messageTextView ")).ToList().FindIndex(l => l.Contains(message)) + 1);
 
+		/// <summary>DayViewLayout:826-855 (lists rebuilt on a worker while the UI thread reads them) and 377-380 (inflates left
+		/// from the earlier refresh bound past the new list): the tab tapped again while its refresh still runs shows each post
+		/// once, as one refresh does, and nothing crashes.</summary>
+		[Fact]
+		public void ARefreshDuringTheFirstShowsEachPostOnce()
+		{
+			var main = new MainScreen(premadePosts: new[] { 1, 11 });
+			int Rows() => main.Screen().Split('\n').Count(l => l.TrimStart().StartsWith("messageTextView "));
+			var day = main.Device.Find("DayViewButton");
+			var calendar = main.Device.Find("CalenderButton");
+			Android.StandIn.Phone.Ui.Invoke(() => { for (int i = 0; i < 5; i++) { day.PerformClick(); calendar.PerformClick(); } day.PerformClick(); });
+			main.Device.Wait(2000);
+			int rows = Rows();
+			main.Device.Tap("CalenderButton");
+			main.Device.Tap("DayViewButton");
+			main.Device.Wait(2000);
+			Assert.Empty(main.Crashes);
+			Assert.True(rows > 0);
+			Assert.Equal(Rows(), rows);
+		}
+
 		[Fact]
 		public void SwitchingAnOwnPostOffAndOnReachesTheServer()
 		{
