@@ -52,9 +52,9 @@ namespace ZalteLin.Droid.Code
         private List<TextView> dateLables = new List<TextView>();
 
         /// <summary>
-        /// Resized bitmaps keyed by image id. Custom and system images share this dictionary, so
-        /// the same id from both sources maps to one entry. Used on the UI thread only; the post
-        /// editor removes an id whose image it replaced.
+        /// Resized bitmaps of custom images keyed by image id; system images, whose ids are their
+        /// own, go to SystemLoadedImages. Used on the UI thread only; the post editor removes an id
+        /// whose image it replaced.
         /// </summary>
         internal static readonly Dictionary<int, Bitmap> cachedImages = new Dictionary<int, Bitmap>();
         private Dictionary<int, Bitmap> SystemLoadedImages = new Dictionary<int, Bitmap>();
@@ -471,7 +471,7 @@ namespace ZalteLin.Droid.Code
                 }
                 else
                 {
-                    baseDayView.ImageBitmap = (cachedImages[imageId] = BitmapHelper.LoadAndResizeBitmap(strPath, 300, 300));
+                    baseDayView.ImageBitmap = (SystemLoadedImages[imageId] = BitmapHelper.LoadAndResizeBitmap(strPath, 300, 300));
                 }
             }
             else
@@ -485,8 +485,8 @@ namespace ZalteLin.Droid.Code
             baseDayView.Initialize();
             baseDayView.SetSwitch(dayViewDataModel.postScheduling.jS_Post.isActive);
             // The index is captured before Add, so it equals this element's position in both
-            // lists. Handlers are added on every bind, and a recycled view also keeps the handlers
-            // from earlier binds.
+            // lists. Handlers are added on every bind; Initialize above has dropped those of a
+            // recycled view's earlier binds.
             int id = indervidualViewElements.Count;
             baseDayView.PostClickedEvent += () => BaseDayViewPostClickedEvent(id);
             baseDayView.PostSwitchedEvent += (val) => Task.Run(() => SwitchIndervidual(val,id));
@@ -674,7 +674,10 @@ namespace ZalteLin.Droid.Code
             {
                 handler.Post(() =>
                 {
-                    baseDayView.ImageBitmap = (cachedImages[imageId] = BitmapHelper.LoadAndResizeBitmap(imagePath, 300, 300));
+                    // A refresh since the download started may have bound this view to another post.
+                    if (token.IsCancellationRequested)
+                        return;
+                    baseDayView.ImageBitmap = (SystemLoadedImages[imageId] = BitmapHelper.LoadAndResizeBitmap(imagePath, 300, 300));
                     ImageView image = baseDayView.FindViewById<ImageView>(Resource.Id.imageImageView);
                     image.SetImageBitmap(baseDayView.ImageBitmap);
                     image.Visibility = ViewStates.Visible;
@@ -719,7 +722,7 @@ namespace ZalteLin.Droid.Code
                     await DatabaseController.FetchUserEntry<JS_AccountSystemPostLink>(
                         JS_AccountSystemPostLink.GetAccountApiRefrence, AuthenticationStore.instance, 5);
 
-                jS_AccountSystemPostLinks = new List<JS_AccountSystemPostLink>(systemPostLinks);
+                jS_AccountSystemPostLinks = systemPostLinks == null ? null : new List<JS_AccountSystemPostLink>(systemPostLinks);
                 if (jS_AccountSystemPostLinks == null)
                 {
                     return;
@@ -744,7 +747,7 @@ namespace ZalteLin.Droid.Code
                     await DatabaseController.FetchUserEntry<JS_AccountSystemPostLink>(
                         JS_AccountSystemPostLink.GetAccountApiRefrence, AuthenticationStore.instance, 5);
 
-                jS_AccountSystemPostLinks = new List<JS_AccountSystemPostLink>(systemPostLinks);
+                jS_AccountSystemPostLinks = systemPostLinks == null ? null : new List<JS_AccountSystemPostLink>(systemPostLinks);
                 if (jS_AccountSystemPostLinks == null)
                 {
                     return;
