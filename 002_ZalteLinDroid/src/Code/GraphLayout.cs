@@ -158,8 +158,9 @@ namespace ZalteLin.Droid.Code
             }
 
             List<DayViewDataModel> postsToSort = new List<DayViewDataModel>();
-            // Pending counts are rebuilt from scratch on each refresh, unlike the past counts.
-            postScedualedCountFacebook = postScedualedCountTwitter = 0;
+            // Pending counts are rebuilt from scratch on each refresh, unlike the past counts. They
+            // are counted here and handed to the UI thread, which draws from them, at the end.
+            int scedualedCountFacebook = 0, scedualedCountTwitter = 0;
             int currentDayPosts = 0;
 
             foreach (SystemPostSchedulingModle systemPost in systemPosts)
@@ -222,11 +223,11 @@ namespace ZalteLin.Droid.Code
                             currentDayPosts++;
                             if (postsToSort[index].postScheduling.jS_Post.isPostingToFacebook)
                             {
-                                postScedualedCountFacebook++;
+                                scedualedCountFacebook++;
                             }
                             if (postsToSort[index].postScheduling.jS_Post.isPostingToTwitter)
                             {
-                                postScedualedCountTwitter++;
+                                scedualedCountTwitter++;
                             }
                         }
                     }
@@ -242,6 +243,8 @@ namespace ZalteLin.Droid.Code
             {
                 handler.Post(() =>
                 {
+                    postScedualedCountFacebook = scedualedCountFacebook;
+                    postScedualedCountTwitter = scedualedCountTwitter;
                     if (sfCircularGauges[0] != null)
                     {
                         LayoutCircles();
