@@ -157,8 +157,8 @@ namespace ZalteLin.Droid.Code
 
         /// <summary>
         /// Full refresh: clears the data and moves the current views and labels into the caches for
-        /// reuse. Call this from the thread that owns the views unless ForceInvokeOnMainThread is
-        /// set.
+        /// reuse. Call this from the thread that owns the views, which also reads these lists;
+        /// ForceInvokeOnMainThread moves only the binding of the views there.
         /// </summary>
         public void UpdatePosts(PostScheduling[] customPosts, SystemPostSchedulingModle[] systemPosts, bool ForceInvokeOnMainThread = false)
         {
