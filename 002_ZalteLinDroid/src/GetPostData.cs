@@ -733,8 +733,8 @@ namespace ZalteLin.Droid
 		}
 
 		/// <summary>
-		/// Clamps the interval to the range allowed for the chosen unit. Setting Text raises this
-		/// handler again with the clamped value.
+		/// Clamps the interval to the range allowed for the chosen unit, 1 at least: an interval of 0
+		/// never steps. Setting Text raises this handler again with the clamped value.
 		/// </summary>
 		private void TextIntervalNumber_TextChanged(object sender, Android.Text.TextChangedEventArgs e)
 		{
@@ -745,9 +745,9 @@ namespace ZalteLin.Droid
 				{
 					textIntervalNumber.Text = intervalMaximumValue + "";
 				}
-				if (num < 0)
+				if (num < 1)
 				{
-					textIntervalNumber.Text = 0 + "";
+					textIntervalNumber.Text = 1 + "";
 				}
 			}
 		}

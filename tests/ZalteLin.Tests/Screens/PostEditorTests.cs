@@ -240,19 +240,23 @@ namespace ZalteLin.Tests.Screens
 		}
 
 		/// <summary>Slip GetPostData:1525 with GetPostsFromDB:350: the editor stored months 1-based while the library
-		/// reads them as stored, 0-based, so a post every other month went out a month late (and a December one never).</summary>
-		[Fact]
-		public void APostEveryOtherMonthGoesOutInTheChosenMonths()
+		/// reads them as stored, 0-based, so a post every other month went out a month late (and a December one never).
+		/// Find GetPostData:1362-1394: the interval's clamp let 0 through, so 0 weeks never stepped and the save hung.</summary>
+		[Theory]
+		[InlineData("Months", "2", 2)]
+		[InlineData("Weeks", "0", 1)]
+		public void ARepeatingPostGoesOutInTheChosenMonths(string unit, string interval, int months)
 		{
 			var main = new MainScreen();
 			OpenEditor(main);
-			Write(main, "Every other month");
-			main.Device.Type("repeatIntervalSpinner", "Months");
-			main.Device.Type("intervalNumberText", "2");
+			Write(main, "Repeating tip");
+			main.Device.Type("repeatIntervalSpinner", unit);
+			main.Device.Type("intervalNumberText", interval);
+			Assert.Equal($"intervalNumberText EditText \"{Math.Max(1, int.Parse(interval))}\"", main.Line("intervalNumberText"));
 			var saved = Save(main);
 			var today = DateTime.Today;
-			var months = GetPostsFromDB.GetDateTimes(saved, TimeSpan.FromDays(366), today).Select(d => d.Month).Distinct();
-			Assert.Equal(Enumerable.Range(0, 6).Select(i => today.AddMonths(2 * i).Month), months.Take(6));
+			var shown = GetPostsFromDB.GetDateTimes(saved, TimeSpan.FromDays(366), today).Select(d => d.Month).Distinct();
+			Assert.Equal(Enumerable.Range(0, 6).Select(i => today.AddMonths(months * i).Month), shown.Take(6));
 		}
 	}
 }
