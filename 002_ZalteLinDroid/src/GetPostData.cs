@@ -2159,8 +2159,9 @@ namespace ZalteLin.Droid
 
 		/// <summary>
 		/// Maps a content URI from the picker to a file path. The first column of the content row
-		/// is expected to look like "type:id". The part after the colon is looked up in MediaStore
-		/// to read its _data path. Returns "" when any step fails.
+		/// is "type:id" for a picked document, or the id itself for a gallery item. The id (the
+		/// part after any colon) is looked up in MediaStore to read its _data path. Returns "" when
+		/// any step fails.
 		/// </summary>
 		public string GetRealPathFromURI(Android.Net.Uri contentURI)
 		{
@@ -2171,7 +2172,7 @@ namespace ZalteLin.Droid
 				test.MoveToFirst();
 				String imageId = test.GetString(0);
 
-				imageId = imageId.Split(':')[1];
+				imageId = imageId.Substring(imageId.IndexOf(':') + 1);
 				test.Close();
 				Android.Database.ICursor picture = this.ContentResolver.Query(Android.Provider.MediaStore.Images.Media.ExternalContentUri, null, "_id = ? ", new String[] { imageId }, null);
 				picture.MoveToFirst();

@@ -67,22 +67,31 @@ namespace ZalteLin.Tests.Screens
 			Assert.Contains("messageTextView TextView \"Fresh bread at noon\"", main.Screen());
 		}
 
-		/// <summary>Picks a small PNG (or a JPEG's header, all the device reads) for the post in the editor.</summary>
-		static void PickImage(MainScreen main, bool jpeg = false)
+		/// <summary>Picks a small PNG (or a JPEG's header, all the device reads) for the post in the editor, as a document
+		/// or as a gallery's item (content://media/external/images/media/&lt;id&gt;).</summary>
+		static void PickImage(MainScreen main, bool jpeg = false, bool gallery = false)
 		{
 			var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + (jpeg ? ".jpg" : ".png"));
 			System.IO.File.WriteAllBytes(file, jpeg ? new byte[] { 0xFF, 0xD8, 0xFF, 0xC0, 0, 11, 8, 0, 4, 0, 4, 1, 1, 0x11, 0, 0xFF, 0xD9 }
 				: Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAAECAIAAAAmkwkpAAAAD0lEQVR42mP4jwQYiOMAANuQL9HXPgz1AAAAAElFTkSuQmCC"));
 			main.Device.Tap("messageImage");
-			main.Device.Pick(file);
+			if (!gallery)
+				main.Device.Pick(file);
+			else
+				Android.StandIn.Phone.AnswerResult(Android.App.Result.Ok, new Android.Content.Intent().SetData(Android.Net.Uri.Parse(
+					"content://media/external/images/media/" + Android.StandIn.Phone.AddImage(file).PathSegments.Last().Split(':').Last())));
 		}
 
-		[Fact]
-		public void APickedImageIsUploadedWithThePost()
+		/// <summary>Find GetPostData:2183-2188: a gallery's item, whose row starts with its bare id, gave no path, so the upload
+		/// threw and the app ended.</summary>
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void APickedImageIsUploadedWithThePost(bool gallery)
 		{
 			var main = new MainScreen();
 			OpenEditor(main);
-			PickImage(main);
+			PickImage(main, gallery: gallery);
 			Write(main, "With a picture");
 			var saved = Save(main);
 			Assert.True(main.Device.WaitFor(() => main.ServerList("custompostimage").Count == 1, 10000));
