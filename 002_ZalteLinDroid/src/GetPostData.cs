@@ -1112,8 +1112,8 @@ namespace ZalteLin.Droid
 				return;
 			}
 
-			// Blocks on the network to find and delete the account's link to this system post. The
-			// cached system post list is then updated under its lock.
+			// Blocks on the network to find and delete the account's link to this system post, when
+			// it is still listed. The cached system post list is then updated under its lock.
 			List<JS_AccountSystemPostLink> systemPostLinks = new List<JS_AccountSystemPostLink>( DatabaseController.FetchUserEntry<JS_AccountSystemPostLink>(JS_AccountSystemPostLink.GetAccountApiRefrence,AuthenticationStore.instance).GetAwaiter().GetResult());
 			if(systemPostLinks == null)
 			{
@@ -1121,7 +1121,8 @@ namespace ZalteLin.Droid
 			}
 
 			JS_AccountSystemPostLink link = systemPostLinks.Find(e => e.systemPostId == systemPostLink.postId);
-			DatabaseController.DeleteEntry(link,link.id, AuthenticationStore.instance).GetAwaiter().GetResult();
+			if (link != null)
+				DatabaseController.DeleteEntry(link,link.id, AuthenticationStore.instance).GetAwaiter().GetResult();
 
 			lock (DataStore.SystemPostListLock)
 			{
