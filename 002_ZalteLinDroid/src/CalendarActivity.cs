@@ -228,9 +228,8 @@ namespace ZalteLin.Droid
 						break;
 					}
 				}
-				// Weekend posts are removed only when turning the pattern off. Weekday posts are
-				// always removed, and missing weekend posts are added only when turning it on,
-				// because the first branch takes every case where a weekend post already exists.
+				// Weekend posts are removed only when turning the pattern off, and missing weekend
+				// posts are added only when turning it on. Weekday posts are always removed.
 				if(isSystemPost && (dtt.DayOfWeek == System.DayOfWeek.Saturday || dtt.DayOfWeek == System.DayOfWeek.Sunday) && calenderState == CalenderState.Weekends)
 				{
 					ToggleSystemPost(checkWeekendsIterator, tempAppointments);
@@ -239,7 +238,7 @@ namespace ZalteLin.Droid
 				{
 					ToggleSystemPost(checkWeekendsIterator, tempAppointments);
 				}
-				else if(!isSystemPost && (dtt.DayOfWeek == System.DayOfWeek.Saturday || dtt.DayOfWeek == System.DayOfWeek.Sunday))
+				else if(!isSystemPost && (dtt.DayOfWeek == System.DayOfWeek.Saturday || dtt.DayOfWeek == System.DayOfWeek.Sunday) && calenderState != CalenderState.Weekends)
 				{
 					ToggleSystemPost(checkWeekendsIterator, tempAppointments);
 				}
@@ -303,7 +302,7 @@ namespace ZalteLin.Droid
 				{
 					ToggleSystemPost(checkWeekdaysIterator, tempAppointments);
 				}
-				else if(!isSystemPost && (dtt.DayOfWeek != System.DayOfWeek.Saturday && dtt.DayOfWeek != System.DayOfWeek.Sunday))
+				else if(!isSystemPost && (dtt.DayOfWeek != System.DayOfWeek.Saturday && dtt.DayOfWeek != System.DayOfWeek.Sunday) && calenderState != CalenderState.Weekdays)
 				{
 					ToggleSystemPost(checkWeekdaysIterator, tempAppointments);
 				}
@@ -474,7 +473,7 @@ namespace ZalteLin.Droid
 				{
 					ToggleSystemPost(checkEveryDayIterator, tempAppointments);
 				}
-				else if (!isSystemPost)
+				else if (!isSystemPost && calenderState != CalenderState.EveryDay)
 				{
 					ToggleSystemPost(checkEveryDayIterator, tempAppointments);
 				}

@@ -108,15 +108,22 @@ namespace ZalteLin.Tests.Screens
 			Assert.Equal(1, (int)main.ServerList("accountrecurrence").Single()["RecurenceType"]);
 		}
 
-		/// <summary>Slip CalendarActivity:364-371: switching every other day off must clear all its days.</summary>
-		[Fact]
-		public void EveryOtherDayOffClearsEveryMarkedDay()
+		/// <summary>Slip CalendarActivity:364-371: switching every other day off must clear all its days. Find
+		/// CalendarActivity:231-245: a pattern switched off after one of its days was double-tapped away gave that day a post.</summary>
+		[Theory]
+		[InlineData("buttonEveryOtherDay", false)]
+		[InlineData("buttonWeekends", true)]
+		[InlineData("buttonWeekdays", true)]
+		[InlineData("buttonEveryDay", true)]
+		public void APatternSwitchedOffClearsEveryMarkedDay(string pattern, bool oneDayRemoved)
 		{
 			var main = new MainScreen();
-			main.Device.Tap("buttonEveryOtherDay");
-			Assert.True(Marked(main, "S").Length >= 14);
+			main.Device.Tap(pattern);
+			Assert.True(Marked(main, "S").Length >= 8);
+			if (oneDayRemoved)
+				main.Device.Type("schedule", "double " + Marked(main, "S").First());
 			// with the slip the switch-off loop toggles days back on and never ends
-			Assert.True(System.Threading.Tasks.Task.Run(() => main.Device.Tap("buttonEveryOtherDay")).Wait(10000));
+			Assert.True(System.Threading.Tasks.Task.Run(() => main.Device.Tap(pattern)).Wait(10000));
 			Assert.Empty(Marked(main, "S"));
 		}
 	}
