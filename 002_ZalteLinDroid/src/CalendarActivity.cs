@@ -1258,6 +1258,15 @@ namespace ZalteLin.Droid
 		}
 		void SetButtonTint(Button button, bool on)
 		{
+			// A load derives the state on a worker thread; the tint is then set on the UI thread.
+			if (Looper.MyLooper() != Looper.MainLooper)
+			{
+				using (var handler = new Handler(Looper.MainLooper))
+				{
+					handler.Post(() => SetButtonTint(button, on));
+				}
+				return;
+			}
 			if (on)
 			{
 				button.Background.SetTint((int)selecedBackgroundColor);
@@ -1513,7 +1522,11 @@ namespace ZalteLin.Droid
 			if (!flag)
 			{
 				saveFlag = true;
-				progressBar.Visibility = ViewStates.Visible;
+				// The first load runs on a worker thread, so the view is changed on the UI thread.
+				using (var handler = new Handler(Looper.MainLooper))
+				{
+					handler.Post(() => progressBar.Visibility = ViewStates.Visible);
+				}
 				// Called directly rather than through Task.Factory; saveFlag blocks a user save
 				// from overlapping this one.
 				PopulateNewDates();
