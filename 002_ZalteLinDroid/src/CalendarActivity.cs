@@ -228,9 +228,8 @@ namespace ZalteLin.Droid
 						break;
 					}
 				}
-				// Weekend posts are removed only when turning the pattern off. Weekday posts are
-				// always removed, and missing weekend posts are added only when turning it on,
-				// because the first branch takes every case where a weekend post already exists.
+				// Weekend posts are removed only when turning the pattern off, and missing weekend
+				// posts are added only when turning it on. Weekday posts are always removed.
 				if(isSystemPost && (dtt.DayOfWeek == System.DayOfWeek.Saturday || dtt.DayOfWeek == System.DayOfWeek.Sunday) && calenderState == CalenderState.Weekends)
 				{
 					ToggleSystemPost(checkWeekendsIterator, tempAppointments);
@@ -239,7 +238,7 @@ namespace ZalteLin.Droid
 				{
 					ToggleSystemPost(checkWeekendsIterator, tempAppointments);
 				}
-				else if(!isSystemPost && (dtt.DayOfWeek == System.DayOfWeek.Saturday || dtt.DayOfWeek == System.DayOfWeek.Sunday))
+				else if(!isSystemPost && (dtt.DayOfWeek == System.DayOfWeek.Saturday || dtt.DayOfWeek == System.DayOfWeek.Sunday) && calenderState != CalenderState.Weekends)
 				{
 					ToggleSystemPost(checkWeekendsIterator, tempAppointments);
 				}
@@ -303,7 +302,7 @@ namespace ZalteLin.Droid
 				{
 					ToggleSystemPost(checkWeekdaysIterator, tempAppointments);
 				}
-				else if(!isSystemPost && (dtt.DayOfWeek != System.DayOfWeek.Saturday && dtt.DayOfWeek != System.DayOfWeek.Sunday))
+				else if(!isSystemPost && (dtt.DayOfWeek != System.DayOfWeek.Saturday && dtt.DayOfWeek != System.DayOfWeek.Sunday) && calenderState != CalenderState.Weekdays)
 				{
 					ToggleSystemPost(checkWeekdaysIterator, tempAppointments);
 				}
@@ -474,7 +473,7 @@ namespace ZalteLin.Droid
 				{
 					ToggleSystemPost(checkEveryDayIterator, tempAppointments);
 				}
-				else if (!isSystemPost)
+				else if (!isSystemPost && calenderState != CalenderState.EveryDay)
 				{
 					ToggleSystemPost(checkEveryDayIterator, tempAppointments);
 				}
@@ -1259,6 +1258,15 @@ namespace ZalteLin.Droid
 		}
 		void SetButtonTint(Button button, bool on)
 		{
+			// A load derives the state on a worker thread; the tint is then set on the UI thread.
+			if (Looper.MyLooper() != Looper.MainLooper)
+			{
+				using (var handler = new Handler(Looper.MainLooper))
+				{
+					handler.Post(() => SetButtonTint(button, on));
+				}
+				return;
+			}
 			if (on)
 			{
 				button.Background.SetTint((int)selecedBackgroundColor);
@@ -1514,7 +1522,11 @@ namespace ZalteLin.Droid
 			if (!flag)
 			{
 				saveFlag = true;
-				progressBar.Visibility = ViewStates.Visible;
+				// The first load runs on a worker thread, so the view is changed on the UI thread.
+				using (var handler = new Handler(Looper.MainLooper))
+				{
+					handler.Post(() => progressBar.Visibility = ViewStates.Visible);
+				}
 				// Called directly rather than through Task.Factory; saveFlag blocks a user save
 				// from overlapping this one.
 				PopulateNewDates();

@@ -733,8 +733,8 @@ namespace ZalteLin.Droid
 		}
 
 		/// <summary>
-		/// Clamps the interval to the range allowed for the chosen unit. Setting Text raises this
-		/// handler again with the clamped value.
+		/// Clamps the interval to the range allowed for the chosen unit, 1 at least: an interval of 0
+		/// never steps. Setting Text raises this handler again with the clamped value.
 		/// </summary>
 		private void TextIntervalNumber_TextChanged(object sender, Android.Text.TextChangedEventArgs e)
 		{
@@ -745,9 +745,9 @@ namespace ZalteLin.Droid
 				{
 					textIntervalNumber.Text = intervalMaximumValue + "";
 				}
-				if (num < 0)
+				if (num < 1)
 				{
-					textIntervalNumber.Text = 0 + "";
+					textIntervalNumber.Text = 1 + "";
 				}
 			}
 		}
@@ -1112,8 +1112,8 @@ namespace ZalteLin.Droid
 				return;
 			}
 
-			// Blocks on the network to find and delete the account's link to this system post. The
-			// cached system post list is then updated under its lock.
+			// Blocks on the network to find and delete the account's link to this system post, when
+			// it is still listed. The cached system post list is then updated under its lock.
 			List<JS_AccountSystemPostLink> systemPostLinks = new List<JS_AccountSystemPostLink>( DatabaseController.FetchUserEntry<JS_AccountSystemPostLink>(JS_AccountSystemPostLink.GetAccountApiRefrence,AuthenticationStore.instance).GetAwaiter().GetResult());
 			if(systemPostLinks == null)
 			{
@@ -1121,7 +1121,8 @@ namespace ZalteLin.Droid
 			}
 
 			JS_AccountSystemPostLink link = systemPostLinks.Find(e => e.systemPostId == systemPostLink.postId);
-			DatabaseController.DeleteEntry(link,link.id, AuthenticationStore.instance).GetAwaiter().GetResult();
+			if (link != null)
+				DatabaseController.DeleteEntry(link,link.id, AuthenticationStore.instance).GetAwaiter().GetResult();
 
 			lock (DataStore.SystemPostListLock)
 			{
@@ -2159,8 +2160,9 @@ namespace ZalteLin.Droid
 
 		/// <summary>
 		/// Maps a content URI from the picker to a file path. The first column of the content row
-		/// is expected to look like "type:id". The part after the colon is looked up in MediaStore
-		/// to read its _data path. Returns "" when any step fails.
+		/// is "type:id" for a picked document, or the id itself for a gallery item. The id (the
+		/// part after any colon) is looked up in MediaStore to read its _data path. Returns "" when
+		/// any step fails.
 		/// </summary>
 		public string GetRealPathFromURI(Android.Net.Uri contentURI)
 		{
@@ -2171,7 +2173,7 @@ namespace ZalteLin.Droid
 				test.MoveToFirst();
 				String imageId = test.GetString(0);
 
-				imageId = imageId.Split(':')[1];
+				imageId = imageId.Substring(imageId.IndexOf(':') + 1);
 				test.Close();
 				Android.Database.ICursor picture = this.ContentResolver.Query(Android.Provider.MediaStore.Images.Media.ExternalContentUri, null, "_id = ? ", new String[] { imageId }, null);
 				picture.MoveToFirst();

@@ -67,22 +67,31 @@ namespace ZalteLin.Tests.Screens
 			Assert.Contains("messageTextView TextView \"Fresh bread at noon\"", main.Screen());
 		}
 
-		/// <summary>Picks a small PNG (or a JPEG's header, all the device reads) for the post in the editor.</summary>
-		static void PickImage(MainScreen main, bool jpeg = false)
+		/// <summary>Picks a small PNG (or a JPEG's header, all the device reads) for the post in the editor, as a document
+		/// or as a gallery's item (content://media/external/images/media/&lt;id&gt;).</summary>
+		static void PickImage(MainScreen main, bool jpeg = false, bool gallery = false)
 		{
 			var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + (jpeg ? ".jpg" : ".png"));
 			System.IO.File.WriteAllBytes(file, jpeg ? new byte[] { 0xFF, 0xD8, 0xFF, 0xC0, 0, 11, 8, 0, 4, 0, 4, 1, 1, 0x11, 0, 0xFF, 0xD9 }
 				: Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAAECAIAAAAmkwkpAAAAD0lEQVR42mP4jwQYiOMAANuQL9HXPgz1AAAAAElFTkSuQmCC"));
 			main.Device.Tap("messageImage");
-			main.Device.Pick(file);
+			if (!gallery)
+				main.Device.Pick(file);
+			else
+				Android.StandIn.Phone.AnswerResult(Android.App.Result.Ok, new Android.Content.Intent().SetData(Android.Net.Uri.Parse(
+					"content://media/external/images/media/" + Android.StandIn.Phone.AddImage(file).PathSegments.Last().Split(':').Last())));
 		}
 
-		[Fact]
-		public void APickedImageIsUploadedWithThePost()
+		/// <summary>Find GetPostData:2183-2188: a gallery's item, whose row starts with its bare id, gave no path, so the upload
+		/// threw and the app ended.</summary>
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void APickedImageIsUploadedWithThePost(bool gallery)
 		{
 			var main = new MainScreen();
 			OpenEditor(main);
-			PickImage(main);
+			PickImage(main, gallery: gallery);
 			Write(main, "With a picture");
 			var saved = Save(main);
 			Assert.True(main.Device.WaitFor(() => main.ServerList("custompostimage").Count == 1, 10000));
@@ -240,19 +249,23 @@ namespace ZalteLin.Tests.Screens
 		}
 
 		/// <summary>Slip GetPostData:1525 with GetPostsFromDB:350: the editor stored months 1-based while the library
-		/// reads them as stored, 0-based, so a post every other month went out a month late (and a December one never).</summary>
-		[Fact]
-		public void APostEveryOtherMonthGoesOutInTheChosenMonths()
+		/// reads them as stored, 0-based, so a post every other month went out a month late (and a December one never).
+		/// Find GetPostData:1362-1394: the interval's clamp let 0 through, so 0 weeks never stepped and the save hung.</summary>
+		[Theory]
+		[InlineData("Months", "2", 2)]
+		[InlineData("Weeks", "0", 1)]
+		public void ARepeatingPostGoesOutInTheChosenMonths(string unit, string interval, int months)
 		{
 			var main = new MainScreen();
 			OpenEditor(main);
-			Write(main, "Every other month");
-			main.Device.Type("repeatIntervalSpinner", "Months");
-			main.Device.Type("intervalNumberText", "2");
+			Write(main, "Repeating tip");
+			main.Device.Type("repeatIntervalSpinner", unit);
+			main.Device.Type("intervalNumberText", interval);
+			Assert.Equal($"intervalNumberText EditText \"{Math.Max(1, int.Parse(interval))}\"", main.Line("intervalNumberText"));
 			var saved = Save(main);
 			var today = DateTime.Today;
-			var months = GetPostsFromDB.GetDateTimes(saved, TimeSpan.FromDays(366), today).Select(d => d.Month).Distinct();
-			Assert.Equal(Enumerable.Range(0, 6).Select(i => today.AddMonths(2 * i).Month), months.Take(6));
+			var shown = GetPostsFromDB.GetDateTimes(saved, TimeSpan.FromDays(366), today).Select(d => d.Month).Distinct();
+			Assert.Equal(Enumerable.Range(0, 6).Select(i => today.AddMonths(months * i).Month), shown.Take(6));
 		}
 	}
 }
