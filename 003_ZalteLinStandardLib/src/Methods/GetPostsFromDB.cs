@@ -61,8 +61,9 @@ namespace ZalteLin.StandardLib.Methods
                         // day.
                         currentdate = new DateTime(currentdate.Year, currentdate.Month, currentdate.Day);
                         currentdate = currentdate.Add(time[g]);
-                        // Keeps the list free of repeats, such as the first send found again.
-                        if (!dates.Contains(currentdate))
+                        // Keeps only times from the post start to the limit, without repeats such as
+                        // the first send found again.
+                        if (currentdate >= post.jS_Post.startTime && currentdate <= timeEnd && !dates.Contains(currentdate))
                         {
                             dates.Add(currentdate);
                         }
@@ -78,7 +79,8 @@ namespace ZalteLin.StandardLib.Methods
         }
 
         /// <summary>
-        /// Lists send times until remainingOccurences more have been found past the first send.
+        /// Lists send times until remainingOccurences more have been found past the first send, or
+        /// the post's end is reached.
         /// </summary>
         public static DateTime[] GetDateTimes(PostScheduling post)
         {
@@ -103,9 +105,9 @@ namespace ZalteLin.StandardLib.Methods
 
             dates.Add(checkTime);
 
-            // Uses <=, so up to remaining + 1 new times are added, and with remaining below 0 none
-            // are.
-            while (postCount <= remaningReq)
+            // Stops at remaining new times (none when remaining is 0 or less), or at the post's end
+            // when the rules give no more dates.
+            while (postCount < remaningReq && currentdate <= post.jS_Post.endTime)
             {
                 while (!IsValidMonth(currentdate, months))
                 {
@@ -115,11 +117,11 @@ namespace ZalteLin.StandardLib.Methods
 
                 if (IsValidDate(currentdate, months, distinctWeek, distinctDay))
                 {
-                    for (int g = 0; g < time.Length; g++)
+                    for (int g = 0; g < time.Length && postCount < remaningReq; g++)
                     {
                         currentdate = new DateTime(currentdate.Year, currentdate.Month, currentdate.Day);
                         currentdate = currentdate.Add(time[g]);
-                        if (!dates.Contains(currentdate))
+                        if (currentdate >= post.jS_Post.startTime && currentdate <= post.jS_Post.endTime && !dates.Contains(currentdate))
                         {
                             dates.Add(currentdate);
                             postCount++;
@@ -183,7 +185,8 @@ namespace ZalteLin.StandardLib.Methods
 
                         currentdate = new DateTime(currentdate.Year, currentdate.Month, currentdate.Day);
                         currentdate = currentdate.Add(time[g]);
-                        if (!dates.Contains(currentdate))
+                        // Only times inside the window are kept.
+                        if (currentdate >= firstTime && currentdate <= time1 && !dates.Contains(currentdate))
                         {
                             dates.Add(currentdate);
                         }
@@ -205,19 +208,18 @@ namespace ZalteLin.StandardLib.Methods
             int week = GetWeekOfMonth(checkDate);
             int day = (int)checkDate.DayOfWeek;
 
-            // Example: 22:00 plus 3 hours gives 01:00, which is within a 3 hour limit.
-            var time = checkDate.Add(timeLimit).TimeOfDay;
+            // Example: a check at 08:30 with a one hour limit matches post times from 07:30 to 09:30.
+            var time = checkDate.TimeOfDay;
             int[] months = GetMonthArray(post.jS_PostYears);
             int[] distinctWeek = GetWeekArray(post.jS_PostMonths);
             int[] distinctDay = GetDayArray(post.jS_PostWeeks);
-            // The result is not used, but it still throws if jS_PostDays is null.
-            GetTimeArray(post.jS_PostDays);
+            var postTimes = GetTimeArray(post.jS_PostDays);
             bool retVal = false;
 
             if (months.Contains(month) &&
                 distinctWeek.Contains(week) &&
                 distinctDay.Contains(day) &&
-                time <= timeLimit)
+                postTimes.Any(t => (t - time).Duration() <= timeLimit))
             {
                 retVal = true;
             }

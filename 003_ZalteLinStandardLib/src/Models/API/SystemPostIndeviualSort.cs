@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace ZalteLin.StandardLib.Models.API
 {
@@ -15,8 +16,8 @@ namespace ZalteLin.StandardLib.Models.API
             var result = x.postScedulingModel.jS_Post.startTime.CompareTo(y.postScedulingModel.jS_Post.startTime);
             if (result == 0)
             {
-                // Reads jS_PostDays[0], so each model needs at least one post day or this throws.
-                return -x.postScedulingModel.jS_PostDays[0].postTime.CompareTo(y.postScedulingModel.jS_PostDays[0].postTime);
+                // A model without post days counts as 00:00, so it comes after those with later times.
+                return -x.postScedulingModel.jS_PostDays.Select(d => d.postTime).FirstOrDefault().CompareTo(y.postScedulingModel.jS_PostDays.Select(d => d.postTime).FirstOrDefault());
             }
             return -result;
         }
