@@ -9,7 +9,8 @@ namespace ZalteLin.StandardLib.Controllers
     public class AnalyticsFacebookController : IAnalytics
     {
         /// <summary>
-        /// Null until TotalPosts first runs, and then it holds every post page that was read.
+        /// Null until TotalPosts first runs, and then it holds every post page that was read; null
+        /// again after a page fails, so a partial list is not taken for the whole.
         /// </summary>
         public List<Post> FacebookPosts { get; private set; } = null;
 
@@ -48,8 +49,12 @@ namespace ZalteLin.StandardLib.Controllers
             {
 
                 postsResponce = Utils.CreateWebRequest(next);
+                if (postsResponce == null)
+                {
+                    FacebookPosts = null;
+                    return -1;
+                }
 
-                // A failed page request gives null here, so the reader may throw.
                 PostsData postsData = JsonConvert.DeserializeObject<PostsData>(postsResponce);
                 if (postsData.data != null)
                     FacebookPosts.AddRange(postsData.data);
@@ -145,11 +150,13 @@ namespace ZalteLin.StandardLib.Controllers
         }
 
         /// <summary>
-        /// Gets only the first page of posts; a failed request gives null to the reader.
+        /// Gets only the first page of posts, or null when the request fails.
         /// </summary>
         public PostsData GetPosts(AuthenticationInstance authenticationInstance)
         {
             string postsResponce = Utils.CreateWebRequest("https://graph.facebook.com/v3.1/me?fields=posts{type,link,message,shares,id,permalink_url}&access_token=" + authenticationInstance.FacebookPage.oauthToken);
+            if (postsResponce == null)
+                return null;
             InsitePostsData insitePostsData = JsonConvert.DeserializeObject<InsitePostsData>(postsResponce);
             if (insitePostsData.posts == null)
                 return null;
@@ -158,11 +165,13 @@ namespace ZalteLin.StandardLib.Controllers
         }
 
         /// <summary>
-        /// Reads a posts page from a paging address given by Facebook.
+        /// Reads a posts page from a paging address given by Facebook, or null when the request fails.
         /// </summary>
         public PostsData GetPosts(string pagingURL)
         {
             string postsResponce = Utils.CreateWebRequest(pagingURL);
+            if (postsResponce == null)
+                return null;
             PostsData postsData = JsonConvert.DeserializeObject<PostsData>(postsResponce);
             if (postsData.data == null)
                 return null;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Threading.Tasks;
 using Tweetinvi;
 using Tweetinvi.Models;
@@ -13,12 +14,18 @@ namespace ZalteLin.Tests.Library
 {
 	public class AnalyticsTests
 	{
+		/// <summary>A request that finds no host, as after a network drop.</summary>
+		class Dropped : IWebRequestCreate
+		{
+			public WebRequest Create(Uri uri) => WebRequest.Create("http://localhost:1/");
+		}
+
 		[Fact]
 		public void Facebook_ReadsThePagesFansItsPostsOverTwoPagesAndAPostsMetrics()
 		{
 			TestServer.Start();
 			string token = Guid.NewGuid().ToString("N");
-			FacebookGraph.AddPage(token);
+			string page = FacebookGraph.AddPage(token);
 			string oldest = FacebookGraph.PostStatus(token, "post 0");
 			for (int i = 1; i <= FacebookGraph.PageSize; i++)
 				FacebookGraph.PostStatus(token, "post " + i);
@@ -37,6 +44,11 @@ namespace ZalteLin.Tests.Library
 			var metrics = controller.GetPostMetrics(oldest, instance);
 			Assert.Equal((9, 11, 120), (metrics.postClicks, metrics.postEngagedUsers, metrics.postImpressions));
 			Assert.Equal(new KeyValuePair<Reactions, int>(Reactions.love, 3), metrics.reactions[(int)Reactions.love]);
+
+			// Slips: a failed request for the second page threw instead of giving -1 and null.
+			WebRequest.RegisterPrefix("https://graph.facebook.com/v3.1/" + page + "/posts", new Dropped());
+			Assert.Equal(-1, new AnalyticsFacebookController().TotalPosts(instance));
+			Assert.Null(controller.GetPosts(first.paging.next));
 		}
 
 		[Fact]
