@@ -212,7 +212,8 @@ namespace ZalteLin.StandardLib.Controllers
             }
             catch (Exception)
             {
-
+                // The caller learns of the failure and that the rest was not uploaded.
+                throw;
             }
             finally
             {

@@ -106,6 +106,10 @@ namespace ZalteLin.Tests.Library
 			Assert.Equal("77", next.FacebookCredential.userId);
 			Assert.Equal("tw-key", next.TwitterUserCradentials.AccessToken);
 			Assert.NotNull(next.TwitterUserCradentials.ConsumerKey);
+
+			// Slip: a refused upload was dropped, so the caller took the logins as saved.
+			next.SynolioTokenResponce = new SynolioTokenResponce { access_token = "expired" };
+			await Assert.ThrowsAnyAsync<Exception>(() => next.UploadCredetials(CredetialReuqest.Google));
 		}
 	}
 }
