@@ -27,9 +27,9 @@ namespace ZalteLin.StandardLib.Controllers
             // unavailable.
             try
             {
-                HttpClient request = new HttpClient();
+                using HttpClient request = new HttpClient();
                 HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Get, Utils.ServerURL + "api/values/5");
-                HttpResponseMessage response = await request.SendAsync(message);
+                using HttpResponseMessage response = await request.SendAsync(message);
                 // Only a body exactly equal to Pong counts as reachable. The status code is never
                 // checked, so any other body reads as down.
                 if (await response.Content.ReadAsStringAsync() == "Pong")
@@ -61,7 +61,7 @@ namespace ZalteLin.StandardLib.Controllers
             {
                 try
                 {
-                    HttpClient request = new HttpClient();
+                    using HttpClient request = new HttpClient();
                     // A null instance or token response throws here inside the try, so it is
                     // caught and retried like a network error.
                     request.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", instance.SynolioTokenResponce.access_token);
@@ -132,7 +132,7 @@ namespace ZalteLin.StandardLib.Controllers
             {
                 try
                 {
-                    HttpClient request = new HttpClient();
+                    using HttpClient request = new HttpClient();
                     request.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", instance.SynolioTokenResponce.access_token);
                     HttpRequestMessage message;
                     // With an id, the route gets a slash and the id appended, e.g. apiRefrence
@@ -198,17 +198,17 @@ namespace ZalteLin.StandardLib.Controllers
             {
                 try
                 {
-                    HttpClient request = new HttpClient();
+                    using HttpClient request = new HttpClient();
                     // A null instance is allowed here and sends a Bearer header with no token
                     // value.
                     request.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", instance?.SynolioTokenResponce.access_token);
                     // When postApiOveride is non-null it replaces the entry's own route entirely.
-                    HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Post, Utils.ServerURL + (postApiOveride == null ? entry.PostApiRefrence : postApiOveride));
+                    using HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Post, Utils.ServerURL + (postApiOveride == null ? entry.PostApiRefrence : postApiOveride));
                     // ToPost must return JSON because the content type is set to application/json
                     // below.
                     message.Content = new StringContent(entry.ToPost());
                     message.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                    HttpResponseMessage response = await request.SendAsync(message);
+                    using HttpResponseMessage response = await request.SendAsync(message);
                     string content = await response.Content.ReadAsStringAsync();
 
                     if (!response.IsSuccessStatusCode)
@@ -259,7 +259,7 @@ namespace ZalteLin.StandardLib.Controllers
             {
                 try
                 {
-                    HttpClient request = new HttpClient();
+                    using HttpClient request = new HttpClient();
                     request.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", instance.SynolioTokenResponce.access_token);
                     HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Post, Utils.ServerURL + postApi);
                     message.Content = new StringContent(entry);
@@ -318,7 +318,7 @@ namespace ZalteLin.StandardLib.Controllers
             {
                 try
                 {
-                    HttpClient request = new HttpClient();
+                    using HttpClient request = new HttpClient();
                     request.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", instance.SynolioTokenResponce.access_token);
                     HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Put, Utils.ServerURL + entry.PostApiRefrence + "/" + id.ToString());
                     message.Content = new StringContent(entry.ToPost());
@@ -379,7 +379,7 @@ namespace ZalteLin.StandardLib.Controllers
             {
                 try
                 {
-                    HttpClient request = new HttpClient();
+                    using HttpClient request = new HttpClient();
                     request.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", instance.SynolioTokenResponce.access_token);
                     HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Put, Utils.ServerURL + apiRef + "/" + id.ToString());
                     message.Content = new StringContent(entry);
@@ -439,7 +439,7 @@ namespace ZalteLin.StandardLib.Controllers
             {
                 try
                 {
-                    HttpClient request = new HttpClient();
+                    using HttpClient request = new HttpClient();
                     request.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", instance?.SynolioTokenResponce.access_token);
                     HttpRequestMessage message;
                     if (id != null)
@@ -499,7 +499,7 @@ namespace ZalteLin.StandardLib.Controllers
             {
                 try
                 {
-                    HttpClient request = new HttpClient();
+                    using HttpClient request = new HttpClient();
                     request.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", instance.SynolioTokenResponce.access_token);
                     HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Delete, Utils.ServerURL + entry.PostApiRefrence + "/" + id.ToString());
                     HttpResponseMessage response = await request.SendAsync(message);
@@ -550,7 +550,7 @@ namespace ZalteLin.StandardLib.Controllers
             {
                 try
                 {
-                    HttpClient request = new HttpClient();
+                    using HttpClient request = new HttpClient();
                     request.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", instance.SynolioTokenResponce.access_token);
                     HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Delete, Utils.ServerURL + ApiRefrence);
 
@@ -607,7 +607,7 @@ namespace ZalteLin.StandardLib.Controllers
             {
                 try
                 {
-                    HttpClient request = new HttpClient();
+                    using HttpClient request = new HttpClient();
                     request.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", instance.SynolioTokenResponce.access_token);
                     HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Get, Utils.ServerURL + apiRefrence);
                     // The body and its content type are set only when content is non-null. A null
