@@ -1013,7 +1013,7 @@ namespace ZalteLin.Droid
 					{
 						// A one-off post runs only on its own day, from the start of that day to
 						// 23:59:59.800.
-						start = new DateTime(postDateTime.Year, postDateTime.Month, postDateTime.Day, 0, 0, 0, 800);
+						start = new DateTime(postDateTime.Year, postDateTime.Month, postDateTime.Day, 0, 0, 0);
 						end = new DateTime(postDateTime.Year, postDateTime.Month, postDateTime.Day, 23, 59, 59, 800);
 						years = new JS_PostYear[0];
 						months = new JS_PostMonth[0];

@@ -21,12 +21,12 @@ namespace ZalteLin.Tests.Screens
 			Assert.True(main.Device.WaitForActivity(nameof(GetPostData)));
 		}
 
-		/// <summary>Writes the message and sets the first time to 23:59.</summary>
-		static void Write(MainScreen main, string message)
+		/// <summary>Writes the message and sets the first time (23:59 unless given).</summary>
+		static void Write(MainScreen main, string message, string time = "23:59")
 		{
 			main.Device.Type("messageText", message);
 			main.Device.Tap("timeFirstText");
-			main.Device.Dialog("OK", "23:59");
+			main.Device.Dialog("OK", time);
 		}
 
 		/// <summary>Saves the editor's post and returns what the server stored.</summary>
@@ -47,21 +47,26 @@ namespace ZalteLin.Tests.Screens
 			Assert.True(main.Device.WaitForActivity(nameof(GetPostData)));
 		}
 
-		[Fact]
-		public void NewPostIsSavedAndShownInTheDayViewAndCalendar()
+		/// <summary>A one-off post at 00:00 UTC is marked too: its start was 00:00:00.800 of its day, before its one time.</summary>
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void NewPostIsSavedAndShownInTheDayViewAndCalendar(bool atUtcMidnight)
 		{
 			var main = new MainScreen();
 			OpenEditor(main);
 			main.Device.Tap("saveOnDataButton");
 			Assert.Contains("Please Enter a message", main.Device.Toasts);
 			Assert.Empty(main.ServerList("postscheduling"));
-			Write(main, "Fresh bread at noon");
+			Write(main, "Fresh bread at noon", atUtcMidnight ? DateTime.UtcNow.Date.ToLocalTime().ToString("HH:mm") : "23:59");
 			output.WriteLine(main.Screen());
 			var saved = Save(main);
 			Assert.Equal("Fresh bread at noon", saved.jS_Post.message);
 			main.WaitLoaded();
 			output.WriteLine(main.Screen());
 			Assert.Contains("13 C".Replace("13", DateTime.Today.Day.ToString()), main.Line("schedule"));
+			if (atUtcMidnight)
+				return;
 			main.Device.Tap("DayViewButton");
 			main.Device.Wait(1500);
 			Assert.Contains("messageTextView TextView \"Fresh bread at noon\"", main.Screen());
