@@ -88,7 +88,7 @@ namespace ZalteLin.Pages
 
             List<FastLogin> getFastLoginList = _localLoginSetting.FastLoginList;
             FastLogin fastLoginUser = getFastLoginList.FirstOrDefault(fastLogin => fastLogin.UserName.ExtEqualsIgnoreCare(_userName));
-            if (!string.IsNullOrEmpty(fastLoginUser.GraphicsLoginPassword))
+            if (!string.IsNullOrEmpty(fastLoginUser?.GraphicsLoginPassword))
             {
                 if (getPatternValue != fastLoginUser.GraphicsLoginPassword)
                 {

@@ -101,6 +101,24 @@ namespace ZalteLin.Tests.Forms
 		}
 
 		[Fact]
+		public async Task A_pattern_drawn_after_the_site_removed_the_quick_login_says_it_is_not_enabled()
+		{
+			FormsHost.Start();
+			var site = await SitePage.Open(new SmartSite((await FormsHost.OpenDomain()).LoginPage));
+			new LocalLoginSetting().FastLoginList = new List<FastLogin> { new FastLogin { UserName = "u1", Password = "p", FastLoginType = FastLoginType.Graphic, GraphicsLoginPassword = "123" } };
+			site.Answers["$('#UserName').val()"] = "\"u1\"";
+			site.Navigate("zaltelin://graphic");
+			await FormsHost.Until(() => PopupNavigation.Instance.PopupStack.Count == 1);
+			site.Navigate("zaltelin://fastLoginRemove");
+
+			PopupNavigation.Instance.PopupStack.Single().FindByName<GesturePatternView>("MyGesturePatternView").Draw(new[] { 0, 1, 2 });
+			await FormsHost.Until(() => FormsHost.Alerts.Count > 0);
+			await PopupNavigation.Instance.PopAllAsync();
+
+			Assert.Equal(new[] { "Pattern login is not enabled for this account." }, FormsHost.Alerts);
+		}
+
+		[Fact]
 		public async Task The_external_browser_marker_is_stripped_keeping_the_other_parameters()
 		{
 			FormsHost.Start();
