@@ -112,7 +112,7 @@ namespace ZalteLin.Helpers
 
                 if (url.Equals(localApiProxySetting?.Domain))
                 {
-                    domainStorage.ApiProxyDomainList = null;
+                    domainStorage.ApiProxyDomainList = localApiProxySetting = null;
                 }
 
                 failureList[url] = result.HttpResponseMessage.StatusCode.ToString();

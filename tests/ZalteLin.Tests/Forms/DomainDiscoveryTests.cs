@@ -56,7 +56,7 @@ namespace ZalteLin.Tests.Forms
 
 			Assert.NotNull(await new SmartDomainHelper().GetDomainsFromApi());
 
-			Assert.Null(new DomainStorage().ApiProxyDomainList?.Domain);
+			Assert.Equal(Api, new DomainStorage().ApiProxyDomainList.Domain);
 		}
 
 		[Fact]
