@@ -87,11 +87,11 @@ namespace ZalteLin.Pages
                 if (domains.Any())
                 {
                     // If a cached domain works, the cache is still replaced by a fresh list from
-                    // the API. A failed fetch leaves the cache empty.
+                    // the API. A failed fetch keeps the cached list.
                     if (await _smartDomainHelper.CheckAndSetAvailableDomain(domains))
                     {
                         _domainStorage.RemoveDomainList();
-                        domains = await _smartDomainHelper.GetDomainsFromApi();
+                        domains = await _smartDomainHelper.GetDomainsFromApi() ?? domains;
                         if (domains != null)
                             _domainStorage.DomainList = domains;
                     }
