@@ -343,13 +343,14 @@ namespace ZalteLin.Pages
                 // [確認功能列]啟動時更新
                 if (_isGetNewDomainListDone)
                 {
-                    // 移除舊清單
+                    // 移除舊清單 (a failed fetch puts it back)
+                    var oldDomainList = _domainStorage.DomainList;
                     _domainStorage.RemoveDomainList();
 
                     var domainInfo = await _smartDomainHelper.GetDomainsFromApi();
 
                     // 取得新清單
-                    _domainStorage.DomainList = domainInfo;
+                    _domainStorage.DomainList = domainInfo ?? oldDomainList;
 
                     _isGetNewDomainListDone = false;
                 }
