@@ -1481,12 +1481,15 @@ namespace ZalteLin.Droid
 				buttonClearSystemPosts.Visibility = ViewStates.Invisible;
 				buttonSaveSystemPosts.Visibility = ViewStates.Invisible;
 			}
-			// CheckUpdateState runs only after the first load, and on the same thread as this
-			// call.
+			// CheckUpdateState runs only after the first load, on a worker thread once the UI work
+			// posted above has put the loaded appointments in place, since its save reads them.
 			if (fisrtLoad)
 			{
 				fisrtLoad = false;
-				CheckUpdateState();
+				using (var handler = new Handler(Looper.MainLooper))
+				{
+					handler.Post(() => Task.Run(() => CheckUpdateState()));
+				}
 			}
 		}
 		/// <summary>
