@@ -8,8 +8,8 @@ namespace ZalteLin.Helpers
     {
         public static string CfsEncode(string codeStr)
         {
-            var i = 30;
-            var countnum = i - codeStr.Length;
+            var paddedLength = 30;
+            var countnum = paddedLength - codeStr.Length;
             if (countnum > 0)
             {
                 for (int x = 1; x <= countnum; x++)
@@ -18,14 +18,14 @@ namespace ZalteLin.Helpers
                 }
             }
 
-            var r2 = 1.0;
-            for (int j = 1; j <= i; j++)
+            var product = 1.0;
+            for (int j = 1; j <= paddedLength; j++)
             {
-                var r1 = i + Asc(Mid(codeStr, j, 1)) * j;
-                r2 = r2 * r1;
+                var factor = paddedLength + Asc(Mid(codeStr, j, 1)) * j;
+                product = product * factor;
             }
 
-            codeStr = r2.ToString();
+            codeStr = product.ToString();
 
             var cutstr = string.Empty;
             for (int o = 1; o <= codeStr.Length; o++)
@@ -51,7 +51,7 @@ namespace ZalteLin.Helpers
                 newStr += Asc(Mid(word, i, 1)).ToString();
             }
 
-            return Hex(newStr.ToString());
+            return Hex(newStr);
         }
 
         private static string Hex(string number)
@@ -68,21 +68,21 @@ namespace ZalteLin.Helpers
             return Asc(str[0]);
         }
 
-        private static int Asc(char str)
+        private static int Asc(char character)
         {
-            var ushort1 = Convert.ToUInt16(str);
-            if (ushort1 <= (int)sbyte.MaxValue)
+            var code = Convert.ToUInt16(character);
+            if (code <= sbyte.MaxValue)
             {
-                return ushort1;
+                return code;
             }
 
-            var encoding1 = Encoding.Unicode;
+            var encoding = Encoding.Unicode;
             var chars = new char[1]
             {
-                str
+                character
             };
             var bytes = new byte[2];
-            return encoding1.GetBytes(chars, 0, 1, bytes, 0) == 1 ? bytes[0] : bytes[0] << 8 | bytes[1];
+            return encoding.GetBytes(chars, 0, 1, bytes, 0) == 1 ? bytes[0] : bytes[0] << 8 | bytes[1];
         }
 
         private static string Mid(string str, int start, int length)
