@@ -27,7 +27,7 @@ namespace ZalteLin.Pages
         private readonly SmartDomainHelper _smartDomainHelper;
         private readonly DomainStorage _domainStorage;
         private bool _isCookieInitialization = true;
-        private bool _isGetNewDomainListDone = true;
+        private bool _isDomainListRefreshPending = true;
         private readonly LocalLoginSetting _localLoginSetting = new LocalLoginSetting();
 
         public SmartSite(string domain = "", string userName = "", bool isComeFromGraphicsLogin = false)
@@ -341,7 +341,7 @@ namespace ZalteLin.Pages
                 }
 
                 // [確認功能列]啟動時更新
-                if (_isGetNewDomainListDone)
+                if (_isDomainListRefreshPending)
                 {
                     // 移除舊清單 (a failed fetch puts it back)
                     var oldDomainList = _domainStorage.DomainList;
@@ -352,7 +352,7 @@ namespace ZalteLin.Pages
                     // 取得新清單
                     _domainStorage.DomainList = domainInfo ?? oldDomainList;
 
-                    _isGetNewDomainListDone = false;
+                    _isDomainListRefreshPending = false;
                 }
             };
         }

@@ -99,7 +99,7 @@ namespace ZalteLin.Tests.Forms
 	/// </summary>
 	internal class SitePage
 	{
-		private static readonly FieldInfo RefreshPending = typeof(SmartSite).GetField("_isGetNewDomainListDone", BindingFlags.NonPublic | BindingFlags.Instance);
+		private static readonly FieldInfo RefreshPending = typeof(SmartSite).GetField("_isDomainListRefreshPending", BindingFlags.NonPublic | BindingFlags.Instance);
 
 		private SitePage(SmartSite page)
 		{
