@@ -276,13 +276,13 @@ namespace ZalteLin.Pages
                     await PopupNavigation.Instance.PushAsync(new GraphicsLogin(action, MainWebView, null, loginUserName), true);
                 }
             };
-            MainWebView.Navigated += async (sender, navigatingEvent) =>
+            MainWebView.Navigated += async (sender, navigatedEvent) =>
             {
                 var langInfoCookie = await MainWebView.EvaluateJavaScriptAsync("$.cookie('SmartLoginInfo')");
 
                 SmartLoginInfo smartLoginInfo = null;
 
-                if (langInfoCookie != null && !IsLoginPage(navigatingEvent.Url))
+                if (langInfoCookie != null && !IsLoginPage(navigatedEvent.Url))
                 {
                     smartLoginInfo = JsonConvert.DeserializeObject<SmartLoginInfo>(langInfoCookie.Replace(@"\""", "'"));
 
@@ -295,9 +295,9 @@ namespace ZalteLin.Pages
                 {
                     Regex regex = new Regex(@"lang=([A-Za-z]{2,4})$");
 
-                    if (regex.IsMatch(navigatingEvent.Url))
+                    if (regex.IsMatch(navigatedEvent.Url))
                     {
-                        var match = regex.Matches(navigatingEvent.Url)[0].Groups[1].Value;
+                        var match = regex.Matches(navigatedEvent.Url)[0].Groups[1].Value;
 
                         if (!string.IsNullOrEmpty(match) && !PropertiesHelper.DefaultLanguageId.Equals(match, StringComparison.OrdinalIgnoreCase))
                         {
@@ -309,13 +309,13 @@ namespace ZalteLin.Pages
                 var fastLoginList = _localLoginSetting.FastLoginList;
 
                 // 自動填寫
-                if (IsLoginPage(navigatingEvent.Url) && fastLoginList.Count > 0 && !isComeFromGraphicsLogin)
+                if (IsLoginPage(navigatedEvent.Url) && fastLoginList.Count > 0 && !isComeFromGraphicsLogin)
                 {
                     var lastLoginUser = fastLoginList.OrderByDescending(fastLogin => fastLogin.LastLoginTime).FirstOrDefault(fastLogin => !string.IsNullOrEmpty(fastLogin.UserName));
                     await MainWebView.EvaluateJavaScriptAsync("$('#UserName').val('" + EscapeJavaScriptString(lastLoginUser?.UserName) + "')");
                 }
 
-                if (IsLoginPage(navigatingEvent.Url) & isComeFromGraphicsLogin)
+                if (IsLoginPage(navigatedEvent.Url) & isComeFromGraphicsLogin)
                 {
                     var fastLogin = new FastLogin();
 
@@ -335,7 +335,7 @@ namespace ZalteLin.Pages
                 }
 
                 // 使用註冊(密碼變更)的啟用快速登入
-                if (IsAccessFastLoginSettingPage(navigatingEvent.Url))
+                if (IsAccessFastLoginSettingPage(navigatedEvent.Url))
                 {
                     SetFastLoginSetting(fastLoginList);
                 }
@@ -347,10 +347,10 @@ namespace ZalteLin.Pages
                     var oldDomainList = _domainStorage.DomainList;
                     _domainStorage.RemoveDomainList();
 
-                    var domainInfo = await _smartDomainHelper.GetDomainsFromApi();
+                    var newDomainList = await _smartDomainHelper.GetDomainsFromApi();
 
                     // 取得新清單
-                    _domainStorage.DomainList = domainInfo ?? oldDomainList;
+                    _domainStorage.DomainList = newDomainList ?? oldDomainList;
 
                     _isDomainListRefreshPending = false;
                 }
