@@ -66,12 +66,12 @@ namespace ZalteLin.Pages
 
         private void Cancel_Clicked(object sender, System.EventArgs e)
         {
-            string value = string.Empty;
+            string script = string.Empty;
             // Only account types with a rollback script in the config run one; for other types
             // cancelling just closes the popup.
-            if (ConfigHelper.FastLoginAccountSettingRollbackScript.TryGetValue(_tempFastLogin.FastLoginType, out value))
+            if (ConfigHelper.FastLoginAccountSettingRollbackScript.TryGetValue(_tempFastLogin.FastLoginType, out script))
             {
-                _mainWebview.EvaluateJavaScriptAsync(value);
+                _mainWebview.EvaluateJavaScriptAsync(script);
             }
             BackToRootPage();
         }
