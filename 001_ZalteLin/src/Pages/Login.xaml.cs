@@ -50,11 +50,11 @@ namespace ZalteLin.Pages
             if (string.IsNullOrEmpty(version))
                 return false;
 
-            var nowVer = ConvertToVersionNumber(version);
+            var serverVer = ConvertToVersionNumber(version);
             var currentVer = ConvertToVersionNumber(VersionLabel.Text);
             // The check is true only when the server version is strictly newer. For example,
             // "v1.1" gives 1.1, which is greater than 1.084, so an update is asked for.
-            return nowVer > currentVer;
+            return serverVer > currentVer;
         }
 
         /// <summary>
