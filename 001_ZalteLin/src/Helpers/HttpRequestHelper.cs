@@ -55,12 +55,11 @@ namespace ZalteLin.Helpers
 
                 var contentString = await httpResponse.Content.ReadAsStringAsync();
 
-                var result = new ApiResult<T>
+                return new ApiResult<T>
                 {
                     HttpResponseMessage = httpResponse,
                     Result = JsonConvert.DeserializeObject<T>(contentString)
                 };
-                return result;
             }
             catch (Exception)
             {
