@@ -78,7 +78,7 @@ namespace ZalteLin.Helpers
 
             try
             {
-                using var request = new HttpClient(new ModernHttpClient.NativeMessageHandler
+                using var client = new HttpClient(new ModernHttpClient.NativeMessageHandler
                 {
                     AllowAutoRedirect = false
                 })
@@ -88,7 +88,7 @@ namespace ZalteLin.Helpers
 
                 var stopWatch = Stopwatch.StartNew();
 
-                using var response = await request.GetAsync(domain.CheckStatusApi).ConfigureAwait(false);
+                using var response = await client.GetAsync(domain.CheckStatusApi).ConfigureAwait(false);
 
                 responseStatusCode = response.StatusCode;
 
