@@ -161,13 +161,13 @@ namespace ZalteLin.StandardLib.Methods
 
             // The end is worked from the full checkStartTime, not the midnight the start was cut
             // to.
-            var time1 = checkStartTime.Add(timeLimit);
+            var timeEnd = checkStartTime.Add(timeLimit);
             if (checkStartTime.Add(timeLimit) > post.jS_Post.endTime)
-                time1 = post.jS_Post.endTime;
+                timeEnd = post.jS_Post.endTime;
 
             DateTime currentdate = firstTime;
 
-            while (currentdate < time1)
+            while (currentdate < timeEnd)
             {
                 while (!IsValidMonth(currentdate, months))
                 {
@@ -175,7 +175,7 @@ namespace ZalteLin.StandardLib.Methods
                     currentdate = currentdate.AddMonths(1);
                 }
                 // The valid month skipped to can start past the window.
-                if (currentdate >= time1)
+                if (currentdate >= timeEnd)
                     break;
 
                 if (IsValidDate(currentdate, months, distinctWeek, distinctDay))
@@ -186,7 +186,7 @@ namespace ZalteLin.StandardLib.Methods
                         currentdate = new DateTime(currentdate.Year, currentdate.Month, currentdate.Day);
                         currentdate = currentdate.Add(time[g]);
                         // Only times inside the window are kept.
-                        if (currentdate >= firstTime && currentdate <= time1 && !dates.Contains(currentdate))
+                        if (currentdate >= firstTime && currentdate <= timeEnd && !dates.Contains(currentdate))
                         {
                             dates.Add(currentdate);
                         }
