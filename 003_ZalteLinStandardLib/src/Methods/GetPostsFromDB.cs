@@ -281,7 +281,7 @@ namespace ZalteLin.StandardLib.Methods
 
             // Example: Sun 4th runs on to Sat 10th, 9 days from the 1st, so 9 / 7 rounds down to
             // 1, plus 1 gives week 2.
-            return (int)Math.Truncate((double)date.Subtract(beginningOfMonth).TotalDays / 7d) + 1;
+            return (int)Math.Truncate(date.Subtract(beginningOfMonth).TotalDays / 7d) + 1;
         }
 
         static TimeSpan[] GetTimeArray(JS_PostDay[] postDay)
