@@ -33,22 +33,22 @@ namespace ZalteLin.StandardLib.Controllers
                 // Once filled, the cache is kept, so new history given later is never counted.
                 if (cashedTweets == null)
                 {
-                    var tweets = new List<long>();
+                    var tweetIds = new List<long>();
                     foreach (var x in postHistory)
                     {
                         // postToTwitter holds a tweet address or "failed"; the tweet id is its
                         // last part after a slash.
                         if (x.postToTwitter != "failed" && x.postToTwitter != null)
                         {
-                            var q = x.postToTwitter.Split('/').Last();
+                            var lastPart = x.postToTwitter.Split('/').Last();
                             // A last part that is not a number is skipped and not counted.
-                            if (long.TryParse(q, out long returnLong))
+                            if (long.TryParse(lastPart, out long tweetId))
                             {
-                                tweets.Add(returnLong);
+                                tweetIds.Add(tweetId);
                             }
                         }
                     }
-                    cashedTweets = new List<ITweet>(Tweetinvi.Tweet.GetTweets(tweets.ToArray()));
+                    cashedTweets = new List<ITweet>(Tweetinvi.Tweet.GetTweets(tweetIds.ToArray()));
 
                     foreach (var tweet in cashedTweets)
                     {
