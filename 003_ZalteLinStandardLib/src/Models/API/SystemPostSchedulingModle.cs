@@ -43,7 +43,7 @@ namespace ZalteLin.StandardLib.Models.API
             {
                 return false;
             }
-            return systemPostID == (obj as SystemPostSchedulingModle).systemPostID ? true : false;
+            return systemPostID == (obj as SystemPostSchedulingModle).systemPostID;
         }
 
         /// <summary>
