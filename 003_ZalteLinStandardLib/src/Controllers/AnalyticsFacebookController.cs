@@ -71,13 +71,13 @@ namespace ZalteLin.StandardLib.Controllers
         {
             // Returns the first value of the page_impressions insight, or -1 when the request
             // fails or there are no insights.
-            string postsResponce = Utils.CreateWebRequest("https://graph.facebook.com/v3.1/me?fields=insights.metric(page_impressions)&access_token=" + authenticationInstance.FacebookPage.oauthToken);
-            if (postsResponce == null)
+            string metricResponce = Utils.CreateWebRequest("https://graph.facebook.com/v3.1/me?fields=insights.metric(page_impressions)&access_token=" + authenticationInstance.FacebookPage.oauthToken);
+            if (metricResponce == null)
                 return -1;
 
-            InsitePageMetricData insitePostsData = JsonConvert.DeserializeObject<InsitePageMetricData>(postsResponce);
-            if (insitePostsData.insights != null)
-                return insitePostsData.insights.data[0].values[0].value;
+            InsitePageMetricData insitePageMetricData = JsonConvert.DeserializeObject<InsitePageMetricData>(metricResponce);
+            if (insitePageMetricData.insights != null)
+                return insitePageMetricData.insights.data[0].values[0].value;
 
             return -1;
         }
@@ -87,13 +87,13 @@ namespace ZalteLin.StandardLib.Controllers
         /// </summary>
         public int TotalEngagment(AuthenticationInstance authenticationInstance)
         {
-            string postsResponce = Utils.CreateWebRequest("https://graph.facebook.com/v3.1/me?fields=insights.metric(page_engaged_users)&access_token=" + authenticationInstance.FacebookPage.oauthToken);
-            if (postsResponce == null)
+            string metricResponce = Utils.CreateWebRequest("https://graph.facebook.com/v3.1/me?fields=insights.metric(page_engaged_users)&access_token=" + authenticationInstance.FacebookPage.oauthToken);
+            if (metricResponce == null)
                 return -1;
 
-            InsitePageMetricData insitePostsData = JsonConvert.DeserializeObject<InsitePageMetricData>(postsResponce);
-            if (insitePostsData.insights != null)
-                return insitePostsData.insights.data[0].values[0].value;
+            InsitePageMetricData insitePageMetricData = JsonConvert.DeserializeObject<InsitePageMetricData>(metricResponce);
+            if (insitePageMetricData.insights != null)
+                return insitePageMetricData.insights.data[0].values[0].value;
 
             return -1;
         }
@@ -104,13 +104,13 @@ namespace ZalteLin.StandardLib.Controllers
         /// </summary>
         public int TotalPageLikes(AuthenticationInstance authenticationInstance)
         {
-            string postsResponce = Utils.CreateWebRequest("https://graph.facebook.com/v3.1/me?fields=insights.metric(page_fans)&access_token=" + authenticationInstance.FacebookPage.oauthToken);
-            if (postsResponce == null)
+            string metricResponce = Utils.CreateWebRequest("https://graph.facebook.com/v3.1/me?fields=insights.metric(page_fans)&access_token=" + authenticationInstance.FacebookPage.oauthToken);
+            if (metricResponce == null)
                 return -1;
 
-            InsitePageMetricData insitePostsData = JsonConvert.DeserializeObject<InsitePageMetricData>(postsResponce);
-            if (insitePostsData.insights != null)
-                return insitePostsData.insights.data[0].values[0].value;
+            InsitePageMetricData insitePageMetricData = JsonConvert.DeserializeObject<InsitePageMetricData>(metricResponce);
+            if (insitePageMetricData.insights != null)
+                return insitePageMetricData.insights.data[0].values[0].value;
 
             return -1;
         }
