@@ -25,7 +25,7 @@ namespace ZalteLin.Droid.Code.Activitys
         /// <summary>
         /// Used as the tint of the dot for the page on show. Every other dot is tinted light grey.
         /// </summary>
-        private Color deselectedPipColour = Color.ParseColor("#2D486A");
+        private Color selectedPipColour = Color.ParseColor("#2D486A");
 
         /// <summary>
         /// Index into imageResources. The buttons keep it between 0 and imageResources.Length - 1.
@@ -90,7 +90,7 @@ namespace ZalteLin.Droid.Code.Activitys
             // Clearing the tint list first makes the plain tint below take effect. The same
             // clear-then-tint pair is used at every dot change.
             pageTickerButtons[0].Background.SetTintList(null);
-            pageTickerButtons[0].Background.SetTint(deselectedPipColour);
+            pageTickerButtons[0].Background.SetTint(selectedPipColour);
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace ZalteLin.Droid.Code.Activitys
             }
 
             pageTickerButtons[currentImage].Background.SetTintList(null);
-            pageTickerButtons[currentImage].Background.SetTint(deselectedPipColour);
+            pageTickerButtons[currentImage].Background.SetTint(selectedPipColour);
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace ZalteLin.Droid.Code.Activitys
                 imageSwitcher.SetImageResource(imageResources[++currentImage]);
 
                 pageTickerButtons[currentImage].Background.SetTintList(null);
-                pageTickerButtons[currentImage].Background.SetTint(deselectedPipColour);
+                pageTickerButtons[currentImage].Background.SetTint(selectedPipColour);
             }
         }
         
@@ -179,7 +179,7 @@ namespace ZalteLin.Droid.Code.Activitys
             imageSwitcher.SetImageResource(imageResources[currentImage]);
 
             pageTickerButtons[currentImage].Background.SetTintList(null);
-            pageTickerButtons[currentImage].Background.SetTint(deselectedPipColour);
+            pageTickerButtons[currentImage].Background.SetTint(selectedPipColour);
         }
 
         /// <summary>
