@@ -214,11 +214,11 @@ namespace ZalteLin.Droid
 				sunFlag = true;
 			}
 			SetDayOfTheWeekButtons();
-			System.DateTime dtt = new System.DateTime(viewYear, viewMonth + 1, 1);
+			System.DateTime date = new System.DateTime(viewYear, viewMonth + 1, 1);
 			bool isSystemPost = false;
 			do
 			{
-				checkWeekendsIterator = dtt.ToCalendar();
+				checkWeekendsIterator = date.ToCalendar();
 				isSystemPost = false;
 				for(int i = 0; i < tempAppointments.Count; i++)
 				{
@@ -230,21 +230,21 @@ namespace ZalteLin.Droid
 				}
 				// Weekend posts are removed only when turning the pattern off, and missing weekend
 				// posts are added only when turning it on. Weekday posts are always removed.
-				if(isSystemPost && (dtt.DayOfWeek == System.DayOfWeek.Saturday || dtt.DayOfWeek == System.DayOfWeek.Sunday) && calenderState == CalenderState.Weekends)
+				if(isSystemPost && (date.DayOfWeek == System.DayOfWeek.Saturday || date.DayOfWeek == System.DayOfWeek.Sunday) && calenderState == CalenderState.Weekends)
 				{
 					ToggleSystemPost(checkWeekendsIterator, tempAppointments);
 				}
-				else if(isSystemPost && (dtt.DayOfWeek != System.DayOfWeek.Saturday && dtt.DayOfWeek != System.DayOfWeek.Sunday))
+				else if(isSystemPost && (date.DayOfWeek != System.DayOfWeek.Saturday && date.DayOfWeek != System.DayOfWeek.Sunday))
 				{
 					ToggleSystemPost(checkWeekendsIterator, tempAppointments);
 				}
-				else if(!isSystemPost && (dtt.DayOfWeek == System.DayOfWeek.Saturday || dtt.DayOfWeek == System.DayOfWeek.Sunday) && calenderState != CalenderState.Weekends)
+				else if(!isSystemPost && (date.DayOfWeek == System.DayOfWeek.Saturday || date.DayOfWeek == System.DayOfWeek.Sunday) && calenderState != CalenderState.Weekends)
 				{
 					ToggleSystemPost(checkWeekendsIterator, tempAppointments);
 				}
 				
-				dtt = dtt.AddDays(1);
-			} while (dtt.Month == viewMonth + 1);
+				date = date.AddDays(1);
+			} while (date.Month == viewMonth + 1);
 			if(calenderState == CalenderState.Weekends)
 				calenderState = CalenderState.Custom;
 			else
@@ -284,11 +284,11 @@ namespace ZalteLin.Droid
 				sunFlag = false;
 			}
 			SetDayOfTheWeekButtons();
-			System.DateTime dtt = new System.DateTime(viewYear, viewMonth + 1, 1);
+			System.DateTime date = new System.DateTime(viewYear, viewMonth + 1, 1);
 			bool isSystemPost = false;
 			do
 			{
-				checkWeekdaysIterator = dtt.ToCalendar();
+				checkWeekdaysIterator = date.ToCalendar();
 				isSystemPost = false;
 				for(int i = 0; i < tempAppointments.Count; i++)
 				{
@@ -298,20 +298,20 @@ namespace ZalteLin.Droid
 						break;
 					}
 				}
-				if(isSystemPost && (dtt.DayOfWeek != System.DayOfWeek.Saturday && dtt.DayOfWeek != System.DayOfWeek.Sunday) && calenderState == CalenderState.Weekdays)
+				if(isSystemPost && (date.DayOfWeek != System.DayOfWeek.Saturday && date.DayOfWeek != System.DayOfWeek.Sunday) && calenderState == CalenderState.Weekdays)
 				{
 					ToggleSystemPost(checkWeekdaysIterator, tempAppointments);
 				}
-				else if(!isSystemPost && (dtt.DayOfWeek != System.DayOfWeek.Saturday && dtt.DayOfWeek != System.DayOfWeek.Sunday) && calenderState != CalenderState.Weekdays)
+				else if(!isSystemPost && (date.DayOfWeek != System.DayOfWeek.Saturday && date.DayOfWeek != System.DayOfWeek.Sunday) && calenderState != CalenderState.Weekdays)
 				{
 					ToggleSystemPost(checkWeekdaysIterator, tempAppointments);
 				}
-				else if(isSystemPost && (dtt.DayOfWeek == System.DayOfWeek.Saturday || dtt.DayOfWeek == System.DayOfWeek.Sunday))
+				else if(isSystemPost && (date.DayOfWeek == System.DayOfWeek.Saturday || date.DayOfWeek == System.DayOfWeek.Sunday))
 				{
 					ToggleSystemPost(checkWeekdaysIterator, tempAppointments);
 				}
-				dtt = dtt.AddDays(1);
-			} while (dtt.Month == viewMonth + 1);
+				date = date.AddDays(1);
+			} while (date.Month == viewMonth + 1);
 			if (calenderState == CalenderState.Weekdays)
 				calenderState = CalenderState.Custom;
 			else
@@ -455,11 +455,11 @@ namespace ZalteLin.Droid
 				sunFlag = true;
 			}
 			SetDayOfTheWeekButtons();
-			System.DateTime dtt = new System.DateTime(viewYear, viewMonth + 1, 1);
+			System.DateTime date = new System.DateTime(viewYear, viewMonth + 1, 1);
 			bool isSystemPost = false;
 			do
 			{
-				checkEveryDayIterator = dtt.ToCalendar();
+				checkEveryDayIterator = date.ToCalendar();
 				isSystemPost = false;
 				for(int i = 0; i < tempAppointments.Count; i++)
 				{
@@ -481,13 +481,13 @@ namespace ZalteLin.Droid
 				{
 					// An existing post is not toggled here; it is recorded as an addition so that
 					// a save still links the posts for that day.
-					if (!addDateTimes.Contains(dtt))
-						addDateTimes.Add(dtt);
-					if(deleteDateTimes.Contains(dtt))
-						deleteDateTimes.Remove(dtt);
+					if (!addDateTimes.Contains(date))
+						addDateTimes.Add(date);
+					if(deleteDateTimes.Contains(date))
+						deleteDateTimes.Remove(date);
 				}
-				dtt = dtt.AddDays(1);
-			} while (dtt.Month == viewMonth + 1);
+				date = date.AddDays(1);
+			} while (date.Month == viewMonth + 1);
 			if (calenderState == CalenderState.EveryDay)
 				calenderState = CalenderState.Custom;
 			else
@@ -509,11 +509,11 @@ namespace ZalteLin.Droid
 				Toast.MakeText(Context, "Please select a date in the present or future", ToastLength.Short).Show();
 				return;
 			}
-			Intent i = new Intent(Context, typeof(GetPostData));
-			i.PutExtra("year", postCalendar.Get(CalendarField.Year));
-			i.PutExtra("month", postCalendar.Get(CalendarField.Month));
-			i.PutExtra("day", postCalendar.Get(CalendarField.DayOfMonth));
-			Context.StartActivity(i);
+			Intent intent = new Intent(Context, typeof(GetPostData));
+			intent.PutExtra("year", postCalendar.Get(CalendarField.Year));
+			intent.PutExtra("month", postCalendar.Get(CalendarField.Month));
+			intent.PutExtra("day", postCalendar.Get(CalendarField.DayOfMonth));
+			Context.StartActivity(intent);
 		}
 		private void ClearTopButtons()
 		{
@@ -977,28 +977,28 @@ namespace ZalteLin.Droid
 		bool ToggleDay(bool flag, int day)
 		{
 			Calendar calendar = Calendar.Instance;
-			System.DateTime dtt = new System.DateTime(viewYear, viewMonth + 1, 1);
+			System.DateTime date = new System.DateTime(viewYear, viewMonth + 1, 1);
 			if (flag)
 			{
 				do
 				{
-					if (DoesSystemPostExist(dtt.ToCalendar()))
-						if (dtt.DayOfWeek == (System.DayOfWeek)day)
-							ToggleSystemPost(dtt.ToCalendar(), appointments);
-					dtt = dtt.AddDays(1);
+					if (DoesSystemPostExist(date.ToCalendar()))
+						if (date.DayOfWeek == (System.DayOfWeek)day)
+							ToggleSystemPost(date.ToCalendar(), appointments);
+					date = date.AddDays(1);
 
-				} while (dtt.Month == viewMonth + 1);
+				} while (date.Month == viewMonth + 1);
 				flag = false;
 			}
 			else if (flag == false)
 			{
 				do
 				{
-					if (DoesSystemPostExist(dtt.ToCalendar()) == false)
-						if (dtt.DayOfWeek == (System.DayOfWeek)day)
-							ToggleSystemPost(dtt.ToCalendar(), appointments);
-					dtt = dtt.AddDays(1);
-				} while (dtt.Month == viewMonth + 1);
+					if (DoesSystemPostExist(date.ToCalendar()) == false)
+						if (date.DayOfWeek == (System.DayOfWeek)day)
+							ToggleSystemPost(date.ToCalendar(), appointments);
+					date = date.AddDays(1);
+				} while (date.Month == viewMonth + 1);
 				flag = true;
 			}
 			return flag;
@@ -1011,22 +1011,22 @@ namespace ZalteLin.Droid
 		/// </summary>
 		bool ToggleWeek(bool flag, int week)
 		{
-			System.DateTime dtt = new System.DateTime(viewYear, viewMonth + 1, 1);
-			while (dtt.GetWeekOfMonth() != week)
+			System.DateTime date = new System.DateTime(viewYear, viewMonth + 1, 1);
+			while (date.GetWeekOfMonth() != week)
 			{
-				dtt = dtt.AddDays(1);
+				date = date.AddDays(1);
 			}
 			if (flag)
 			{
 				do
 				{
-					if (dtt.DayOfWeek != System.DayOfWeek.Sunday)
-						ToggleSystemPost(dtt.ToCalendar(), appointments);
-					dtt = dtt.AddDays(1);
-				} while (dtt.GetWeekOfMonth() == week);
-				if (dtt.Month == viewMonth + 1)
+					if (date.DayOfWeek != System.DayOfWeek.Sunday)
+						ToggleSystemPost(date.ToCalendar(), appointments);
+					date = date.AddDays(1);
+				} while (date.GetWeekOfMonth() == week);
+				if (date.Month == viewMonth + 1)
 				{
-					ToggleSystemPost(dtt.ToCalendar(), appointments);
+					ToggleSystemPost(date.ToCalendar(), appointments);
 				}
 				flag = false;
 			}
@@ -1034,13 +1034,13 @@ namespace ZalteLin.Droid
 			{
 				do
 				{
-					if (dtt.DayOfWeek != System.DayOfWeek.Sunday)
-						ToggleSystemPost(dtt.ToCalendar(), appointments);
-					dtt = dtt.AddDays(1);
-				} while (dtt.GetWeekOfMonth() == week);
-				if (dtt.Month == viewMonth + 1)
+					if (date.DayOfWeek != System.DayOfWeek.Sunday)
+						ToggleSystemPost(date.ToCalendar(), appointments);
+					date = date.AddDays(1);
+				} while (date.GetWeekOfMonth() == week);
+				if (date.Month == viewMonth + 1)
 				{
-					ToggleSystemPost(dtt.ToCalendar(), appointments);
+					ToggleSystemPost(date.ToCalendar(), appointments);
 				}
 				flag = true;
 			}
