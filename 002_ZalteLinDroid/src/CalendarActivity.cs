@@ -1065,13 +1065,13 @@ namespace ZalteLin.Droid
 		/// </summary>
 		void ToggleSystemPost(Calendar calendar, ScheduleAppointmentCollection tempAppointments)
 		{
-			bool systemPostFlag = false;
+			bool systemPostFound = false;
 			DateTime currentTime = calendar.ToDateTime();
 			for (int i = 0; i < tempAppointments.Count; i++)
 			{
 				if (calendar.CompareCalendars(tempAppointments[i].StartTime) && tempAppointments[i].Subject == "System Post")
 				{
-					systemPostFlag = true;
+					systemPostFound = true;
 					tempAppointments.RemoveAt(i);
 					if (!deleteDateTimes.Contains(currentTime))
 						deleteDateTimes.Add(currentTime);
@@ -1079,7 +1079,7 @@ namespace ZalteLin.Droid
 						addDateTimes.Remove(currentTime);
 				}
 			}
-			if (!systemPostFlag)
+			if (!systemPostFound)
 			{
 				ScheduleAppointment systemPost = NewCalendarToSystemPostAppointment(calendar);
 				tempAppointments.Add(systemPost);
@@ -1156,28 +1156,28 @@ namespace ZalteLin.Droid
 		}
 		bool DoesPostExist(ScheduleAppointment app)
 		{
-			bool flag = false;
+			bool exists = false;
 			Calendar calendarItr = app.StartTime;
 			for (int i = 0; i < appointments.Count; i++)
 			{
 				if (appointments[i].StartTime.CompareCalendars(calendarItr) && appointments[i].Subject == app.Subject)
 				{
-					flag = true;
+					exists = true;
 				}
 			}
-			return flag;
+			return exists;
 		}
 		bool DoesSystemPostExist(Calendar calendar)
 		{
-			bool flag = false;
+			bool exists = false;
 			for (int i = 0; i < appointments.Count; i++)
 			{
 				if (appointments[i].StartTime.CompareCalendars(calendar) && appointments[i].Subject == "System Post")
 				{
-					flag = true;
+					exists = true;
 				}
 			}
-			return flag;
+			return exists;
 		}
 		SystemPostSchedulingModle[] GetSystemPostSchedule()
 		{
@@ -1510,19 +1510,19 @@ namespace ZalteLin.Droid
 			}
 			DateTime ExpirDate = DateTime.Now.AddMonths(1);
 			TimeSpan monthTimespane = TimeSpan.FromDays(31);
-			bool flag = false;
+			bool found = false;
 			foreach (var systemPost in systemPosts)
 			{
 				if (!systemPost.postScedulingModel.jS_PostWeeks.Any())
 				{
 					if (systemPost.postScedulingModel.GetDateTimes(monthTimespane, ExpirDate).Any())
 					{
-						flag = true;
+						found = true;
 						break;
 					}
 				}
 			}
-			if (!flag)
+			if (!found)
 			{
 				saveFlag = true;
 				// The first load runs on a worker thread, so the view is changed on the UI thread.
