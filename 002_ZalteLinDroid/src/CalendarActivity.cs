@@ -138,8 +138,8 @@ namespace ZalteLin.Droid
 			schedule.SelectedDate = DateTime.Now.ToCalendar();
 			schedule.ScheduleView = ScheduleView.MonthView;
 			schedule.EnableNavigation = false;
-			// 2 is passed as a Java Calendar day constant, so weeks start on Monday.
-			schedule.FirstDayOfWeek = 2;
+			// A Java Calendar day constant, so weeks start on Monday.
+			schedule.FirstDayOfWeek = Calendar.Monday;
 			schedule.MonthCellLoaded += Schedule_MonthCellLoaded;
 			schedule.HeaderHeight = 0;
 			schedule.ViewHeaderHeight = 0;
