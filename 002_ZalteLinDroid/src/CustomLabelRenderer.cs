@@ -39,11 +39,11 @@ namespace ZalteLin.Droid
         /// </summary>
         public int GetUpdateIntervalRate()
         {
-            if (((int)Build.VERSION.SdkInt) > 27)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.OMr1)
             {
                 return 500;
             }
-            else if (((int)Build.VERSION.SdkInt) < 26)
+            else if (Build.VERSION.SdkInt < BuildVersionCodes.O)
             {
                 return 3500;
             }

@@ -668,7 +668,7 @@ namespace ZalteLin.Droid
 
 			// Since API 23, storage access must be granted at runtime. The picker is reopened from
 			// OnRequestPermissionsResult once read access is granted.
-			if ((int)Build.VERSION.SdkInt >= 23) {
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.M) {
 				if (CheckSelfPermission(Android.Manifest.Permission.ReadExternalStorage) != Android.Content.PM.Permission.Granted)
 				{
 					Handler mainHandler = new Handler(Looper.MainLooper);

@@ -217,14 +217,14 @@ namespace ZalteLin.Droid
         public bool IsBatteryOptimizationSettingDisabled()
         {
             // Before API 23 this is always false.
-            return ((int)Build.VERSION.SdkInt >= 23
+            return (Build.VERSION.SdkInt >= BuildVersionCodes.M
                 && ((global::Android.OS.PowerManager)Application.Context.GetSystemService(Context.PowerService)).IsIgnoringBatteryOptimizations(GetPackageName));
         }
 
         public bool IsOverlayPermissionEnabled()
         {
             // Below API 23 this is treated as granted without asking the system.
-            return ((int)Build.VERSION.SdkInt < 23
+            return (Build.VERSION.SdkInt < BuildVersionCodes.M
                 || Settings.CanDrawOverlays(context));
         }
 
@@ -233,7 +233,7 @@ namespace ZalteLin.Droid
         {
             // Always returns Granted up to API 28 and Unknown above. It never queries the actual
             // location permission.
-            if ((int)Build.VERSION.SdkInt <= 28)
+            if (Build.VERSION.SdkInt <= BuildVersionCodes.P)
             {
                 return Task.FromResult(PermissionStatus.Granted);
             }
@@ -260,7 +260,7 @@ namespace ZalteLin.Droid
 
         private bool AreNotidficationsEnabled()
         {
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 NotificationManager notificationManager = (NotificationManager)context.GetSystemService(Context.NotificationService);
                 return notificationManager.AreNotificationsEnabled();
@@ -274,7 +274,7 @@ namespace ZalteLin.Droid
 
         private bool IsNotificationChannelEnabled(string channelId)
         {
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 NotificationManager notificationManager = (NotificationManager)context.GetSystemService(Context.NotificationService);
                 var channel = notificationManager.GetNotificationChannel(channelId);
@@ -440,7 +440,7 @@ namespace ZalteLin.Droid
         private async Task<bool> OpenOverlayPermissionSettingsLocal()
         {
             // From API 30 the overlay screen opens without the package data Uri.
-            var uri = ((int)Build.VERSION.SdkInt >= 30) ? null : GetAppPackageUri;
+            var uri = (Build.VERSION.SdkInt >= BuildVersionCodes.R) ? null : GetAppPackageUri;
 
             return await StartActivityAction(Settings.ActionManageOverlayPermission, RESULT_LISTENER_OPEN_OVERLAY_SETTING, null, uri);
         }
@@ -504,7 +504,7 @@ namespace ZalteLin.Droid
 
             // Up to API 25 the notification screen reads the undocumented "app_package" and
             // "app_uid" extras. From API 26 it reads ExtraAppPackage.
-            if ((int)Build.VERSION.SdkInt <= 25)
+            if (Build.VERSION.SdkInt <= BuildVersionCodes.NMr1)
             {
                 extra.PutString("app_package", GetPackageName);
                 extra.PutInt("app_uid", GetApplicationUid);

@@ -324,7 +324,7 @@ namespace ZalteLin.Droid
             /// </summary>
             public void Init(AudioAttributes mPlaybackAttributes)
             {
-                if ((int)global::Android.OS.Build.VERSION.SdkInt >= 26)
+                if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.O)
                 {
                     // Transient focus asks other apps to pause or duck only while the sound plays.
                     mFocusRequest = new AudioFocusRequestClass.Builder(AudioFocus.GainTransient)
@@ -340,7 +340,7 @@ namespace ZalteLin.Droid
 
             public AudioFocusRequest RequestAudioFocus()
             {
-                if ((int)global::Android.OS.Build.VERSION.SdkInt < 26)
+                if (global::Android.OS.Build.VERSION.SdkInt < global::Android.OS.BuildVersionCodes.O)
                 {
                     // Before API 26 focus is requested on the alarm stream, though playback uses
                     // the media attributes.
@@ -416,7 +416,7 @@ namespace ZalteLin.Droid
                 {
                     if (disposing)
                     {
-                        if ((int)global::Android.OS.Build.VERSION.SdkInt < 26)
+                        if (global::Android.OS.Build.VERSION.SdkInt < global::Android.OS.BuildVersionCodes.O)
                         {
                             mAudioManager.AbandonAudioFocus(this);
                         }

@@ -163,7 +163,7 @@ namespace ZalteLin.Droid
                 // Passed to the notification service as not yet processed.
                 processed = false;
 
-                if ((int)Build.VERSION.SdkInt >= 27)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.OMr1)
                 {
                     SetShowWhenLocked(true);
                     SetTurnScreenOn(true);
