@@ -740,12 +740,12 @@ namespace ZalteLin.Droid
 		{
 			if (textIntervalNumber.Text != "")
 			{
-				int num = int.Parse(textIntervalNumber.Text);
-				if (num > intervalMaximumValue)
+				int interval = int.Parse(textIntervalNumber.Text);
+				if (interval > intervalMaximumValue)
 				{
 					textIntervalNumber.Text = intervalMaximumValue + "";
 				}
-				if (num < 1)
+				if (interval < 1)
 				{
 					textIntervalNumber.Text = 1 + "";
 				}
@@ -1287,7 +1287,7 @@ namespace ZalteLin.Droid
 		private JS_PostWeek[] CalculateDayInterval(DateTime startDate, int interval)
 		{
 			DateTime time = startDate;
-			TimeSpan garbage = new TimeSpan(interval, 0, 0, 0);
+			TimeSpan step = new TimeSpan(interval, 0, 0, 0);
 			List<int> DayArray = new List<int>();
 
 			int DayNo = 0;
@@ -1321,7 +1321,7 @@ namespace ZalteLin.Droid
 					}
 				}
 
-				time = time.Subtract(garbage);
+				time = time.Subtract(step);
 			}
 
 			JS_PostWeek[] weeks = new JS_PostWeek[DayNo];
@@ -1353,8 +1353,8 @@ namespace ZalteLin.Droid
 			bool weekZeroFlag = HasWeekZero(startDate);
 
 			int days = 7 * interval;
-			TimeSpan garbage = new TimeSpan(days, 0, 0, 0);
-			System.Diagnostics.Debug.WriteLine("garbage" + garbage.ToString());
+			TimeSpan step = new TimeSpan(days, 0, 0, 0);
+			System.Diagnostics.Debug.WriteLine("step" + step.ToString());
 			List<int> WeekArray = new List<int>();
 
 			System.Diagnostics.Debug.WriteLine("startDay" + (int)startDate.DayOfWeek);
@@ -1421,7 +1421,7 @@ namespace ZalteLin.Droid
 					}
 				}
 
-				time = time.Subtract(garbage);
+				time = time.Subtract(step);
 			} while (time.Month == startDate.Month);
 
 			JS_PostMonth[] month = new JS_PostMonth[WeekNo];
@@ -1659,8 +1659,8 @@ namespace ZalteLin.Droid
 						leasedUrl = "",
 					};
 
-					var x = await DatabaseController.PutEntry(postImage, postImage.id, AuthenticationStore.instance);
-					if (x != null)
+					var response = await DatabaseController.PutEntry(postImage, postImage.id, AuthenticationStore.instance);
+					if (response != null)
 					{
 						//copy picture to local memory
 						if (!Directory.Exists(DataStore.ImageStoragePath))
@@ -1691,10 +1691,10 @@ namespace ZalteLin.Droid
 						leasedUrl = "",
 					};
 
-					var x = await DatabaseController.PostEntry(postImage, AuthenticationStore.instance);
-					if (x != null)
+					var response = await DatabaseController.PostEntry(postImage, AuthenticationStore.instance);
+					if (response != null)
 					{
-						PostResponce<CustomPostImage> postReturn = JsonConvert.DeserializeObject<PostResponce<CustomPostImage>>(x);
+						PostResponce<CustomPostImage> postReturn = JsonConvert.DeserializeObject<PostResponce<CustomPostImage>>(response);
 						// The returned image id is written into the cached post on the UI thread,
 						// under the same lock SaveOnClick uses for the list.
 						RunOnUiThread(new Action(() => 
@@ -1794,15 +1794,15 @@ namespace ZalteLin.Droid
 
 		private bool IsArrayAllFull(bool[] array)
 		{
-			bool flag = true;
+			bool allFull = true;
 			for (int i = 0; i < array.Length; i++)
 			{
 				if (array[i] == false)
 				{
-					flag = false;
+					allFull = false;
 				}
 			}
-			return flag;
+			return allFull;
 		}
 
 		/// <summary>
@@ -2169,12 +2169,12 @@ namespace ZalteLin.Droid
 			try
 			{
 				//get path of picture
-				Android.Database.ICursor test = this.ContentResolver.Query(contentURI, null, null, null, null);
-				test.MoveToFirst();
-				String imageId = test.GetString(0);
+				Android.Database.ICursor cursor = this.ContentResolver.Query(contentURI, null, null, null, null);
+				cursor.MoveToFirst();
+				String imageId = cursor.GetString(0);
 
 				imageId = imageId.Substring(imageId.IndexOf(':') + 1);
-				test.Close();
+				cursor.Close();
 				Android.Database.ICursor picture = this.ContentResolver.Query(Android.Provider.MediaStore.Images.Media.ExternalContentUri, null, "_id = ? ", new String[] { imageId }, null);
 				picture.MoveToFirst();
 				String result = picture.GetString(picture.GetColumnIndex("_data"));
