@@ -1331,7 +1331,7 @@ namespace ZalteLin.Droid
 			{
 				weeks[i] = new JS_PostWeek
 				{
-					postDay = (int)DayArray[i]
+					postDay = DayArray[i]
 				};
 			}
 
@@ -1431,7 +1431,7 @@ namespace ZalteLin.Droid
 			{
 				month[i] = new JS_PostMonth
 				{
-					postWeek = (int)WeekArray[i]
+					postWeek = WeekArray[i]
 				};
 			}
 
@@ -1526,7 +1526,7 @@ namespace ZalteLin.Droid
 			{
 				year[i] = new JS_PostYear
 				{
-					postMonth = (int)MonthArray[i] - 1
+					postMonth = MonthArray[i] - 1
 				};
 			}
 
@@ -1547,7 +1547,7 @@ namespace ZalteLin.Droid
 
 			for (int i = 0; i < daysArray.Length; i++)
 			{
-				if (daysArray[i] == true)
+				if (daysArray[i])
 				{
 					weekArray.Add(i);
 					weeks++;
@@ -1561,7 +1561,7 @@ namespace ZalteLin.Droid
 			{
 				week[i] = new JS_PostWeek
 				{
-					postDay = (int)weekArray[i]
+					postDay = weekArray[i]
 				};
 			}
 
@@ -1583,7 +1583,7 @@ namespace ZalteLin.Droid
 
 			for (int i = 0; i < weeksArray.Length; i++)
 			{
-				if (weeksArray[i] == true)
+				if (weeksArray[i])
 				{
 					weekArray.Add(i);
 					weeks++;
@@ -1597,7 +1597,7 @@ namespace ZalteLin.Droid
 			{
 				month[i] = new JS_PostMonth
 				{
-					postWeek = (int)weekArray[i]
+					postWeek = weekArray[i]
 				};
 			}
 
