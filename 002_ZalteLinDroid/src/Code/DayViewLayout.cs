@@ -223,12 +223,12 @@ namespace ZalteLin.Droid.Code
                 // Counts the active posts on the current day. Posts are removed once the count is
                 // past 3, so a day keeps up to four active posts; the inactive ones come before
                 // that limit is reached.
-                int isActive = 0;
+                int activePosts = 0;
                 for (; i < indervidualPosts.Count; i++)
                 {
                     if (indervidualPosts[i].postTime.Date == startPoint)
                     {
-                        if (isActive <= 3)
+                        if (activePosts <= 3)
                         {
                             if (indervidualPosts[i].systemPostSchedulingModle != null)
                             {
@@ -241,7 +241,7 @@ namespace ZalteLin.Droid.Code
                                     dayViewDataModels.Add(indervidualPosts[i]);
                                     if (indervidualPosts[i].postScheduling.jS_Post.isActive)
                                     {
-                                        isActive++;
+                                        activePosts++;
                                         timeSpan = indervidualPosts[i].postTime.TimeOfDay.Add(TimeSpan.FromMinutes(5));
                                     }
                                 }
@@ -256,7 +256,7 @@ namespace ZalteLin.Droid.Code
                                 dayViewDataModels.Add(indervidualPosts[i]);
                                 if (indervidualPosts[i].postScheduling.jS_Post.isActive)
                                 {
-                                    isActive++;
+                                    activePosts++;
                                 }
                             }
                         }
