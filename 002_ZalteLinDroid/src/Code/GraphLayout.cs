@@ -422,7 +422,7 @@ namespace ZalteLin.Droid.Code
                 TextView descriptor = new TextView(base.Context);
                 descriptor.Text = descriptorText;
                 descriptor.Gravity = GravityFlags.Center;
-                descriptor.LayoutParameters = new ViewGroup.LayoutParams(-1, -2);
+                descriptor.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
                 descriptor.SetTextColor(Android.Graphics.Color.CadetBlue);
                 linearLayout.AddView(descriptor);
             }

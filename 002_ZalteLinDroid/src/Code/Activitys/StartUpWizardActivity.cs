@@ -132,8 +132,8 @@ namespace ZalteLin.Droid.Code.Activitys
                 selectedSectors[value.sectorId] = true;
             }
 
-            LinearLayout.LayoutParams layoutParams = new LinearLayout.LayoutParams(-2, -2);
-            LinearLayout.LayoutParams buttonParams = new LinearLayout.LayoutParams(-2, -1);
+            LinearLayout.LayoutParams layoutParams = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
+            LinearLayout.LayoutParams buttonParams = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.MatchParent);
             buttonParams.SetMargins(0, 0, 25, 25);
             // Sectors are laid out two per row; with an odd count the last row holds a single
             // button.
