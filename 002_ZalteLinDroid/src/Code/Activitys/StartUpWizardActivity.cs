@@ -141,8 +141,7 @@ namespace ZalteLin.Droid.Code.Activitys
             {
                 LinearLayout sectorRow = new LinearLayout(this) { Orientation = Orientation.Horizontal, LayoutParameters = layoutParams };
                 sectorRow.SetGravity(GravityFlags.CenterHorizontal);
-                ToggleButton tbTrue = new ToggleButton(this) { Checked = selectedSectors[jS_Sectors[i].id] };
-                ToggleButton tb = tbTrue;
+                ToggleButton tb = new ToggleButton(this) { Checked = selectedSectors[jS_Sectors[i].id] };
                 tb.SetBackgroundResource(Resource.Drawable.textbackgound);
                 tb.Text = tb.TextOff = tb.TextOn = jS_Sectors[i].name;
                 tb.Background.SetTint(tb.Checked ? selecedBackgroundColor : unselecedBackgroundColor);
@@ -154,9 +153,8 @@ namespace ZalteLin.Droid.Code.Activitys
                 sectorRow.AddView(tb);
                 if((i+1) < jS_Sectors.Length)
                 {
-                    ToggleButton tbTrue2 = new ToggleButton(this) { Text = jS_Sectors[i + 1].name};
-                    tbTrue2.Checked = selectedSectors[jS_Sectors[i+1].id];
-                    ToggleButton tb2 = tbTrue2;
+                    ToggleButton tb2 = new ToggleButton(this) { Text = jS_Sectors[i + 1].name};
+                    tb2.Checked = selectedSectors[jS_Sectors[i+1].id];
                     tb2.SetBackgroundResource(Resource.Drawable.textbackgound);
                     tb2.Text = tb2.TextOff = tb2.TextOn = jS_Sectors[i+1].name;
                     tb2.Background.SetTint(tb2.Checked ? selecedBackgroundColor : unselecedBackgroundColor);
@@ -204,8 +202,7 @@ namespace ZalteLin.Droid.Code.Activitys
                 i += 2)
             {
                 LinearLayout tagRow = new LinearLayout(this) { Orientation = Orientation.Horizontal, LayoutParameters = layoutParams };
-                ToggleButton tbTrue = new ToggleButton(this) { Checked = selectedTags[jS_Tags[i].id] };
-                ToggleButton tb = tbTrue;
+                ToggleButton tb = new ToggleButton(this) { Checked = selectedTags[jS_Tags[i].id] };
                 tb.SetBackgroundResource(Resource.Drawable.textbackgound);
                 tb.Text = tb.TextOff = tb.TextOn = jS_Tags[i].name;
                 tb.Background.SetTint(tb.Checked ? selecedBackgroundColor : unselecedBackgroundColor);
@@ -215,9 +212,8 @@ namespace ZalteLin.Droid.Code.Activitys
                 tagRow.AddView(tb);
                 if((i+1) < length)
                 {
-                    ToggleButton tbTrue2 = new ToggleButton(this) { Text = jS_Tags[i + 1].name };
-                    tbTrue2.Checked = selectedTags[jS_Tags[i + 1].id];
-                    ToggleButton tb2 = tbTrue2;
+                    ToggleButton tb2 = new ToggleButton(this) { Text = jS_Tags[i + 1].name };
+                    tb2.Checked = selectedTags[jS_Tags[i + 1].id];
                     tb2.SetBackgroundResource(Resource.Drawable.textbackgound);
                     tb2.Text = tb2.TextOff = tb2.TextOn = jS_Tags[i + 1].name;
                     tb2.Background.SetTint(tb2.Checked ? selecedBackgroundColor : unselecedBackgroundColor);
@@ -344,7 +340,7 @@ namespace ZalteLin.Droid.Code.Activitys
         private void TagButton(object sender, EventArgs e)
         {
             ToggleButton toggleButton = (ToggleButton)sender;
-            string name = ((ToggleButton)sender).Text;
+            string name = toggleButton.Text;
             toggleButton.Background.SetTint(toggleButton.Checked ? selecedBackgroundColor : unselecedBackgroundColor);
             toggleButton.SetTextColor(toggleButton.Checked ? selecedTextColor : unselecedTextColor);
             for(int i = 0, length = jS_Tags.Length; 

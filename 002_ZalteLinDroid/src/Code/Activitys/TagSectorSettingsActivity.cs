@@ -242,7 +242,7 @@ namespace ZalteLin.Droid.Code.Activitys
         private void TagButton(object sender, EventArgs e)
         {
             ToggleButton button = (ToggleButton)sender;
-            var title = ((ToggleButton)sender).Text;
+            var title = button.Text;
             button.Background.SetTint(button.Checked ? selecedBackgroundColor : unselecedBackgroundColor);
             button.SetTextColor(button.Checked ? selecedTextColor : unselecedTextColor);
             for (int i = 0, l = jS_Tags.Length; i < l; i++)
