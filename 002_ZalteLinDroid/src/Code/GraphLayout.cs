@@ -181,8 +181,7 @@ namespace ZalteLin.Droid.Code
 
             foreach (PostScheduling customPost in customPosts)
             {
-                PostScheduling postScheduling = customPost;
-                DateTime[] postTimes = GetPostsFromDB.GetDateTimes(postScheduling, TimeSpan.FromDays(30), DateTime.Now.Date);
+                DateTime[] postTimes = GetPostsFromDB.GetDateTimes(customPost, TimeSpan.FromDays(30), DateTime.Now.Date);
                 foreach (DateTime time in postTimes)
                 {
                     DayViewDataModel currentPost = new DayViewDataModel { postScheduling = customPost, postTime = time.ToLocalTime() };
