@@ -208,9 +208,9 @@ namespace ZalteLin.Droid.Code.Activitys
             else
             {
                 ShowToast("Account Created");
-                using (var handler1 = new Handler(Looper.MainLooper))
+                using (var handler = new Handler(Looper.MainLooper))
                 {
-                    handler1.Post(() =>
+                    handler.Post(() =>
                     {
                         StartActivity(typeof(SignInActivity));
                     });

@@ -136,11 +136,11 @@ namespace ZalteLin.Droid.Code.Activitys
                 new NotificationCompat.Builder(this);
             builder.SetSmallIcon(Resource.Drawable.AppLogo);
 
-            Intent ii = new Intent(this, typeof(SplashScreenActivivty));
-            ii.AddFlags(ActivityFlags.ClearTop);
+            Intent intent = new Intent(this, typeof(SplashScreenActivivty));
+            intent.AddFlags(ActivityFlags.ClearTop);
             // Request code 0 with no flags reuses the same pending intent for every notification.
             // Tapping one restarts the launch flow.
-            PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, ii, 0);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, intent, 0);
             builder.SetContentIntent(pendingIntent);
             builder.SetLargeIcon( BitmapFactory.DecodeResource(Resources, Resource.Drawable.AppLogo));
             builder.SetColor((int)Color.ParseColor("#3ACFD5"));
