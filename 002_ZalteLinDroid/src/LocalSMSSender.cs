@@ -163,17 +163,17 @@ namespace ZalteLin.Droid
 
             }
 
-            var s = "";
+            var state = "";
             switch (alarm.State)
             {
                 case Alarm.AlarmState.Raised:
-                    s = "A";
+                    state = "A";
                     break;
                 case Alarm.AlarmState.Escalated:
-                    s = "E";
+                    state = "E";
                     break;
                 case Alarm.AlarmState.Resolved:
-                    s = "R";
+                    state = "R";
                     break;
 
             }
@@ -221,7 +221,7 @@ namespace ZalteLin.Droid
             var msgBody = $"U:{userId};" +
                           $"H:{checksum};" +
                           $"A:{at};" +
-                          $"S:{s};" +
+                          $"S:{state};" +
                           $"L:{lat},{lng},{acc};" +
                           $"B:{batteryLevel};" +
                           $"V:{alarmVersion};" +
