@@ -70,22 +70,22 @@ namespace ZalteLin.Droid.Code.Activitys
 
             // A copy of the cached object: the edited names reach the cache only once uploaded.
             var accountModel = Newtonsoft.Json.JsonConvert.DeserializeObject<JS_AccountInfo>(AuthenticationStore.AccountInfo.ToPost());
-            bool uploaded = false;
+            bool changed = false;
 
             if (accountModel.firstName != firstNameText.Text)
             {
-                uploaded = true;
+                changed = true;
                 accountModel.firstName = firstNameText.Text;
             }
             if (accountModel.lastName != lastNameText.Text)
             {
-                uploaded = true;
+                changed = true;
 
                 accountModel.lastName = lastNameText.Text;
             }
             if (accountModel.businessName != buissnessNameText.Text)
             {
-                uploaded = true;
+                changed = true;
 
                 accountModel.businessName = buissnessNameText.Text;
             }
@@ -99,7 +99,7 @@ namespace ZalteLin.Droid.Code.Activitys
 
             // The account is sent only when a name field changed; an unchanged form skips the
             // request.
-            if (uploaded)
+            if (changed)
             {
                 var accountPosting = DatabaseController.PutEntry(accountModel, accountModel.id, AuthenticationStore.instance).GetAwaiter().GetResult();
                 // A null result means the upload failed; the screen stays open so the user can
