@@ -78,9 +78,7 @@ namespace ZalteLin.Droid
 				channel.Importance = NotificationImportance.High;
 
 				
-				// CHANNEL_ID happens to equal the notification service name string, which is why
-				// this lookup yields a NotificationManager.
-				NotificationManager manager = (NotificationManager)GetSystemService(CHANNEL_ID);
+				NotificationManager manager = (NotificationManager)GetSystemService(NotificationService);
 				
 				// Remove old notification channel with old description but handle race conditions when notification already removed
 				try
