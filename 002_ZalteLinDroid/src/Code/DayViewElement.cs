@@ -134,7 +134,7 @@ namespace ZalteLin.Droid.Code
 
         public void SetBackgroudColour(Color newColour)
         {
-            View view = (View)this.FindViewById<RelativeLayout>(Resource.Id.postContainer);
+            View view = this.FindViewById<RelativeLayout>(Resource.Id.postContainer);
             // The old tint list is cleared first so it cannot override the new single tint.
             view.Background.SetTintList(null);
             view.Background.SetTint((int)newColour);
