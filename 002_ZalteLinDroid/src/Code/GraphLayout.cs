@@ -181,8 +181,7 @@ namespace ZalteLin.Droid.Code
 
             foreach (PostScheduling customPost in customPosts)
             {
-                PostScheduling postScheduling = customPost;
-                DateTime[] postTimes = GetPostsFromDB.GetDateTimes(postScheduling, TimeSpan.FromDays(30), DateTime.Now.Date);
+                DateTime[] postTimes = GetPostsFromDB.GetDateTimes(customPost, TimeSpan.FromDays(30), DateTime.Now.Date);
                 foreach (DateTime time in postTimes)
                 {
                     DayViewDataModel currentPost = new DayViewDataModel { postScheduling = customPost, postTime = time.ToLocalTime() };
@@ -422,7 +421,7 @@ namespace ZalteLin.Droid.Code
                 TextView descriptor = new TextView(base.Context);
                 descriptor.Text = descriptorText;
                 descriptor.Gravity = GravityFlags.Center;
-                descriptor.LayoutParameters = new ViewGroup.LayoutParams(-1, -2);
+                descriptor.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
                 descriptor.SetTextColor(Android.Graphics.Color.CadetBlue);
                 linearLayout.AddView(descriptor);
             }
