@@ -267,7 +267,7 @@ namespace Android.StandIn
 			var dir = Path.GetDirectoryName(App?.Location ?? AppContext.BaseDirectory);
 			if (Directory.Exists(Path.Combine(dir, "Resources", "layout"))) return ResourceDir = Path.Combine(dir, "Resources");
 			for (var d = new DirectoryInfo(dir); d != null; d = d.Parent)
-				foreach (var sub in new[] { "", "002_ZalteLinDroid", "002_ZalteLinDroid/src" })
+				foreach (var sub in new[] { "", "ZalteLin.Droid", "ZalteLin.Droid/src" })
 					if (Directory.Exists(Path.Combine(d.FullName, sub, "Resources", "layout")))
 						return ResourceDir = Path.Combine(d.FullName, sub, "Resources");
 			throw new DirectoryNotFoundException("the app's Resources folder (set Phone.ResourceDir)");
